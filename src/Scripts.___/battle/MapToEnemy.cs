@@ -1,0 +1,23 @@
+using game.model;
+
+namespace game.battle
+{
+    //攻打野怪、资源地图
+    public class MapToEnemy : Map
+    {
+        public MapToEnemy(Army heroArmy, Army enemyArmy, Theme theme, byte[][] tiles = null)
+            : base(heroArmy, enemyArmy, theme, tiles)
+        {
+        }
+        protected override byte[][] generateBlocks(int rows, int cols)
+        {
+            var tiles = MapGenerator.GenerateBlocks(rows, cols);
+            return tiles;
+        }
+
+        protected override BlockLayer generateBlocksLayer(byte[][] tiles, Theme theme)
+        {
+            return new BlockLayer(tiles, theme, false) { nameInHierarchy = "BlockLayer" };
+        }
+    }
+}

@@ -1,0 +1,5 @@
+public class StoreKitResult {
+	public int pack;
+	public string error;
+	public object data;
+}
