@@ -31,7 +31,7 @@ namespace game.map
             _viewBounds = new Rect(-tileSize.x/2,-tileSize.y/2,tileSize.x,tileSize.y*3);
             _touchBounds = new Rect(0,0,0,0);
             _colliderBounds = new Rect(0,0,0,0);
-            _isOnLand = map.terrianFlags[model.grid.row][model.grid.col] != MapModel.kType.land;
+            _isOnLand = map.terrianFlags[model.grid.row][model.grid.col] != 0;
             if (_isOnLand&&_isPreChestSalarly == false)
             {
                 _isSalary = Placement.GetSeed(_position) % 8 == 5;

@@ -75,7 +75,7 @@ namespace game.map {
 
 			// create slot
 			_slot = map.placementLayer.heroSlot;
-			_slot.schedule(new scheduler.TICK_IMP(update));
+			_slot.schedule(new BBGamelib.scheduler.TICK_IMP(update));
 
 			_slot.position = model.currentPosition;
 

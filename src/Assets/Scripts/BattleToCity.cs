@@ -82,7 +82,7 @@ namespace game.battle
 
 		protected override void playBGM()
 		{
-			if (_boss == null)
+			if (_model.bossId == null)
 			{
 				PPSound.BGM("battle-city");
 			}

@@ -171,7 +171,7 @@ namespace game.model
 				int monLevel = node["level"].AsInt;
 				MapModel.kType monMapType = (MapModel.kType)(node["mapType"].AsInt);
 				if ((monLevel == level || (!levelLocked && (monLevel == level - 1 || monLevel == level - 2))) && 
-					(monMapType == MapModel.kType.RANDOM || monMapType == mapType || mapType == MapModel.kType.RANDOM)
+					(monMapType == MapModel.kType.any || monMapType == mapType || mapType == MapModel.kType.any)
 					|| isTeq7)
 				{
 					collected.Add(node);

@@ -5,10 +5,11 @@ using UnityEngine;
 
 namespace game.battle
 {
-	public class BlocksBanner : CCNode
+	public class BlocksBanner : CCNodeRGBA
 	{
 		public BlocksBanner ()
 		{
+			cascadeColorEnabled = true;
 		}
 		
 		protected override void init(){
@@ -16,40 +17,14 @@ namespace game.battle
 			Vector2 winSize = CCDirector.sharedDirector.winSize;
 			Vector2 tileSize = MapUtils.TileSize;
 			int columnCount = Mathf.FloorToInt(winSize.x / tileSize.x);
-			float y1 = 0;
-			float y2 = 0;
-			float y3 = 0;
-			float y4 = 0;
-			//美术说每个分辨率下背景不同所以调整高度用的参数也不同
-			if(Resolution.Type == kResolution.k1136x640){
-				y1 = winSize.y - 5;
-				y2 = y1 - tileSize.y;
-				y3 = - 15;
-				y4 = y3 + tileSize.y;
-			}
-			else if(Resolution.Type == kResolution.k1024x768){
-				y1 = winSize.y - 50;
-				y2 = y1 - tileSize.y;
-				y3 = 45;
-				y4 = y3 + tileSize.y;
-			}
-			else{
-				y1 = winSize.y - 5;
-				y2 = y1 - tileSize.y;
-				y3 = 20;
-				y4 = y3 + tileSize.y;
-			}
+			// a strip of two tree rows anchored at its centre: the callers set its height per resolution (battle Map.cs, DEFMap.cs)
+			contentSize = MapUtils.GridToPixels(2, columnCount + 1);
+			anchorPoint = new Vector2(0.5f, 0.5f);
+			float y3 = tileSize.y * 0.5f;
+			float y4 = y3 + tileSize.y;
 			
 			for(int i=0; i <= columnCount; ++i){
 				float x = (i + 0.5f) * tileSize.x;
-				
-				CCSprite tree1 = new CCSprite(string.Format("tree_{0:00}.png", 15));
-				tree1.position = new Vector2(x, y1);
-				this.addChild(tree1);
-				
-				CCSprite tree2 = new CCSprite(string.Format("tree_{0:00}.png", 3));
-				tree2.position = new Vector2(x, y2);
-				this.addChild(tree2);
 				
 				CCSprite tree3 = new CCSprite(string.Format("tree_{0:00}.png", 15));
 				tree3.position = new Vector2(x, y3);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using CFG;
 using BBGamelib;
 
 public class DialogLayer : CCLayer 

@@ -71,7 +71,7 @@ namespace game.battle
 				//主角色全部满血状态复活
 				foreach (Monster monster in _map.placementLayer.heroMonsters)
 				{
-					monster.resurrect();
+					monster.resurrect(int.MaxValue);
 				
 					//添加复活特效
 					BBFlashMovie resurrectSfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "fuhuo");

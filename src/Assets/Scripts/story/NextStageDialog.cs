@@ -1,5 +1,4 @@
 using System;
-using status;
 using game.model;
 using BBGamelib;
 using UnityEngine;

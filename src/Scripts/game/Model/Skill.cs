@@ -34,7 +34,7 @@ namespace game.model
 
 		public static Skill GetRandomSkill(int heroLevel, Skill exceptSkillId = null, int rndSeed = 0)
 		{
-            int seed    = DataManager.Instance.seed + heroLevel + Mathf.RoundToInt(Mathf.Pow(rndSeed, 13257)) * 13;
+            int seed    = DataManager.Instance.seed + heroLevel + Mathf.RoundToInt(rndSeed * 13257) * 13;
             int num     = seed % 7;
             var skill   = (Skill)null;
             switch(num)

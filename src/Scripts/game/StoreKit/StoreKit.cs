@@ -19,3 +19,10 @@ public struct StoreKitProduct {
 		price = PRICES[pack];
 	}
 }
+
+public interface StoreKit {
+	void init();
+	void buy(int pack);
+	int getDiamondsNum();
+	void setDiamonds(int num);
+}

@@ -227,7 +227,7 @@ public class Home : CCLayerRGBA {
 		}
 		else
 		{
-			CCDirector.sharedDirector.replaceScene(game.map.MapMain.Scene(onlyInitData:false));
+			CCDirector.sharedDirector.replaceScene(game.map.MapMain.Scene(false));
 		}
 	}
 

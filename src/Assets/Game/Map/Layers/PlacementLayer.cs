@@ -153,7 +153,7 @@ namespace game.map
 				bounds.position += p.position;
 				//can see
 				if(FloatUtils.Big(bounds.xMax,window.xMin) && FloatUtils.Small(bounds.xMin,window.xMax) && FloatUtils.Big(bounds.yMax,window.yMin) && FloatUtils.Small(bounds.yMin,window.yMax)){
-					CCNode view = p.takeView();
+					CCNode view = p.takeView(true);
 					if(view != null){
 						view.position = p.position;
 						if(view.parent == null){
@@ -219,7 +219,7 @@ namespace game.map
 			_placements.Add(boat);
 			int st = Mathf.FloorToInt(boat.position.y / MapUtils.TileSize.y * 8f);
 			int z = (_map.model.rows * 4 - st) * 2;
-			addChild(boat.takeView(),z);
+			addChild(boat.takeView(true),z);
 			_map.model.boats.Add(boat.model);
 		}
 		

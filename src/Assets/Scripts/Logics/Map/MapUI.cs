@@ -1,7 +1,6 @@
 using BBGamelib;
 using UnityEngine;
 using game.model;
-using bbproto;
 
 namespace game.map
 {
@@ -188,7 +187,7 @@ namespace game.map
 		
 		private void portalButtonClicked()
 		{
-			if (_hero.visitingStatus != VisitStatus.free)
+			if (_hero.visitingStatus != HeroLogic.kVisitingStatus.NoVisiting)
 			{
 				return;
 			}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BBGamelib;
 using UnityEngine;
 using game.model;
-using game.config;
 using game.map;
 
 namespace game.battle

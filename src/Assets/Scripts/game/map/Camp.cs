@@ -3,7 +3,6 @@ using game.model;
 using SimpleJSON;
 using UnityEngine;
 using BBGamelib.Internal;
-using Internal;
 using System;
 using MapModel = game.model.MapModel;
 
@@ -112,7 +111,7 @@ namespace game.map
 
 				var monsterMapType = (MapModel.kType) monster ["mapType"].AsInt;
 
-				if ((level2 == level && (monsterMapType == MapModel.kType.kNone || monsterMapType == mapType || mapType == MapModel.kType.kNone))
+				if ((level2 == level && (monsterMapType == MapModel.kType.any || monsterMapType == mapType || mapType == MapModel.kType.any))
 					|| (isRevolutionaery == true || (level > 9 && level2 != 9))) {
 
 					mosnters.Add (monster);
@@ -164,7 +163,7 @@ namespace game.map
 			touch.touchBounds = bg.bounds;
 			touch.touchPriority = 499;
 
-			CCNode layer = new HeroVisitingDialog (hero, closeButton: true);
+			CCNode layer = new HeroVisitingDialog (hero, hasTurnOnEvent: true);
 
 			layer.addChild (bg.view);
 			layer.contentSize = bg.bounds.size;

@@ -10,7 +10,6 @@ using SimpleJSON;
 using game.model;
 
 
-using game.view.panels;
 
 
 namespace game.map {

@@ -4,7 +4,6 @@ using BBGamelib;
 
 using game.model;
 
-using game.view.panels;
 
 namespace game.map {
 /*

@@ -3,7 +3,6 @@ using System;
 
 using BBGamelib;
 
-using game.view.panels;
 
 namespace game.map {
 /*

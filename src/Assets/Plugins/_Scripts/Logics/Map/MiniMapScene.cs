@@ -2,8 +2,6 @@ using System;
 using BBGamelib;
 using UnityEngine;
 using game.model;
-using game.scene;
-using bbproto;
 
 namespace game.map
 {

@@ -626,7 +626,7 @@ namespace game.map
 
             foreach (game.model.MonsterModel item in _army.monsters)
             {
-                exp += monster.num * item.asset["hp"].AsInt;
+                exp += item.num * item.asset["hp"].AsInt;
             }
 
             hero.model.exp += exp;

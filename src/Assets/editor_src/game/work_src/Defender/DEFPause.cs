@@ -1,7 +1,6 @@
 using UnityEngine;
 using BBGamelib;
 using game.model;
-using game.ctrl;
 namespace game.minigame
 {
   public class DEFPause : CCNode

@@ -3,7 +3,6 @@ using game.model;
 using SimpleJSON;
 using UnityEngine;
 using BBGamelib.Internal;
-using Internal;
 
 namespace game.map
 {

@@ -1,0 +1,4 @@
+public interface BBUITouchEventI
+{
+	void call();
+}

@@ -1,0 +1,5 @@
+public enum kBBUITouchState
+{
+	waiting,
+	trackingTouch
+}
