@@ -236,7 +236,15 @@ namespace BBGamelib
 				if (e.removed || !active(e.node)) {
 					continue;
 				}
-				e.action.step(dt);
+				try {
+					e.action.step(dt);
+				}
+				catch {
+					// an action that throws is dropped, not run again every frame
+					e.removed = true;
+					_actions.Remove(e);
+					throw;
+				}
 				if (!e.removed && e.action.isDone) {
 					e.removed = true;
 					_actions.Remove(e);

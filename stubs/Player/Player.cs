@@ -209,6 +209,9 @@ public static class Player
 		text.Append(node is FlashView ? "BBFlashMovie" : node.GetType().Name);
 		text.Append(' ').Append(node.nameInHierarchy ?? "-");
 		text.AppendFormat(CultureInfo.InvariantCulture, " @({0:0},{1:0}) {2:0}x{3:0}", r.center.x, r.center.y, r.size.x, r.size.y);
+		if (node is FlashView && ((FlashView)node).movie.totalFrames > 1) {
+			text.AppendFormat(" frame={0}/{1}", ((FlashView)node).movie.currentFrame, ((FlashView)node).movie.totalFrames);
+		}
 		var t = Player.text(node);
 		if (t != null) {
 			text.Append(" text=\"").Append(t.Replace("\n", "\\n")).Append('"');
