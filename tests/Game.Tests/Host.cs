@@ -35,6 +35,11 @@ namespace Game.Tests
 
 		public string Errors;
 
+		public void Write(string name, string text)
+		{
+			File.WriteAllText(Path.Combine(Save, name), text);
+		}
+
 		public string File_(string name)
 		{
 			var path = Path.Combine(Save, name);
