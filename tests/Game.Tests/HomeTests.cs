@@ -46,6 +46,10 @@ namespace Game.Tests
 				Assert.Contains("manhua1", output);
 				var army = Json(host.File_("hero.txt")).GetProperty("army");
 				Assert.Equal("5:3,7:2", string.Join(",", army.EnumerateArray().Select(m => m.GetProperty("type").GetString() + ":" + m.GetProperty("num").GetInt32())));
+
+				// read back: the army bar of the map shows the two troops
+				output = host.Run("wait 3", "tap btn-continue.png", "wait 4", "dump");
+				Assert.Matches("tou01 (.|\n)*BitmapLabel - .* text=\"3\"\n(.|\n)*BitmapLabel - .* text=\"2\"\n", output);
 			}
 		}
 

@@ -40,18 +40,20 @@ namespace Game.Tests
 		}
 
 		[Theory]
-		[InlineData(1, "010", "forest", "SeaLayer Sea")]
-		[InlineData(2, "020", "ice", "SnowLayer")]
-		[InlineData(3, "030", "desert", "WaveLayer Wave")]
-		[InlineData(4, "040", "sky", "CloudCLayer Wave")]
-		[InlineData(5, "050", "fire", "FireGreyLayer")]
-		[InlineData(1, "011", "cave", "CaveWaveLayer Wave")]
-		public void EachThemeOpensItsWorldMap(int stage, string map, string theme, string layer)
+		[InlineData(1, "010", "forest", "SeaLayer Sea|WaveLayer Wave")]
+		[InlineData(2, "020", "ice", "SeaLayer Sea|SnowLayer")]
+		[InlineData(3, "030", "desert", "SeaLayer Sea|WaveLayer Wave")]
+		[InlineData(4, "040", "sky", "CloudLayer Cloud|CloudCLayer Wave")]
+		[InlineData(5, "050", "fire", "FireLayer Fire|FireWaveLayer Wave|FireGreyLayer")]
+		[InlineData(1, "011", "cave", "FireLayer Fire|CaveWaveLayer Wave")]
+		public void EachThemeOpensItsWorldMap(int stage, string map, string theme, string layers)
 		{
 			using (var host = new Host()) {
 				var output = Continue(host, hero => { hero["currentStage"] = stage; hero["map"] = map; }, "dump");
 				Assert.Contains("[audio] play musics/" + theme, output);
-				Assert.Contains(layer, Last(output));
+				foreach (var layer in layers.Split('|')) {
+					Assert.Contains(layer, Last(output));
+				}
 				Assert.Contains("CCNodeRGBA Hero @(", Last(output));
 				Assert.DoesNotContain("[exception]", output);
 			}

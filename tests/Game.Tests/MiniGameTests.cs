@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	// J35 the defender mini-game (from the friendly city of 010), J36 the shop (from a lost battle), J38 analytics.
+	public class MiniGameTests
+	{
+		// a saved hero as a new game leaves it, with the given changes (values in JSON); no lastSalaryTime, so the weekly clock starts now
+		static string Hero(params string[] changes)
+		{
+			var hero = JsonNode.Parse("{\"lv\":0,\"exp\":0,\"position\":\"{1450,930}\",\"map\":\"010\",\"flip\":false,\"money\":1000,\"mana\":10,\"spellPower\":60,"
+				+ "\"leadership\":50,\"attack\":1,\"defense\":1,\"salary\":100,\"tactic\":1,\"diplomacy\":1,\"maxSpellNum\":5,\"currentStage\":1,"
+				+ "\"visistedSNS\":false,\"visistedRate\":false,\"resurrectScrollNum\":0,\"revolution\":0,\"startStory\":false,\"WORLD_STRIKE\":0,"
+				+ "\"CURRENT_ENEMY_LEVEL\":1,\"FIRST_TIME_STATUS\":false,\"SAVE_VERSION\":\"1.0\",\"skills\":{\"Attack\":0,\"Defense\":0,\"Diplomacy\":0,"
+				+ "\"Mana\":0,\"Economy\":0,\"Spell Power\":0,\"Tactic\":0},\"army\":[{\"type\":\"5\",\"num\":3},{\"type\":\"7\",\"num\":2}],"
+				+ "\"arrangedItems\":[],\"equops\":[],\"arrangedSpells\":[],\"spells\":[],\"unlockedStages\":[],\"seed\":1646}");
+			foreach (var change in changes) {
+				int eq = change.IndexOf('=');
+				hero[change.Substring(0, eq)] = JsonNode.Parse(change.Substring(eq + 1));
+			}
+			return hero.ToJsonString();
+		}
+
+		static string Run(Host host, string hero, IEnumerable<string> script)
+		{
+			System.IO.File.WriteAllText(System.IO.Path.Combine(host.Save, "hero.txt"), hero);
+			var output = host.Run(script.ToArray());
+			Assert.DoesNotContain("[exception]", output);
+			return output;
+		}
+
+		static int Count(string text, string part)
+		{
+			return Regex.Matches(text, Regex.Escape(part)).Count;
+		}
+
+		static JsonElement Json(string text)
+		{
+			return JsonDocument.Parse(text).RootElement;
+		}
+
+		// the part of the output from the last dump that shows the node
+		static string LastDump(string output, string node)
+		{
+			int at = output.LastIndexOf(node);
+			Assert.True(at >= 0, node + " not shown");
+			return output.Substring(output.LastIndexOf("CCScene", at));
+		}
+
+		// on 010 the friendly city is straight down from the street at x=650; its DEFEND button, then the help overlay
+		static readonly string[] IntoTheMiniGame = {
+			"wait 3", "tap btn-continue.png", "wait 4", "drag 568 320 568 220 1.5", "wait 3",
+			"tap DEFEND", "wait 3", "tap 568 320", "wait 1" };
+
+		const string AtTheCity = "position=\"{650,930}\"";
+
+		// the end dialog's labels: time, killed, gold
+		static int Gold(string output)
+		{
+			var labels = Regex.Matches(output.Substring(output.LastIndexOf("DEFWinDialog")), "CCLabelTTF - @\\([^)]*\\) \\S+ text=\"([^\"]*)\"");
+			return int.Parse(labels[2].Groups[1].Value);
+		}
+
+		[Fact]
+		public void DefenderFromAFriendlyCityIsPlayedUntilTheLivesAreLostAndPaysGoldBackInTheCity()
+		{
+			var script = new List<string>(IntoTheMiniGame);
+			// swipe up to lane 3, tap to attack, hold for a charged shot
+			script.AddRange(new[] { "drag 568 320 568 420 0.2", "wait 0.5", "dump", "tap 568 320", "wait 1", "drag 568 320 568 320 1.2", "wait 0.1", "dump" });
+			// pause, sound off and on, tap beside the dialog to go on
+			script.AddRange(new[] { "tap shuoming", "wait 0.5", "dump", "tap shengyin", "wait 0.2", "tap shengyin", "wait 0.2", "tap 568 100", "wait 0.5" });
+			// sweep the lanes with charged shots, tapping any spell icon a dead monster drops
+			foreach (char move in "UDDDDUUUUDDDDUUUUDDDDUUUUDDDD") {
+				script.AddRange(new[] { "drag 568 320 568 " + (move == 'U' ? "420" : "220") + " 0.2", "wait 0.4", "drag 568 320 568 320 1.2", "wait 0.6", "tap minskill" });
+			}
+			script.AddRange(new[] { "wait 30", "dump", "tap DONE", "wait 4", "dump" });
+			using (var host = new Host()) {
+				var output = Run(host, Hero(AtTheCity), script);
+
+				Assert.Contains("BBFlashMovie zhujie @(100,395)", output);
+				Assert.Contains("[audio] oneshot sounds/hero-atk1", output);
+				Assert.Contains("[audio] oneshot sounds/hero-poweratk", output);
+				Assert.Contains("DEFHeroBullet", output);
+				Assert.Contains("BBFlashMovie shengyin", output);
+				Assert.Contains("[audio] stop musics/battle-city", output);
+				Assert.Contains("\"SOUND\":true", host.File_("setting.txt"));
+				Assert.Matches("oneshot sounds/spell-(fireball|iceball|lightning)A", output);
+
+				// the third monster through ends the game once: one end dialog, one analytics event
+				Assert.Contains("[audio] oneshot sounds/fail", output);
+				Assert.Equal(1, Count(output, "[analytics] event MINIGAME FINISHED"));
+				Assert.Equal(1, Count(LastDump(output, "DEFWinDialog"), "DEFWinDialog"));
+				Assert.DoesNotContain("BBFlashMovie xin", LastDump(output, "DEFWinDialog"));
+				int gold = Gold(output);
+				Assert.True(gold > 0);
+
+				Assert.Contains("CityScene", LastDump(output, "CityScene"));
+				Assert.Equal(1000 + gold, Json(host.File_("hero.txt")).GetProperty("money").GetInt32());
+			}
+		}
+
+		[Fact]
+		public void DefenderExitFromThePauseEndsTheGameWithTheLivesLeft()
+		{
+			var script = new List<string>(IntoTheMiniGame);
+			script.AddRange(new[] { "wait 10", "tap shuoming", "wait 0.5", "tap tuichu", "wait 2", "dump", "tap DONE", "wait 4", "dump" });
+			using (var host = new Host()) {
+				var output = Run(host, Hero(AtTheCity), script);
+
+				Assert.Contains("[audio] oneshot sounds/win", output);
+				Assert.DoesNotContain("[audio] oneshot sounds/fail", output);
+				Assert.Equal(1, Count(output, "[analytics] event MINIGAME FINISHED"));
+				Assert.Equal(3, Count(LastDump(output, "DEFWinDialog"), "BBFlashMovie xin"));
+				Assert.Contains("CityScene", LastDump(output, "CityScene"));
+				Assert.Equal(1000 + Gold(output), Json(host.File_("hero.txt")).GetProperty("money").GetInt32());
+			}
+		}
+
+		// on 010 the land enemy is straight up from the street at x=650: one peasant against it loses the battle
+		static readonly string[] IntoTheShop = {
+			"wait 3", "tap btn-continue.png", "wait 4", "drag 568 320 568 420 1.5", "wait 2",
+			"tap jingong", "wait 30", "tap RESURRECT", "wait 3", "dump" };
+
+		const string WeakArmyAtTheEnemy = "army=[{\"type\":\"5\",\"num\":1}]";
+
+		[Fact]
+		public void ShopFromALostBattleCancelsAPackSellsAScrollForDiamondsAndGoesBack()
+		{
+			var script = new List<string>(IntoTheShop);
+			// the 10 diamonds pack, then a scroll, then exit
+			script.AddRange(new[] { "tap 227 320", "wait 0.5", "dump", "tap BUY SCROLL", "wait 0.5", "dump", "tap EXIT", "wait 3", "dump" });
+			using (var host = new Host()) {
+				System.IO.File.WriteAllText(System.IO.Path.Combine(host.Save, "store.txt"), "diamond 30\n");
+				var output = Run(host, Hero(AtTheCity, WeakArmyAtTheEnemy), script);
+
+				Assert.Contains("text=\"500 DIAMONDS $39.99\"", output);
+				Assert.Contains("[store] purchase cancelled diamonds_10", output);
+				Assert.Contains("text=\"PURCHASE CANCELLED\"", output);
+				Assert.Contains("text=\"SCROLLS: 1\"", output);
+				Assert.Contains("text=\"DIAMONDS: 20\"", output);
+				Assert.Equal("diamond 20", host.File_("store.txt").Trim());
+				Assert.Equal(1, Json(host.File_("hero.txt")).GetProperty("resurrectScrollNum").GetInt32());
+
+				var back = LastDump(output, "BattleFailDialog");
+				Assert.DoesNotContain("ShopScene", back);
+				Assert.Contains("text=\"x1\"", back);
+			}
+		}
+
+		[Fact]
+		public void ShopRefusesAScrollWithoutEnoughDiamonds()
+		{
+			var script = new List<string>(IntoTheShop);
+			script.AddRange(new[] { "tap BUY SCROLL", "wait 0.5", "dump" });
+			using (var host = new Host()) {
+				System.IO.File.WriteAllText(System.IO.Path.Combine(host.Save, "store.txt"), "diamond 9\n");
+				var output = Run(host, Hero(AtTheCity, WeakArmyAtTheEnemy), script);
+
+				var shop = LastDump(output, "ShopScene");
+				Assert.Contains("text=\"NOT ENOUGH DIAMONDS\"", shop);
+				Assert.Contains("text=\"SCROLLS: 0\"", shop);
+				Assert.Contains("text=\"DIAMONDS: 9\"", shop);
+				Assert.Equal("diamond 9", host.File_("store.txt").Trim());
+				Assert.Equal(0, Json(host.File_("hero.txt")).GetProperty("resurrectScrollNum").GetInt32());
+			}
+		}
+
+		[Fact]
+		public void AnalyticsHearsTheFinalLevelWhenTheStage5BossCityFalls()
+		{
+			// on 050 the boss city is east of the start; a big army takes it
+			string[] script = {
+				"wait 3", "tap btn-continue.png", "wait 4", "drag 568 320 668 320 2", "wait 3",
+				"tap jingong", "wait 30", "tap DONE", "wait 4", "dump" };
+			using (var host = new Host()) {
+				var output = Run(host, Hero("position=\"{750,630}\"", "map=\"050\"", "currentStage=5", "leadership=999999",
+					"army=[{\"type\":\"9\",\"num\":200},{\"type\":\"8\",\"num\":200}]"), script);
+
+				Assert.Contains("[analytics] event Level Finish 5 0", output);
+				Assert.Contains("Story story", LastDump(output, "Story"));
+			}
+		}
+	}
+}
