@@ -71,10 +71,7 @@ public static class Player
 			break;
 		case "tap":
 			Vector2 p;
-			if (w.Length >= 3 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out p.x)) {
-				p.y = num(w[2]);
-			}
-			else {
+			if (!(w.Length == 3 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out p.x) && float.TryParse(w[2], NumberStyles.Float, CultureInfo.InvariantCulture, out p.y))) {
 				var name = string.Join(" ", w, 1, w.Length - 1);
 				var node = find(CCDirector.sharedDirector.runningScene, name);
 				if (node == null) {

@@ -202,7 +202,6 @@ namespace game.minigame
         DEFData.Instance.life--;
         this.unscheduleUpdate();
         this._map.monstersLayer.monsters.Remove(this);
-        NSNotificationCenter.defaultCenter.postNotification("EVENT_LIFE_CHANGED", this, null);
       }
     }
 
