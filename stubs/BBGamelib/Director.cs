@@ -128,7 +128,7 @@ namespace BBGamelib
 			public CCAction action;
 			public float interval, delay, elapsed;
 			public uint repeat, times;
-			public bool removed, started;
+			public bool removed, started, paused;
 		}
 
 		List<Entry> _actions = new List<Entry>();
@@ -146,7 +146,17 @@ namespace BBGamelib
 		internal void addAction(CCNode node, CCAction action)
 		{
 			action.startWithTarget(node);
-			_actions.Add(new Entry { node = node, action = action });
+			// as in cocos2d, a pause holds the actions a node has; an action run on a paused node that has none left runs
+			_actions.Add(new Entry { node = node, action = action, paused = _actions.Exists(e => e.node == node && e.paused) });
+		}
+
+		internal void pauseActions(CCNode node, bool paused)
+		{
+			foreach (var e in _actions) {
+				if (e.node == node) {
+					e.paused = paused;
+				}
+			}
 		}
 
 		void remove(List<Entry> list, Predicate<Entry> match)
@@ -233,7 +243,7 @@ namespace BBGamelib
 		{
 			dt *= timeScale;
 			foreach (var e in _actions.ToArray()) {
-				if (e.removed || !active(e.node)) {
+				if (e.removed || !e.node.isRunning || e.paused) {
 					continue;
 				}
 				try {

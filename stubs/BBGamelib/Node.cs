@@ -289,11 +289,13 @@ namespace BBGamelib
 		public void pauseSchedulerAndActions()
 		{
 			_paused = true;
+			scheduler.pauseActions(this, true);
 		}
 
 		public void resumeSchedulerAndActions()
 		{
 			_paused = false;
+			scheduler.pauseActions(this, false);
 		}
 
 		#endregion

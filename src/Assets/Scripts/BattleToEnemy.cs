@@ -144,5 +144,11 @@ namespace game.battle
 			
 			return false;
 		}
+
+		public override void fetchGold()
+		{
+			_model.adGoldFetched = true;
+			base.fetchGold();
+		}
 	}
 }
