@@ -9,6 +9,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
@@ -16,22 +17,6 @@ namespace Game.Tests
 	// The battle is computed by the game from the two armies; the host's random numbers are seeded, so a fight always ends the same.
 	public class BattleTests
 	{
-		// a saved hero as a new game leaves it (not the first run, so no help), with the given changes (values in JSON)
-		static string Hero(params string[] changes)
-		{
-			var hero = JsonNode.Parse("{\"lv\":0,\"exp\":0,\"position\":\"{1450,930}\",\"map\":\"010\",\"flip\":false,\"money\":1000,\"mana\":10,\"spellPower\":60,"
-				+ "\"leadership\":50,\"attack\":1,\"defense\":1,\"salary\":100,\"tactic\":1,\"diplomacy\":1,\"maxSpellNum\":5,\"currentStage\":1,"
-				+ "\"visistedSNS\":false,\"visistedRate\":false,\"resurrectScrollNum\":0,\"revolution\":0,\"startStory\":false,\"WORLD_STRIKE\":0,"
-				+ "\"CURRENT_ENEMY_LEVEL\":1,\"FIRST_TIME_STATUS\":false,\"SAVE_VERSION\":\"1.0\",\"skills\":{\"Attack\":0,\"Defense\":0,\"Diplomacy\":0,"
-				+ "\"Mana\":0,\"Economy\":0,\"Spell Power\":0,\"Tactic\":0},\"army\":[{\"type\":\"5\",\"num\":3},{\"type\":\"7\",\"num\":2}],"
-				+ "\"arrangedItems\":[],\"equops\":[],\"arrangedSpells\":[],\"spells\":[],\"unlockedStages\":[],\"seed\":1646}");
-			foreach (var change in changes) {
-				int eq = change.IndexOf('=');
-				hero[change.Substring(0, eq)] = JsonNode.Parse(change.Substring(eq + 1));
-			}
-			return hero.ToJsonString();
-		}
-
 		// the land enemy of 010 (level 1, at (650,1230)): the hero stands below it and walks up
 		static readonly string[] LandEnemy = { "position=\"{650,1100}\"" };
 		// the boss city of 010 (boss 1, level 3, at (2850,970)): the hero walks east along the street
@@ -39,28 +24,6 @@ namespace Game.Tests
 		static readonly string[] Continue = { "wait 3", "tap btn-continue.png", "wait 4" };
 		static readonly string[] WalkUp = { "drag 568 320 568 420 0.5", "wait 4" };
 		static readonly string[] WalkEast = { "drag 568 320 668 320 0.6", "wait 6" };
-
-		static string[] Script(params object[] parts)
-		{
-			return parts.SelectMany(p => p is string ? new[] { (string)p } : (string[])p).ToArray();
-		}
-
-		static JsonElement Json(string text)
-		{
-			return JsonDocument.Parse(text).RootElement;
-		}
-
-		static string Army(JsonElement hero)
-		{
-			return string.Join(",", hero.GetProperty("army").EnumerateArray().Select(m => m.GetProperty("type").GetString() + ":" + m.GetProperty("num").GetInt32()));
-		}
-
-		// the last dump of an output
-		static string LastDump(string output)
-		{
-			int i = output.LastIndexOf("CCScene ");
-			return i < 0 ? "" : output.Substring(i);
-		}
 
 		// the centres of the visible movies of a class (the marks on free grids), left to right
 		static List<float[]> Movies(string dump, string name)
@@ -168,7 +131,7 @@ namespace Game.Tests
 			{
 				string dump = "";
 				for (float t = 0; t < seconds; t += step) {
-					dump = LastDump(Run(string.Format(CultureInfo.InvariantCulture, "wait {0}", step), "dump"));
+					dump = Last(Run(string.Format(CultureInfo.InvariantCulture, "wait {0}", step), "dump"));
 					if (condition(dump)) {
 						break;
 					}
@@ -192,7 +155,7 @@ namespace Game.Tests
 				host.Write("hero.txt", Hero(LandEnemy));
 				Session session;
 				using (session = new Session(host)) {
-					var dump = LastDump(session.Run(Script(Continue, WalkUp, "dump")));
+					var dump = Last(session.Run(Script(Continue, WalkUp, "dump")));
 					Assert.Contains("BattleToEnemy ", dump);
 					Assert.Contains("BattlePrepare ", dump);
 
@@ -200,12 +163,12 @@ namespace Game.Tests
 					var peasant = Units(dump, "nongmin").First().Body;
 					var units = Units(dump, "nongmin").Concat(Units(dump, "gongjianshou")).ToList();
 					var free = Movies(dump, "chuansongC").First(t => !units.Any(u => u.Body[0] == t[0] && u.Body[1] == t[1] - 5));
-					dump = LastDump(session.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 0.5", peasant[0], peasant[1], free[0], free[1] - 20), "wait 1", "dump"));
+					dump = Last(session.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3} 0.5", peasant[0], peasant[1], free[0], free[1] - 20), "wait 1", "dump"));
 					Assert.Equal(new[] { free[0], free[1] - 5 }, Units(dump, "nongmin").First().Body);
 
 					// Fight takes the marks and the button away and the units go
 					var output = session.Run("tap jingong", "wait 2", "dump");
-					dump = LastDump(output);
+					dump = Last(output);
 					Assert.Contains("[audio] oneshot sounds/ui-battle-start", output);
 					Assert.DoesNotContain("BattlePrepare ", dump);
 					Assert.DoesNotContain("chuansongC", dump);
@@ -222,7 +185,7 @@ namespace Game.Tests
 				using (var host = new Host()) {
 					host.Write("hero.txt", Hero(LandEnemy.Concat(new[] { "tactic=" + tactic }).ToArray()));
 					var output = host.Run(Script(Continue, WalkUp, "dump"));
-					var columns = Movies(LastDump(output), "chuansongC").Select(p => p[0]).Distinct().Count();
+					var columns = Movies(Last(output), "chuansongC").Select(p => p[0]).Distinct().Count();
 					Assert.Equal(tactic, columns);
 					Assert.DoesNotContain("[exception]", output);
 				}
@@ -242,11 +205,11 @@ namespace Game.Tests
 				Assert.Contains("[audio] oneshot sounds/hero-atk3", output);
 				// the peasants walked out of their column, the archers shot, both fought hand to hand, and the enemy is gone
 				var first = output.Substring(0, output.LastIndexOf("CCScene "));
-				Assert.True(Units(LastDump(first), "nongmin").First().Body[0] > 188);
+				Assert.True(Units(Last(first), "nongmin").First().Body[0] > 188);
 				Assert.Contains("[audio] oneshot sounds/atk-bow", output);
 				Assert.Contains("[audio] oneshot sounds/atk-slash", output);
 				Assert.Contains("[audio] oneshot sounds/win", output);
-				Assert.Contains("BattleWinDialog ", LastDump(output));
+				Assert.Contains("BattleWinDialog ", Last(output));
 				Assert.DoesNotContain("[exception]", output);
 			}
 		}
@@ -261,35 +224,35 @@ namespace Game.Tests
 				host.Write("hero.txt", Hero(Trolls.Concat(new[] { "spells=[\"fireball\",\"shield\",\"resurrect\",\"teleport\"]", "mana=12" }).ToArray()));
 				Session session;
 				using (session = new Session(host)) {
-					var dump = LastDump(session.Run(Script(Continue, WalkEast, "tap jingong", "wait 0.1", "dump")));
+					var dump = Last(session.Run(Script(Continue, WalkEast, "tap jingong", "wait 0.1", "dump")));
 					Assert.Equal(12, Mana(dump));
 
 					// fireball: damage on the enemy's peasants (the hero's army is trolls)
 					var peasants = Units(dump, "nongmin").Single();
-					dump = LastDump(session.Run("tap fireball", Tap(peasants.Body), "wait 1.5", "dump"));
+					dump = Last(session.Run("tap fireball", Tap(peasants.Body), "wait 1.5", "dump"));
 					Assert.True(Units(dump, "nongmin").Single().Count < peasants.Count);
 					Assert.Equal(9, Mana(dump));
 
 					// teleport, once the cool-down of 3 seconds is over (it runs while the battle does): the trolls, then a free grid; they land there
-					dump = LastDump(session.Run("wait 1.5", "tap teleport", "dump"));
+					dump = Last(session.Run("wait 1.5", "tap teleport", "dump"));
 					var trolls = Units(dump, "jumo").Single();
-					dump = LastDump(session.Run(Tap(trolls.Body), "dump"));
+					dump = Last(session.Run(Tap(trolls.Body), "dump"));
 					var grid = Movies(dump, "chuansongC").First();
-					dump = LastDump(session.Run(Tap(grid), "wait 2", "dump"));
+					dump = Last(session.Run(Tap(grid), "wait 2", "dump"));
 					Assert.Equal(new[] { grid[0], grid[1] - 30 }, Units(dump, "jumo").Single().Body);
 					Assert.Equal(7, Mana(dump));
 
 					// shield: a buff on the trolls
-					dump = LastDump(session.Run("wait 2.5", "tap shield", "dump"));
+					dump = Last(session.Run("wait 2.5", "tap shield", "dump"));
 					trolls = Units(dump, "jumo").Single();
-					dump = LastDump(session.Run(Tap(trolls.Body), "wait 1.5", "dump"));
+					dump = Last(session.Run(Tap(trolls.Body), "wait 1.5", "dump"));
 					Assert.Contains("Buff:mofadun", dump);
 					Assert.Equal(5, Mana(dump));
 
 					// resurrect: once the trolls have lost some, the fallen come back
 					dump = session.WaitFor(d => Units(d, "jumo").Single().Count < 10, 10);
 					trolls = Units(dump, "jumo").Single();
-					dump = LastDump(session.Run("wait 1", "tap resurrect", Tap(trolls.Body), "wait 1.5", "dump"));
+					dump = Last(session.Run("wait 1", "tap resurrect", Tap(trolls.Body), "wait 1.5", "dump"));
 					Assert.True(Units(dump, "jumo").Single().Count > trolls.Count);
 					Assert.Equal(0, Mana(dump));
 				}
@@ -308,26 +271,26 @@ namespace Game.Tests
 				host.Write("hero.txt", Hero(Trolls.Concat(new[] { "spells=[\"resurrect\",\"lightning\",\"fireball\"]", "mana=7" }).ToArray()));
 				Session session;
 				using (session = new Session(host)) {
-					var dump = LastDump(session.Run(Script(Continue, WalkEast, "tap jingong", "wait 0.1", "dump")));
+					var dump = Last(session.Run(Script(Continue, WalkEast, "tap jingong", "wait 0.1", "dump")));
 					var trolls = Units(dump, "jumo").Single();
 					var peasants = Units(dump, "nongmin").Single();
 
 					// resurrect needs fallen creatures: on the whole troop nothing is cast, and a second tap on the spell gives it up
-					dump = LastDump(session.Run("tap resurrect", Tap(trolls.Body), "dump"));
+					dump = Last(session.Run("tap resurrect", Tap(trolls.Body), "dump"));
 					Assert.Contains("BBFlashMovie xuanding", dump);
 					Assert.Equal(7, Mana(dump));
-					dump = LastDump(session.Run("tap resurrect", "dump"));
+					dump = Last(session.Run("tap resurrect", "dump"));
 					Assert.DoesNotContain("BBFlashMovie xuanding", dump);
 
 					// lightning is cast; for its cool-down of 4 seconds no spell can be chosen
-					dump = LastDump(session.Run("tap lightning", Tap(peasants.Body), "wait 0.5", "tap fireball", "dump"));
+					dump = Last(session.Run("tap lightning", Tap(peasants.Body), "wait 0.5", "tap fireball", "dump"));
 					Assert.Equal(3, Mana(dump));
 					Assert.DoesNotContain("BBFlashMovie xuanding", dump);
 
 					// then a spell is chosen, unless it costs more mana than is left
-					dump = LastDump(session.Run("wait 4", "tap resurrect", "dump"));
+					dump = Last(session.Run("wait 4", "tap resurrect", "dump"));
 					Assert.DoesNotContain("BBFlashMovie xuanding", dump);
-					dump = LastDump(session.Run("tap fireball", "dump"));
+					dump = Last(session.Run("tap fireball", "dump"));
 					Assert.Contains("BBFlashMovie xuanding", dump);
 				}
 				Assert.Contains("[audio] oneshot sounds/spell-lightningA", session.All);
@@ -343,14 +306,14 @@ namespace Game.Tests
 				Session session;
 				using (session = new Session(host)) {
 					// the pause dialog stops the battle
-					var dump = LastDump(session.Run(Script(Continue, WalkUp, "tap jingong", "wait 1", "tap taopao", "dump")));
+					var dump = Last(session.Run(Script(Continue, WalkUp, "tap jingong", "wait 1", "tap taopao", "dump")));
 					Assert.Contains("BattlePauseDialog ", dump);
 					var peasants = Units(dump, "nongmin").First();
-					dump = LastDump(session.Run("wait 1", "dump"));
+					dump = Last(session.Run("wait 1", "dump"));
 					Assert.Equal(peasants.Body, Units(dump, "nongmin").First().Body);
 
 					// CANCEL: the battle goes on
-					dump = LastDump(session.Run("tap CANCEL", "wait 1", "dump"));
+					dump = Last(session.Run("tap CANCEL", "wait 1", "dump"));
 					Assert.DoesNotContain("BattlePauseDialog ", dump);
 					Assert.NotEqual(peasants.Body, Units(dump, "nongmin").First().Body);
 
@@ -358,7 +321,7 @@ namespace Game.Tests
 					dump = session.WaitFor(d => Units(d, "nongmin").First().Count < 8, 10);
 					int left = Units(dump, "nongmin").First().Count;
 					Assert.True(left > 0);
-					dump = LastDump(session.Run("tap taopao", "tap ESCAPE", "wait 4", "dump"));
+					dump = Last(session.Run("tap taopao", "tap ESCAPE", "wait 4", "dump"));
 					Assert.Contains("MapMain ", dump);
 					Assert.Equal("5:" + left, Army(Json(host.File_("hero.txt"))));
 					Assert.DoesNotContain("\"beaten\":true", host.File_("010.txt"));

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.Json;
 using Xunit;
+using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
@@ -12,16 +13,6 @@ namespace Game.Tests
 		public static string[] StoryToMap(int pages)
 		{
 			return Enumerable.Repeat(new[] { "tap 568 320", "wait 0.5" }, pages).SelectMany(c => c).Concat(new[] { "wait 3" }).ToArray();
-		}
-
-		public static string[] Script(params object[] parts)
-		{
-			return parts.SelectMany(p => p is string ? new[] { (string)p } : (string[])p).ToArray();
-		}
-
-		public static JsonElement Json(string text)
-		{
-			return JsonDocument.Parse(text).RootElement;
 		}
 
 		[Fact]

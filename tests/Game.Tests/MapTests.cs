@@ -2,20 +2,20 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
 	// J6-J18: the world map and its screens.
 	public class MapTests
 	{
-		// a saved game made by the game itself, then changed, and continued: the map opens at the hero's position
+		// a saved hero, changed, and continued: the map opens at the hero's position
 		public static string Continue(Host host, Action<JsonObject> edit, params string[] commands)
 		{
-			host.Run(HomeTests.NewGame);
-			var hero = JsonNode.Parse(host.File_("hero.txt")).AsObject();
+			var hero = JsonNode.Parse(Hero()).AsObject();
 			edit(hero);
 			host.Write("hero.txt", hero.ToJsonString());
-			return host.Run(HomeTests.Script("wait 3", "tap btn-continue.png", "wait 4", commands));
+			return host.Run(Script("wait 3", "tap btn-continue.png", "wait 4", commands));
 		}
 
 		public static Action<JsonObject> At(float x, float y, Action<JsonObject> more = null)
@@ -26,12 +26,6 @@ namespace Game.Tests
 					more(hero);
 				}
 			};
-		}
-
-		// the last dump in the output
-		public static string Last(string output)
-		{
-			return output.Substring(output.LastIndexOf("CCScene scene"));
 		}
 
 		public static JsonNode Saved(Host host, string file)
@@ -130,7 +124,8 @@ namespace Game.Tests
 		public void TheHeroBarShowsTheHerosStatistics()
 		{
 			using (var host = new Host()) {
-				var output = Continue(host, At(650, 1000, hero => hero["leadership"] = 77), "tap toulan", "wait 1", "dump");
+				var output = Continue(host, At(650, 1000, hero => hero["leadership"] = 77), "tap toulan", "wait 1", "dump", "tap shuxinglan", "wait 1", "dump");
+				Assert.DoesNotContain("per level", output.Split("CCScene scene")[1]);
 				var dump = Last(output);
 				Assert.Contains("text=\"LEADERSHIP\"", dump);
 				Assert.Contains("text=\"77\"", dump);
@@ -216,7 +211,7 @@ namespace Game.Tests
 		public void TheTutorialTakesFourTapsAndThePauseMenuShowsTheHints()
 		{
 			using (var host = new Host()) {
-				var output = host.Run(HomeTests.Script(HomeTests.NewGame, HomeTests.StoryToMap(6), "dump", HomeTests.StoryToMap(3), "dump", "tap 568 320", "wait 1", "dump", "tap shezhi", "wait 1", "dump"));
+				var output = host.Run(Script(HomeTests.NewGame, HomeTests.StoryToMap(6), "dump", HomeTests.StoryToMap(3), "dump", "tap 568 320", "wait 1", "dump", "tap shezhi", "wait 1", "dump"));
 				var dumps = output.Split("CCScene scene");
 				Assert.Contains("HelpLayerStepByStep", dumps[1]);
 				Assert.Contains("HelpLayerStepByStep", dumps[2]);

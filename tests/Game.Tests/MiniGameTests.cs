@@ -4,28 +4,13 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
 	// J35 the defender mini-game (from the friendly city of 010), J36 the shop (from a lost battle), J38 analytics.
 	public class MiniGameTests
 	{
-		// a saved hero as a new game leaves it, with the given changes (values in JSON); no lastSalaryTime, so the weekly clock starts now
-		static string Hero(params string[] changes)
-		{
-			var hero = JsonNode.Parse("{\"lv\":0,\"exp\":0,\"position\":\"{1450,930}\",\"map\":\"010\",\"flip\":false,\"money\":1000,\"mana\":10,\"spellPower\":60,"
-				+ "\"leadership\":50,\"attack\":1,\"defense\":1,\"salary\":100,\"tactic\":1,\"diplomacy\":1,\"maxSpellNum\":5,\"currentStage\":1,"
-				+ "\"visistedSNS\":false,\"visistedRate\":false,\"resurrectScrollNum\":0,\"revolution\":0,\"startStory\":false,\"WORLD_STRIKE\":0,"
-				+ "\"CURRENT_ENEMY_LEVEL\":1,\"FIRST_TIME_STATUS\":false,\"SAVE_VERSION\":\"1.0\",\"skills\":{\"Attack\":0,\"Defense\":0,\"Diplomacy\":0,"
-				+ "\"Mana\":0,\"Economy\":0,\"Spell Power\":0,\"Tactic\":0},\"army\":[{\"type\":\"5\",\"num\":3},{\"type\":\"7\",\"num\":2}],"
-				+ "\"arrangedItems\":[],\"equops\":[],\"arrangedSpells\":[],\"spells\":[],\"unlockedStages\":[],\"seed\":1646}");
-			foreach (var change in changes) {
-				int eq = change.IndexOf('=');
-				hero[change.Substring(0, eq)] = JsonNode.Parse(change.Substring(eq + 1));
-			}
-			return hero.ToJsonString();
-		}
-
 		static string Run(Host host, string hero, IEnumerable<string> script)
 		{
 			System.IO.File.WriteAllText(System.IO.Path.Combine(host.Save, "hero.txt"), hero);
@@ -37,11 +22,6 @@ namespace Game.Tests
 		static int Count(string text, string part)
 		{
 			return Regex.Matches(text, Regex.Escape(part)).Count;
-		}
-
-		static JsonElement Json(string text)
-		{
-			return JsonDocument.Parse(text).RootElement;
 		}
 
 		// the part of the output from the last dump that shows the node

@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
@@ -23,11 +24,6 @@ namespace Game.Tests
 			return moves.ToArray();
 		}
 
-		static string[] Script(params object[] parts)
-		{
-			return parts.SelectMany(p => p is string ? new[] { (string)p } : (string[])p).ToArray();
-		}
-
 		// a new game: the story's six pictures, then the four steps of the map's first help
 		static readonly string[] NewGame = Script("wait 3", "tap btn-newgame.png", "wait 2",
 			Enumerable.Repeat("tap 568 320", 6).ToArray(), "wait 3", Enumerable.Repeat("tap 568 320", 4).ToArray(), "wait 1");
@@ -41,32 +37,6 @@ namespace Game.Tests
 		}
 
 		static readonly string[] Continue = { "wait 3", "tap btn-continue.png", "wait 2" };
-
-		// a saved hero as a new game leaves it, with the given changes (values in JSON); it is not the first run, so no help
-		static string Hero(params string[] changes)
-		{
-			var hero = JsonNode.Parse("{\"lv\":0,\"exp\":0,\"position\":\"{1450,930}\",\"map\":\"010\",\"flip\":false,\"money\":1000,\"mana\":10,\"spellPower\":60,"
-				+ "\"leadership\":50,\"attack\":1,\"defense\":1,\"salary\":100,\"tactic\":1,\"diplomacy\":1,\"maxSpellNum\":5,\"currentStage\":1,"
-				+ "\"visistedSNS\":false,\"visistedRate\":false,\"resurrectScrollNum\":0,\"revolution\":0,\"startStory\":false,\"WORLD_STRIKE\":0,"
-				+ "\"CURRENT_ENEMY_LEVEL\":1,\"FIRST_TIME_STATUS\":false,\"SAVE_VERSION\":\"1.0\",\"skills\":{\"Attack\":0,\"Defense\":0,\"Diplomacy\":0,"
-				+ "\"Mana\":0,\"Economy\":0,\"Spell Power\":0,\"Tactic\":0},\"army\":[{\"type\":\"5\",\"num\":3},{\"type\":\"7\",\"num\":2}],"
-				+ "\"arrangedItems\":[],\"equops\":[],\"arrangedSpells\":[],\"spells\":[],\"unlockedStages\":[],\"seed\":1646}");
-			foreach (var change in changes) {
-				int eq = change.IndexOf('=');
-				hero[change.Substring(0, eq)] = JsonNode.Parse(change.Substring(eq + 1));
-			}
-			return hero.ToJsonString();
-		}
-
-		static JsonElement Json(string text)
-		{
-			return JsonDocument.Parse(text).RootElement;
-		}
-
-		static string Army(JsonElement hero)
-		{
-			return string.Join(",", hero.GetProperty("army").EnumerateArray().Select(m => m.GetProperty("type").GetString() + ":" + m.GetProperty("num").GetInt32()));
-		}
 
 		static float Y(JsonElement hero)
 		{
