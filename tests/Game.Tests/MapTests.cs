@@ -238,6 +238,28 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWeekMayBringAWorldStrikeThatBesiegesAFriendlyCity()
+		{
+			using (var host = new Host()) {
+				// the strike is rolled among the unlocked stages; with the host's seeded random numbers it falls on stage 2 here
+				var output = Continue(host, hero => {
+					hero["currentStage"] = 2;
+					hero["map"] = "020";
+					hero["unlockedStages"] = new JsonArray(2);
+					hero["lastSalaryTime"] = "1/1/2020 00:00:00";
+				}, "dump", "tap okok", "wait 1", "quit");
+				Assert.Contains("text=\"HELP! FROZEN LANDS IS UNDER ATTACK!\"", output);
+				Assert.Equal(2, Saved(host, "hero.txt")["WORLD_STRIKE"].GetValue<int>());
+
+				// a strike on the hero's stage puts its friendly city under siege: its quest mark shows, and a tap shows the army
+				output = Continue(host, At(650, 900, hero => hero["WORLD_STRIKE"] = 1), "dump", "tap zhucheng", "wait 1", "dump");
+				Assert.Matches("zhucheng .*\n +BBFlashMovie misson", output.Split("CCScene scene")[1]);
+				Assert.Contains("BBFlashMovie dfxingxi ", Last(output));
+				Assert.DoesNotContain("[exception]", output);
+			}
+		}
+
+		[Fact]
 		public void TheClockOpensTheMinimapExceptInACave()
 		{
 			using (var host = new Host()) {
