@@ -415,7 +415,8 @@ namespace Game.Tests
 				var output = host.Run(Script(Continue, WalkEast, "tap jingong", "wait 90", "tap DONE", "wait 5", "dump",
 					"tap 568 320", "wait 0.5", "tap 568 320", "wait 0.5", "tap 568 320", "wait 0.5", "tap 568 320", "wait 3", "dump"));
 				var dumps = output.Split(new[] { "CCScene " }, StringSplitOptions.None);
-				Assert.Contains("[analytics] event Level Finish 5", output);
+				// J38: the final level reaches the analytics tracker
+				Assert.Contains("[analytics] event Level Finish 5 0", output);
 				Assert.Contains("Story story", dumps[1]);
 				// the home screen: CONTINUE in red for the next round
 				Assert.Contains("Home ", dumps[2]);

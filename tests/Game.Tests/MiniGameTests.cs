@@ -8,7 +8,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J35 the defender mini-game (from the friendly city of 010), J36 the shop (from a lost battle), J38 analytics.
+	// J35 the defender mini-game (from the friendly city of 010), J36 the shop (from a lost battle), J38 analytics (the final level's event: BattleTests.J33_TheLastBossEndsTheStoryAndStartsNewGamePlus).
 	public class MiniGameTests
 	{
 		static string Run(Host host, string hero, IEnumerable<string> script)
@@ -147,22 +147,6 @@ namespace Game.Tests
 				Assert.Contains("text=\"DIAMONDS: 9\"", shop);
 				Assert.Equal("diamond 9", host.File_("store.txt").Trim());
 				Assert.Equal(0, Json(host.File_("hero.txt")).GetProperty("resurrectScrollNum").GetInt32());
-			}
-		}
-
-		[Fact]
-		public void AnalyticsHearsTheFinalLevelWhenTheStage5BossCityFalls()
-		{
-			// on 050 the boss city is east of the start; a big army takes it
-			string[] script = {
-				"wait 3", "tap btn-continue.png", "wait 4", "drag 568 320 668 320 2", "wait 3",
-				"tap jingong", "wait 30", "tap DONE", "wait 4", "dump" };
-			using (var host = new Host()) {
-				var output = Run(host, Hero("position=\"{750,630}\"", "map=\"050\"", "currentStage=5", "leadership=999999",
-					"army=[{\"type\":\"9\",\"num\":200},{\"type\":\"8\",\"num\":200}]"), script);
-
-				Assert.Contains("[analytics] event Level Finish 5 0", output);
-				Assert.Contains("Story story", LastDump(output, "Story"));
 			}
 		}
 	}
