@@ -22,91 +22,60 @@ public static class SharedRules {
 
 	// 1 at the start; every point above 1 adds 10% damage to the army (Monster.getDamage)
 	public static int GetHeroAttack(HeroModel hero) {
-		int ret = hero.attack + Skill.ATTACK_LV.level;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.attack;
-		}
-		return ret;
+		return hero.attack + Skill.ATTACK_LV.level + equips(hero, e => e.attack);
 	}
 
 	// 1 at the start; every point above 1 takes 10% off the damage received (Monster.takeDamage)
 	public static int GetDefense(HeroModel hero) {
-		int ret = hero.defense + Skill.DEFENSE_LV.level;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.defense;
-		}
-		return ret;
+		return hero.defense + Skill.DEFENSE_LV.level + equips(hero, e => e.defense);
 	}
 
 	// kept in 60ths (HeroModel.INIT_SPELL_POWER = 60 is shown as 1), so a skill level or an item point adds 60
 	public static int GetSpellpower(HeroModel hero) {
-		int points = Skill.SPELL_POWER_LV.level;
-		foreach (EquipModel equip in hero.equips) {
-			points += equip.spellPower;
-		}
-		return hero.spellPower + points * HeroModel.INIT_SPELL_POWER;
+		return hero.spellPower + (Skill.SPELL_POWER_LV.level + equips(hero, e => e.spellPower)) * HeroModel.INIT_SPELL_POWER;
 	}
 
 	// a skill level adds half of the starting pool of 10
 	public static int GetMana(HeroModel hero) {
-		int ret = hero.mana + Skill.MANA_LV.level * 5;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.mana;
-		}
-		return ret;
+		return hero.mana + Skill.MANA_LV.level * 5 + equips(hero, e => e.mana);
 	}
 
 	// a level of Economy adds the starting weekly wage of 100
 	public static int GetSalary(HeroModel hero) {
-		int ret = hero.salary + Skill.SALARY_LV.level * 100;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.salary;
-		}
-		return ret;
+		return hero.salary + Skill.SALARY_LV.level * 100 + equips(hero, e => e.salary);
 	}
 
 	// the hp one troop may hold: a troop of n creatures of h hp needs n*h (Map.Enemy, MonsterDetail "num/max")
 	public static int GetHeroLeadership(HeroModel hero) {
-		int ret = hero.leadership;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.leadershipBonus;
-		}
-		return ret;
+		return hero.leadership + equips(hero, e => e.leadershipBonus);
 	}
 
 	// the army is placed within tactic*2 half-tile columns (BattlePlacementLayer); the skill is offered up to level 4 (Skill.GetRandomSkill)
 	public static int GetTactic(HeroModel hero) {
-		int ret = hero.tactic + Skill.TACTIC_LV.level;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.tactic;
-		}
-		return ret;
+		return hero.tactic + Skill.TACTIC_LV.level + equips(hero, e => e.tactic);
 	}
 
 	// each point above 1 is one 5% roll for an enemy to join or flee (Map.Enemy)
 	public static int GetDiplomacy(HeroModel hero) {
-		int ret = hero.diplomacy + Skill.DIPLOMACY_LV.level;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.diplomacy;
-		}
-		return ret;
+		return hero.diplomacy + Skill.DIPLOMACY_LV.level + equips(hero, e => e.diplomacy);
 	}
 
 	// the percentage of double hits of the hero's troops; the enemy's troops have 5 (Monster.takeDamage), so the hero's start level with them
 	public static int GetMorale(HeroModel hero) {
-		int ret = 5 + hero.morale;
-		foreach (EquipModel equip in hero.equips) {
-			ret += equip.morale;
-		}
-		return ret;
+		return 5 + hero.morale + equips(hero, e => e.morale);
 	}
 
 	public static int GetMaxSpell(HeroModel hero) {
-		int ret = hero.maxSpellNum;
+		return Math.Min(hero.maxSpellNum + equips(hero, e => e.spellNum), MAX_SPELL_SLOTS);
+	}
+
+	// what the items the hero wears add to one of his fields
+	static int equips(HeroModel hero, Func<EquipModel, int> field) {
+		int ret = 0;
 		foreach (EquipModel equip in hero.equips) {
-			ret += equip.spellNum;
+			ret += field(equip);
 		}
-		return Math.Min(ret, MAX_SPELL_SLOTS);
+		return ret;
 	}
 
 	public static int GetMaxCountForAccept(HeroModel hero, int hp) {
