@@ -158,6 +158,7 @@ namespace Game.Tests
 					var dump = Last(session.Run(Script(Continue, WalkUp, "dump")));
 					Assert.Contains("BattleToEnemy ", dump);
 					Assert.Contains("BattlePrepare ", dump);
+					Assert.Contains("BlocksBanner BottomBanner", dump);
 
 					// the free grids are marked; the peasants are dragged onto one that has no unit
 					var peasant = Units(dump, "nongmin").First().Body;
