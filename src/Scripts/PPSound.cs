@@ -27,12 +27,7 @@ public static class PPSound {
 
 	public static bool SOUND_FLAG {
 		get { return _soundFlag; }
-		set {
-			_soundFlag = value;
-			if (!_soundFlag) {
-				stopMusic();
-			}
-		}
+		set { _soundFlag = value; }
 	}
 
 	public static float SoundVolume {

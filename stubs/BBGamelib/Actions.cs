@@ -419,7 +419,8 @@ namespace BBGamelib
 
 	public class CCShake : CCActionInterval
 	{
-		Vector2 _amplitude, _origin;
+		// each shake moves the node by its own offset and takes it back, so that overlapping shakes add up and all come back
+		Vector2 _amplitude, _offset;
 
 		public CCShake(float d, Vector2 amplitude) : base(d)
 		{
@@ -429,21 +430,20 @@ namespace BBGamelib
 		internal override void startWithTarget(CCNode target)
 		{
 			base.startWithTarget(target);
-			_origin = target.position;
+			_offset = Vector2.zero;
 		}
 
 		internal override void update(float t)
 		{
-			if (t >= 1) {
-				_target.position = _origin;
-				return;
-			}
-			_target.position = _origin + new Vector2(UnityEngine.Random.Range(-_amplitude.x, _amplitude.x), UnityEngine.Random.Range(-_amplitude.y, _amplitude.y));
+			Vector2 offset = t >= 1 ? Vector2.zero : new Vector2(UnityEngine.Random.Range(-_amplitude.x, _amplitude.x), UnityEngine.Random.Range(-_amplitude.y, _amplitude.y));
+			_target.position += offset - _offset;
+			_offset = offset;
 		}
 
 		internal override void stop()
 		{
-			_target.position = _origin;
+			_target.position -= _offset;
+			_offset = Vector2.zero;
 		}
 	}
 

@@ -256,6 +256,8 @@ namespace Game.Tests
 					dump = Last(session.Run("wait 1", "tap resurrect", Tap(trolls.Body), "wait 1.5", "dump"));
 					Assert.True(Units(dump, "jumo").Single().Count > trolls.Count);
 					Assert.Equal(0, Mana(dump));
+					// the fireballs' shakes (the hero's and the boss's) have put the map back
+					Assert.Matches(@"MapToCity Map @\(-?0,0\)", dump);
 				}
 				Assert.Contains("[audio] oneshot sounds/spell-fireballB", session.All);
 				Assert.Contains("[audio] oneshot sounds/spell-teleportB", session.All);

@@ -55,7 +55,7 @@ namespace Game.Tests
 			// pause, sound off and on, tap beside the dialog to go on
 			script.AddRange(new[] { "tap shuoming", "wait 0.5", "dump", "tap shengyin", "wait 0.2", "tap shengyin", "wait 0.2", "tap 568 100", "wait 0.5" });
 			// sweep the lanes with charged shots, tapping any spell icon a dead monster drops
-			foreach (char move in "UDDDDUUUUDDDDUUUUDDDDUUUUDDDD") {
+			foreach (char move in "DDUUUUDDDDUUUUDDDDUUUUDDDDUUUU") {
 				script.AddRange(new[] { "drag 568 320 568 " + (move == 'U' ? "420" : "220") + " 0.2", "wait 0.4", "drag 568 320 568 320 1.2", "wait 0.6", "tap minskill" });
 			}
 			script.AddRange(new[] { "wait 30", "dump", "tap DONE", "wait 4", "dump" });
@@ -67,15 +67,20 @@ namespace Game.Tests
 				Assert.Contains("[audio] oneshot sounds/hero-poweratk", output);
 				Assert.Contains("DEFHeroBullet", output);
 				Assert.Contains("BBFlashMovie shengyin", output);
-				Assert.Contains("[audio] stop musics/battle-city", output);
+				// sound off and on in the pause holds the music and goes on with it, without starting it over
+				Assert.Contains("[audio] pause musics/battle-city\n[audio] resume musics/battle-city", output);
+				Assert.Equal(1, Count(output, "[audio] play musics/battle-city"));
 				Assert.Contains("\"SOUND\":true", host.File_("setting.txt"));
-				Assert.Matches("oneshot sounds/spell-(fireball|iceball|lightning)A", output);
+				Assert.Contains("[audio] oneshot sounds/spell-fireballA", output);
+				Assert.Contains("[audio] oneshot sounds/spell-iceballA", output);
 
 				// the third monster through ends the game once: one end dialog, one analytics event
 				Assert.Contains("[audio] oneshot sounds/fail", output);
 				Assert.Equal(1, Count(output, "[analytics] event MINIGAME FINISHED"));
 				Assert.Equal(1, Count(LastDump(output, "DEFWinDialog"), "DEFWinDialog"));
 				Assert.DoesNotContain("BBFlashMovie xin", LastDump(output, "DEFWinDialog"));
+				// the spells' overlapping shakes have all come back
+				Assert.Matches(@"DEFMap - @\(-?0,0\)", LastDump(output, "DEFWinDialog"));
 				int gold = Gold(output);
 				Assert.True(gold > 0);
 
