@@ -62,7 +62,7 @@ namespace game.battle
 			CCLabelTTF replayLabel = new CCLabelTTF("REPLAY", "fonts/DTLNobelT-Bold.otf", 18);
 			replayLabel.position = win.getChildByInstanceName("replay").view.position;
 			win.view.addChild(replayLabel, 100);
-			_replayTouch = BBUIOneShotEndTouch.AddTouchEndToNode(replayLabel, () => { _battle.replay(); }, 400);
+			_replayTouch = BBUIOneShotEndTouch.AddTouchEndToNode(replayLabel, () => { replay(); }, 400);
 			_replayTouch.touchBounds = win.getChildByInstanceName("replay").bounds;
 		
 			CCLabelTTF doneLabel = new CCLabelTTF("DONE", "fonts/DTLNobelT-Bold.otf", 18);
@@ -215,9 +215,7 @@ namespace game.battle
 			adBtn.view.removeFromParent();
 			BBAdvertise.Instance.showAd(onClosed);
 
-			_elapsedOfExp = DURATION;
-			_elapsedOfGold = DURATION;
-			update(0);
+			update(DURATION);
 			unscheduleUpdate();
 		}
 	}
