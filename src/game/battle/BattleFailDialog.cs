@@ -64,7 +64,7 @@ namespace game.battle
 				//消耗一个复活卷轴
 				PPSound.SoundVolume = 2;
 				PPSound.Sound("ui-resurrect");
-				runAction(CCSequence.Actions(new CCDelayTime(1), new CCCallBlock(PPSound.ResetSoundVolume)));
+				_battle.runAction(CCSequence.Actions(new CCDelayTime(1), new CCCallBlock(PPSound.ResetSoundVolume)));
 				_map.hero.model.resurrectScrollsNum--;
 				_battle.resume();	//开始战斗
 
