@@ -378,7 +378,6 @@ namespace game.battle {
 						isNearEnemy = true;
 						nearbyEnemies.Add(another);
 					}
-					break;
 				}
 			} /* foreach */ 
 			
@@ -1047,7 +1046,7 @@ namespace game.battle {
 
 		public Vector2 movieCenter {
 			get {
-				return _view.position + _movie.view.position + (_movie.bounds.center + _movie.bounds.min);
+				return _view.position + _movie.view.position + _movie.bounds.center;
 			}
 		}
 	} /* Monster */
