@@ -286,6 +286,17 @@ namespace game.battle
 		{
 			_dragingMonster = null;
 			_placeableGrids.Clear();
+
+			foreach (Monster mon in _battle.map.placementLayer.heroMonsters)
+			{
+				mon.turnOn();
+			}
+
+			// 恢复放置提示
+			foreach (KeyValuePair<Grid, CCNodeRGBA> kv in _tips)
+			{
+				kv.Value.opacity = 255;
+			}
 		}
 
 		private CCActionInterval createMoveMonsterAction(Grid grid, Grid monSize)
