@@ -152,7 +152,7 @@ namespace game.battle
             {
                 byte i = (byte)Random.Range(1, tiles.Length - 1);
                 byte j = (byte)Random.Range(1, tiles[i].Length - 1);
-                if (i == tiles.Length - 2 && (j == 0 || j == 1))
+                if (i == tiles.Length - 2 && (j == 1 || j == 2))
                 {
                     continue;
                 }
