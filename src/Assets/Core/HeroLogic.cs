@@ -149,7 +149,7 @@ namespace game.map {
 						_landingPosition = Vector2.zero;
 						_landingPhase = 0.0f;
 						_isLanding = false;
-						setPosition(position, true);
+						setPosition(_model.currentPosition, true);
 
 						if(_isOnLand){
 							// 登船
