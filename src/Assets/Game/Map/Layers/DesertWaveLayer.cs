@@ -76,6 +76,7 @@ namespace game.map
 					BBFlashMovie lava = takeLava();
 					if(lava != null){
 						Grid g = avalibles[UnityEngine.Random.Range(0,avalibleCount)];
+						_pridGrid = g;
 						Vector2 pos = getTilePosition(g.row,g.col) + new Vector2(UnityEngine.Random.Range(-10,10),UnityEngine.Random.Range(-10,10));
 						lava.view.position = pos;
 					}
