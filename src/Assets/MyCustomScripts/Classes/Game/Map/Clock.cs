@@ -177,8 +177,9 @@ public class Clock: CCNodeRGBA {
 				return _preType1;
 			}
 			else {
-				monsterTypes.Remove(_preType1);
-				--monsterTypesCount;
+				if(monsterTypes.Remove(_preType1)) {
+					--monsterTypesCount;
+				}
 
 				if(monsterTypesCount == 1) {
 					_preType2 = _preType1;
@@ -187,8 +188,7 @@ public class Clock: CCNodeRGBA {
 					return _preType1;
 				}
 				else {
-					if(_preType2 != null) {
-						monsterTypes.Remove(_preType2);
+					if(_preType2 != null && monsterTypes.Remove(_preType2)) {
 						--monsterTypesCount;
 					}
 
