@@ -170,6 +170,7 @@ namespace game.map
         {
             base.destroyView();
             _army = null;
+            _hasEnhanced = false;
         }
 
         private void setWait()
