@@ -133,7 +133,7 @@ namespace game.map
         private void updateMission()
         {
             BBFlashMovie mission = _movie.getChildByClassName("misson");
-			if (_model.hasEnemy)
+			if (_model.hasEnemy && _model.bossId == null)
 			{
 				int start = mission.getFrame("em");
 				int stop = mission.totalFrames-1;
