@@ -81,6 +81,8 @@ public class BBUITouch : CCNodeRGBA, CCTouchOneByOneDelegate
 	{
 		var director = CCDirector.sharedDirector;
 		director.touchDispatcher.removeDelegate(this);
+		_touch = null;
+		state = kBBUITouchState.waiting;
 		base.onExit();
 	}
 

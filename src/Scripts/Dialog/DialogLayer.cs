@@ -14,14 +14,13 @@ public class DialogLayer : CCLayer
 	public DialogLayer()
 	{
 		nameInHierarchy = "DialogLayer";
-
-		NSNotificationCenter.defaultCenter.addObserver(this, onEventShowDialog, EVENT_SHOW_DIALOG, null);
-		NSNotificationCenter.defaultCenter.addObserver(this, onEventCloseDialog, EVENT_CLOSE_DIALOG, null);
 	}
 	
 	public override void onEnter()
 	{
 		base.onEnter();
+		NSNotificationCenter.defaultCenter.addObserver(this, onEventShowDialog, EVENT_SHOW_DIALOG, null);
+		NSNotificationCenter.defaultCenter.addObserver(this, onEventCloseDialog, EVENT_CLOSE_DIALOG, null);
 		isTouchEnabled = true;
 		touchPriority = 500;
 		touchMode = kCCTouchesMode.OneByOne;
@@ -60,6 +59,7 @@ public class DialogLayer : CCLayer
                 return true;
             }
 			_dialog.removeFromParent();
+			_dialog = null;
 		}
 		return false;
 	}
