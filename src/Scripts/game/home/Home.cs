@@ -233,6 +233,12 @@ public class Home : CCLayerRGBA {
 
 	void onStartGame(System.Action func)
 	{
+		_newgameTouch.isTouchEnabled = false;
+		if(_continueTouch != null)
+		{
+			_continueTouch.isTouchEnabled = false;
+		}
+
 		_title.runAction(CCSequence.Actions(
 			new CCEaseBackIn(new CCMoveTo(0.5f, 
 			                              new Vector2(wsize.x / 2,

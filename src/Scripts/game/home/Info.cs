@@ -20,10 +20,10 @@ public class Info : CCLayerRGBA {
 		addChild(sp);
 		
 		var delay = new CCDelayTime(2.5f);
-		var act = CCSequence.Actions(new CCFadeIn(0.7f),
+		var act = CCSequence.Actions(CCSpawn.Actions(new CCFadeIn(0.7f), delay),
 		                             new CCCallBlock(onFadeFinished)) as CCActionInterval;
 
-		sp.runAction(CCSpawn.Actions(act, delay));
+		sp.runAction(act);
 	}
 	
 	public static CCScene Scene() {
