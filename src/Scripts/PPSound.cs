@@ -118,11 +118,11 @@ public static class PPSound {
 		if (!_soundFlag) {
 			return;
 		}
-		if (_isBgmPaused) {
+		if (_isBgmPaused && _playingBgmName == _bgmName) {
 			bgmSource.UnPause();
 			_isBgmPaused = false;
 		}
-		else if (_playingBgmName == null && _bgmName != null) {
+		else if (_playingBgmName != _bgmName) {
 			BGM(_bgmName);
 		}
 	}
