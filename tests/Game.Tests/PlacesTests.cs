@@ -189,6 +189,13 @@ namespace Game.Tests
 					Assert.Equal("5:3,7:2", Army(Json(host.File_("hero.txt"))));
 					Assert.Equal(poor ? 5 : 100000, Json(host.File_("hero.txt")).GetProperty("money").GetInt32());
 				}
+
+				// home from the pause menu, then a new game in the same run: the fresh map's camp still shows and sells its monster
+				host.Write("hero.txt", Hero());
+				output = Play(host, Continue, "tap shezhi", "wait 1", "tap tuichu", "wait 3", "tap btn-newgame.png", "wait 1", "tap YES", NewGame.Skip(2).ToArray(),
+					Walk(-350, 0), Walk(0, 330), "wait 2", "dump", "quit");
+				Assert.Contains("buy @(493,535) 60x60", Last(output));
+				Assert.Equal(368, Json(host.File_("010.txt")).GetProperty("camps").GetProperty("12-10").GetProperty("count").GetInt32());
 			}
 		}
 

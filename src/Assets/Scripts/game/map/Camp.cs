@@ -67,7 +67,8 @@ namespace game.map
 							continue;
 						}
 
-						if (id != _PreCampMonsterIdGenerated) {
+						// the last pick is taken even if it repeats the previous camp's monster
+						if (id != _PreCampMonsterIdGenerated || i == 9) {
 							_PreCampMonsterIdGenerated = id;
 							_monsterAsset = game.model.Army.GetMonsterAsset (id);
 							break;
