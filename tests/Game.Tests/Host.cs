@@ -27,6 +27,9 @@ namespace Game.Tests
 				RedirectStandardError = true,
 				WorkingDirectory = Path.GetDirectoryName(player),
 			};
+			if (Culture != null) {
+				info.Environment["LC_ALL"] = Culture;
+			}
 			using (var process = Process.Start(info)) {
 				var error = process.StandardError.ReadToEndAsync();
 				var output = process.StandardOutput.ReadToEnd();
@@ -37,6 +40,9 @@ namespace Game.Tests
 		}
 
 		public string Errors;
+
+		// the device's language for the runs that follow (LC_ALL), or null for the machine's
+		public string Culture;
 
 		public void Write(string name, string text)
 		{

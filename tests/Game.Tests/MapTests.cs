@@ -234,6 +234,15 @@ namespace Game.Tests
 				Assert.Equal(1100, Saved(host, "hero.txt")["money"].GetValue<int>());
 				Assert.True(Saved(host, "010.txt")["camps"]["12-10"]["count"].GetValue<int>() > 1);
 				Assert.DoesNotContain("[exception]", output);
+
+				// the same save continued on a device set to another language (Thai, with its own calendar): the week just paid is not paid again
+				var paid = Saved(host, "hero.txt")["lastSalaryTime"].GetValue<string>();
+				host.Culture = "th_TH.UTF-8";
+				output = host.Run(Script("wait 3", "tap btn-continue.png", "wait 4", "dump", "quit"));
+				Assert.DoesNotContain("Astrologers proclaim", output);
+				Assert.Equal(1100, Saved(host, "hero.txt")["money"].GetValue<int>());
+				Assert.Equal(paid, Saved(host, "hero.txt")["lastSalaryTime"].GetValue<string>());
+				Assert.DoesNotContain("[exception]", output);
 			}
 		}
 

@@ -225,7 +225,9 @@ namespace game.model
 			lastSalaryTime= System.DateTime.UtcNow;
 			string lastSalary = save[LAST_SALARY_TIME].Value;
 			if(!string.IsNullOrEmpty(lastSalary)){
-				lastSalaryTime = System.DateTime.Parse(lastSalary);
+				// written in the sortable UTC layout; a save written before has the device's own layout
+				if(!System.DateTime.TryParseExact(lastSalary, "s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out lastSalaryTime))
+					lastSalaryTime = System.DateTime.Parse(lastSalary, null, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
 			}
 			currentEnhancedType = save[CURRENT_ENCHANCE_TYPE].Value;
 			visitedSNS = save[VISITED_SNS].AsBool;
@@ -336,7 +338,7 @@ namespace game.model
             }
             result[UNLOCKED_STAGES] = unlockedStagesSave;
             
-			result[LAST_SALARY_TIME] = lastSalaryTime.ToString();
+			result[LAST_SALARY_TIME] = lastSalaryTime.ToString("s", System.Globalization.CultureInfo.InvariantCulture);
 			if(currentEnhancedType != null)
 				result[CURRENT_ENCHANCE_TYPE] = currentEnhancedType;
 
