@@ -39,7 +39,7 @@ namespace game.model
             _level = (byte)(byte.Parse(tile.file.Replace("small-1", string.Empty).Replace(".png", string.Empty)) + DataManager.Instance.hero.revolution * 9);
             string lv = tile.getProperty("lv");
             if (!string.IsNullOrEmpty(lv))
-                _level = byte.Parse(lv);
+                _level = (byte)(byte.Parse(lv) + DataManager.Instance.hero.revolution * 9);
 
             _monsterIds = null;
             string monStr = tile.getProperty("monIDs");
