@@ -126,6 +126,7 @@ namespace game.map
 				_placements.Add(chest);
 
 				chestLvs[lv - 1]--;
+				if(chestLvs[lv - 1] == 0) lvs.RemoveAt(index);
 			}
 
 			contentSize = MapUtils.GridToPixels((int)mapModel.rows,(int)mapModel.cols);
