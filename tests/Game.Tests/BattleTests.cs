@@ -239,6 +239,12 @@ namespace Game.Tests
 					var trolls = Units(dump, "jumo").Single();
 					dump = Last(session.Run(Tap(trolls.Body), "dump"));
 					var grid = Movies(dump, "chuansongC").First();
+					// choosing another spell takes the free grids away; then teleport and the trolls are chosen again
+					var grids = Movies(dump, "chuansongC");
+					dump = Last(session.Run("tap fireball", "dump"));
+					Assert.Empty(Movies(dump, "chuansongC").Where(m => grids.Any(g => g.SequenceEqual(m))));
+					dump = Last(session.Run("tap teleport", Tap(trolls.Body), "dump"));
+					Assert.Equal(grid, Movies(dump, "chuansongC").First());
 					dump = Last(session.Run(Tap(grid), "wait 2", "dump"));
 					Assert.Equal(new[] { grid[0], grid[1] - 30 }, Units(dump, "jumo").Single().Body);
 					Assert.Equal(7, Mana(dump));

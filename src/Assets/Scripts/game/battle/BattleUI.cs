@@ -121,7 +121,7 @@ namespace game.battle {
 			PPSound.SoundBtn();
 			_map.pause();
 
-			resetSpellSelected(true);
+			resetSpellSelected(false);
 
 			NSNotificationCenter.defaultCenter.postNotification(EVENT_ESCAPE, this);
 		}
@@ -287,6 +287,7 @@ namespace game.battle {
 			if (spell.manaCost > _map.hero.leftMana) return;
 
 			PPSound.SoundBtn();
+			resetSpellSelected(false);
 			_map.pause();
 			_selectedSpell = spell;
 			foreach(BBFlashMovie icon in _spellIcos) {
