@@ -372,13 +372,13 @@ namespace game.battle
 			
 			if (id == 0) return null;
 			// 怪兽的所属方
-			bool isEvil = col > _monsterTiles.Length / 2;
+			bool isEvil = col > _monsterTiles[0].Length / 2;
 			// 生成怪兽对象
 			Monster mon = new Monster(id, _map, model, isEvil, _theme);
 			_idMonsters[id] = mon;
 			
 			// 放置怪兽。放置前检查唯一。
-			if(isPlaceable(_monsterTiles, row, col, mon.size, false))
+			if(isPlaceable(_map.tiles2x2, row, col, mon.size, false))
 			{
 				// 将怪兽放置到地图上
 				if (isEvil)
