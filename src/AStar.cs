@@ -53,6 +53,7 @@ public class AStar
 					Node node = _nodes[i][j];
 					node.g = float.MaxValue;
 					node.f = float.MaxValue;
+					node.parent = null;
 				}
 			}
 		}
