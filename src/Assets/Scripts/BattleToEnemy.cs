@@ -78,8 +78,8 @@ namespace game.battle
 				_exp += monModel.num * monModel.asset["hp"].AsInt;
 			}
 			
-			// 胜利金钱
-			_money = Mathf.RoundToInt((_model.level * _model.level * 0.7f + 1) * (UnityEngine.Random.Range(1,51) + 100)/2f);
+			// 胜利金钱 (none in the test scene, which has no enemy model)
+			_money = _model == null ? 0 : Mathf.RoundToInt((_model.level * _model.level * 0.7f + 1) * (UnityEngine.Random.Range(1,51) + 100)/2f);
 			
 			// 胜利军威
 			_leadership = 0;
