@@ -39,6 +39,19 @@ namespace Game.Tests
 
 		const string AtTheCity = "position=\"{650,930}\"";
 
+		// a charged shot in each lane of the sweep (U up, D down), tapping any spell icon a dead monster drops
+		static IEnumerable<string> Sweep(string moves)
+		{
+			return moves.SelectMany(move => new[] { "drag 568 320 568 " + (move == 'U' ? "420" : "220") + " 0.2", "wait 0.4", "drag 568 320 568 320 1.2", "wait 0.6", "tap minskill" });
+		}
+
+		// the output from the n-th dump (from 1) up to the next
+		static string Dump(string output, int n)
+		{
+			var dumps = Regex.Split(output, "(?=CCScene - )");
+			return dumps[n];
+		}
+
 		// the end dialog's labels: time, killed, gold
 		static int Gold(string output)
 		{
@@ -54,13 +67,18 @@ namespace Game.Tests
 			script.AddRange(new[] { "drag 568 320 568 420 0.2", "wait 0.5", "dump", "tap 568 320", "wait 1", "drag 568 320 568 320 1.2", "wait 0.1", "dump" });
 			// pause, sound off and on, tap beside the dialog to go on
 			script.AddRange(new[] { "tap shuoming", "wait 0.5", "dump", "tap shengyin", "wait 0.2", "tap shengyin", "wait 0.2", "tap 568 100", "wait 0.5" });
-			// sweep the lanes with charged shots, tapping any spell icon a dead monster drops
-			foreach (char move in "DDUUUUDDDDUUUUDDDDUUUUDDDDUUUU") {
-				script.AddRange(new[] { "drag 568 320 568 " + (move == 'U' ? "420" : "220") + " 0.2", "wait 0.4", "drag 568 320 568 320 1.2", "wait 0.6", "tap minskill" });
-			}
+			var opening = new List<string>(script);
+			// sweep the lanes with charged shots, tapping any spell icon a dead monster drops; look once the first spell, an ice storm, has gone off
+			script.AddRange(Sweep("DDUUUUU"));
+			script.Add("dump");
+			script.AddRange(Sweep("DDDDUUUUDDDDUUUUDDDDUUUU"));
 			script.AddRange(new[] { "wait 30", "dump", "tap DONE", "wait 4", "dump" });
 			using (var host = new Host()) {
 				var output = Run(host, Hero(AtTheCity), script);
+
+				// a blast's reach is centred on it: the ghost a little behind one in its lane is frozen too
+				Assert.Contains("[audio] oneshot sounds/spell-iceballB", Dump(output, 3));
+				Assert.Matches(@"BBFlashMovie youling(_behit)? @\(\d+,395\)[^\n]*(\n\s+CCSprite[^\n]*)*\n\s+BBFlashMovie binbaoB", Dump(output, 4));
 
 				Assert.Contains("BBFlashMovie zhujie @(100,395)", output);
 				Assert.Contains("[audio] oneshot sounds/hero-atk1", output);
@@ -86,6 +104,16 @@ namespace Game.Tests
 
 				Assert.Contains("CityScene", LastDump(output, "CityScene"));
 				Assert.Equal(1000 + gold, Json(host.File_("hero.txt")).GetProperty("money").GetInt32());
+			}
+
+			// the same start, another sweep: the first spell is a fireball; the next waits its interval (4 s after the first), so the monsters it kills drop no icon
+			opening.AddRange(Sweep("DDDUDUUU"));
+			opening.Add("dump");
+			using (var host = new Host()) {
+				var output = Run(host, Hero(AtTheCity), opening);
+
+				Assert.Contains("[audio] oneshot sounds/spell-fireballB", Dump(output, 3));
+				Assert.DoesNotContain("BBFlashMovie minskill", Last(output));
 			}
 		}
 

@@ -137,8 +137,8 @@ namespace game.minigame
         shakeMap();
         playSfxOnGround(mc);
         Rect rect = new Rect();
-        rect.center = mc.view.position;
         rect.size = getSpellSize();
+        rect.center = mc.view.position;
 
         foreach (DEFMonster mon in new System.Collections.Generic.List<DEFMonster>(this._map.monstersLayer.monsters))
         {

@@ -19,6 +19,7 @@ namespace game.minigame
     public DEFSpellsLayer(DEFMap map)
     {
       _map = map;
+      _genSpellInterval = GenSpellStartInterval;
       _isSpellReady = false;
     }
 
