@@ -97,6 +97,7 @@ namespace game.minigame
 		{
 			BBFlashMovie mc = sfx.view.userObject as BBFlashMovie;
 			sfx.view.removeFromParent();
+			mc.loop = false;
 			mc.gotoAndPlay(mc.currentFrame, mc.totalFrames - 1, help3HeroAtkStart);
 		}
 	}
