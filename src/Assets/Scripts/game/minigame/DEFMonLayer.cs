@@ -60,7 +60,7 @@ namespace game.minigame
             _genMonsterElapsed += dt;
             _waveElapsed += dt;
             
-            if (FloatUtils.Big(_genMonsterElapsed, _genMonsterInterval)) {
+            if (FloatUtils.Big(_genMonsterElapsed, _genMonsterInterval) && _monsters.Count < MaxMonsterNumInScreen) {
                 _genMonsterInterval = Mathf.Max(_genMonsterInterval, GenMonsterStartIntervalMin);
                 _genMonsterElapsed = 0;
                 genMonster();
@@ -72,7 +72,7 @@ namespace game.minigame
 
                 _genMonsterInterval += GenMonsterIntervalDelta;
                 
-                if (DEFData.Instance.wave == 5 || DEFData.Instance.wave == MaxMonsterNumInScreen) {
+                if (DEFData.Instance.wave == 5 || DEFData.Instance.wave == 10) {
                     _hpBonus += 1;
                 } else {
                     _monsterSpeedScale += MonsterSpeedDelta;

@@ -103,6 +103,7 @@ public abstract class SwipeLayer : ClaimTouchLayer
     {
         if (scrollTouch_ == touch) {
             scrollTouch_ = null;
+			_swiping = false;
         }
     }
 }

@@ -301,6 +301,8 @@ namespace game.minigame
     private void cancelBuffs()
     {
       this.cancelFreeze();
+      this.cancelSlow();
+      this.cancelHaste();
     }
 
     public int freeze
@@ -343,6 +345,7 @@ namespace game.minigame
       {
         this._freezeBuff.loop = false;
         this._freezeBuff.gotoAndPlay(this._freezeBuff.currentFrame, this._freezeBuff.totalFrames - 1, this.onMcEnded);
+        this._freezeBuff = null;
       }
     }
 

@@ -131,7 +131,6 @@ namespace game.minigame
           new CCFadeOut(0.1f),
           new CCRemove()
         ));
-        ico.view.removeFromParent();
       });
       this.addChild(confirm.view, 100);
 
