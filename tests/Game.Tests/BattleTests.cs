@@ -238,9 +238,9 @@ namespace Game.Tests
 					dump = Last(session.Run("wait 1.5", "tap teleport", "dump"));
 					var trolls = Units(dump, "jumo").Single();
 					dump = Last(session.Run(Tap(trolls.Body), "dump"));
-					var grid = Movies(dump, "chuansongC").First();
-					// choosing another spell takes the free grids away; then teleport and the trolls are chosen again
 					var grids = Movies(dump, "chuansongC");
+					var grid = grids.First();
+					// choosing another spell takes the free grids away; then teleport and the trolls are chosen again
 					dump = Last(session.Run("tap fireball", "dump"));
 					Assert.Empty(Movies(dump, "chuansongC").Where(m => grids.Any(g => g.SequenceEqual(m))));
 					dump = Last(session.Run("tap teleport", Tap(trolls.Body), "dump"));
