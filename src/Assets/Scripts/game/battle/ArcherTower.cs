@@ -20,7 +20,7 @@ namespace game.battle {
 			_map = map;
 			_level = Mathf.Max(cityLevel, 1);
 
-			_movie = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "jianta");
+			_movie = Flash.GetMovie(Flash.ATTCITY, "jianta");
 			_movie.gotoAndStop(0);
 			_movie.view.cascadeColorEnabled = true;
 

@@ -38,7 +38,7 @@ namespace game.battle
 				{
 					int lost = m.model.num - num2;
 				
-					BBFlashMovie monsterMovie = Flash.GetMovie("flashs/monsters-swf.bytes", m.model.asset["flash"].Value);
+					BBFlashMovie monsterMovie = Flash.GetMovie(Flash.MONSTERS, m.model.asset["flash"].Value);
 					monsterMovie.loop = true;
 					monsterMovie.gotoAndPlay("wait_start", "wait_end");
 					monsterMovie.view.position = pos;

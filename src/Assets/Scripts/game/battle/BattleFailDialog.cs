@@ -13,7 +13,7 @@ namespace game.battle
 
 		public BattleFailDialog(Battle battle) : base(battle)
 		{
-			BBFlashMovie fail = Flash.GetMovie("flashs/ui_war-swf.bytes", "zhanbai");
+			BBFlashMovie fail = Flash.GetMovie(Flash.UI_BATTLE, "zhanbai");
 			fail.gotoAndStop(0);
 			fail.view.position = CCDirector.sharedDirector.winSize * 0.5f + new Vector2(0, 50);
 			addChild(fail.view);
@@ -74,7 +74,7 @@ namespace game.battle
 					monster.resurrect(int.MaxValue);
 				
 					//添加复活特效
-					BBFlashMovie resurrectSfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "fuhuo");
+					BBFlashMovie resurrectSfx = Flash.GetMovie(Flash.SPELLS, "fuhuo");
 					resurrectSfx.loop = false;
 					resurrectSfx.play(onResurrectSfxEnd);
 					resurrectSfx.view.position = monster.view.position;
@@ -86,7 +86,7 @@ namespace game.battle
 			}
 			else
 			{
-				Flash.PreLoadFlash("flashs/items-swf.bytes");
+				Flash.PreLoadFlash(Flash.ITEMS);
 
 				//去商店
 				PPTransaction.StartTransaction(goShop);

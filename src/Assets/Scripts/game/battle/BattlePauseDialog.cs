@@ -8,7 +8,7 @@ namespace game.battle
 	{
 		public BattlePauseDialog(Battle battle) : base(battle)
 		{
-			BBFlashMovie pause = Flash.GetMovie("flashs/ui_war-swf.bytes", "taopao");
+			BBFlashMovie pause = Flash.GetMovie(Flash.UI_BATTLE, "taopao");
 			pause.gotoAndStop(0);
 			pause.view.position = CCDirector.sharedDirector.winSize * 0.5f + new Vector2(0, 50);
 			addChild(pause.view);

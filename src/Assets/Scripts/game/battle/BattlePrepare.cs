@@ -49,7 +49,7 @@ namespace game.battle
 
 			// 添加开始战斗按钮
 			Vector2 viewSize = BBGamelib.CCDirector.sharedDirector.winSize;
-			_fight = Flash.GetMovie("flashs/ui_war-swf.bytes", "jingong");
+			_fight = Flash.GetMovie(Flash.UI_BATTLE, "jingong");
 			_fight.view.position = new Vector2(viewSize.x / 2f + 150f, viewSize.y / 2f + 50f);
 			_fight.play();
 			addChild(_fight.view);
@@ -76,7 +76,7 @@ namespace game.battle
 				Vector2 tipPos = BattleUtils.Grid2x2ToPixels(grid.row, grid.col) +
 								 new Vector2(BattleUtils.TileSize2x2.x, BattleUtils.TileSize2x2.y / 2);
 				
-				BBFlashMovie tip = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongC");
+				BBFlashMovie tip = Flash.GetMovie(Flash.SPELLS, "chuansongC");
 				tip.play();
 				tip.view.position = tipPos;
 				

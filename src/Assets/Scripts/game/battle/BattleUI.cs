@@ -46,7 +46,7 @@ namespace game.battle {
 			isTouchEnabled = true;
 
 			// bar
-			BBFlashMovie bar = Flash.GetMovie("flashs/ui_war-swf.bytes", "war_bar");
+			BBFlashMovie bar = Flash.GetMovie(Flash.UI_BATTLE, "war_bar");
 			bar.gotoAndStop(0);
 			addChild(bar.view);
 			if (Resolution.Type != kResolution.k1024x768) {
@@ -69,7 +69,7 @@ namespace game.battle {
 				addChild(manaLabel, 1);
 
 				// spell mask
-				BBFlashMovie sellMask = Flash.GetMovie("flashs/ui_war-swf.bytes", "ze");
+				BBFlashMovie sellMask = Flash.GetMovie(Flash.UI_BATTLE, "ze");
 				sellMask.gotoAndStop(0);
 				sellMask.view.position = new Vector2(0, spellIco.bounds.yMin);
 				sellMask.view.scaleY = 0.0f;
@@ -85,7 +85,7 @@ namespace game.battle {
 			// 没有解锁位置的情况
 			int max = SharedRules.GetMaxSpell(_map.hero.model);
 			for (int j = max; j < 8; ++j) {
-				BBFlashMovie spellIco = Flash.GetMovie("flashs/ui_sample-swf.bytes", "suo");
+				BBFlashMovie spellIco = Flash.GetMovie(Flash.UI_SAMPLE, "suo");
 				spellIco.play();
 				spellIco.view.position = bar.getChildByInstanceName(string.Format("fa{0:00}", j+1)).view.position;
 				bar.view.addChild(spellIco.view, Z_DIALOG_SPRITE);
@@ -93,7 +93,7 @@ namespace game.battle {
 
 			}
 
-			_selectedSellSfx = Flash.GetMovie("flashs/ui_war-swf.bytes", "xuanding");
+			_selectedSellSfx = Flash.GetMovie(Flash.UI_BATTLE, "xuanding");
 			_selectedSellSfx.loop = true;
 			_selectedSellSfx.play();
 			_selectedSellSfx.view.visible = false;
@@ -302,7 +302,7 @@ namespace game.battle {
 				if (checkMonsterAvailabelForSpell(mon, spell)) {
 					mon.turnOn();
 
-					BBFlashMovie sfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongC");
+					BBFlashMovie sfx = Flash.GetMovie(Flash.SPELLS, "chuansongC");
 					sfx.play();
 					sfx.view.position = mon.view.position +  new Vector2(0, 20);
 					_map.tipOnGroundLayer.addChild(sfx.view);
@@ -316,7 +316,7 @@ namespace game.battle {
 				if (checkMonsterAvailabelForSpell(mon, spell)) {
 					mon.turnOn();
 
-					BBFlashMovie sfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongC");
+					BBFlashMovie sfx = Flash.GetMovie(Flash.SPELLS, "chuansongC");
 					sfx.play();
 					sfx.view.position = mon.view.position +  new Vector2(0, 20);
 					_map.tipOnGroundLayer.addChild(sfx.view);
@@ -392,7 +392,7 @@ namespace game.battle {
 			_availableGrids = new List<BBFlashMovie>(grids.Count);
 			foreach (Grid grid in grids) {
 				Vector2 pos = BattleUtils.Grid2x2ToPixels(grid.row+1, grid.col+1);
-				BBFlashMovie movie = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongC");
+				BBFlashMovie movie = Flash.GetMovie(Flash.SPELLS, "chuansongC");
 				movie.play();
 				movie.view.position = pos;
 				movie.view.userObject = grid;

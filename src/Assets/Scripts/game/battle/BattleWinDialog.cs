@@ -23,7 +23,7 @@ namespace game.battle
 
 		public BattleWinDialog(Battle battle) : base(battle)
 		{
-			BBFlashMovie win = Flash.GetMovie("flashs/ui_war-swf.bytes", "zhansheng");
+			BBFlashMovie win = Flash.GetMovie(Flash.UI_BATTLE, "zhansheng");
 			win.gotoAndStop(0);
 			win.view.position = CCDirector.sharedDirector.winSize * 0.5f + new Vector2(0, 50);
 			addChild(win.view);
@@ -151,7 +151,7 @@ namespace game.battle
 			if (BBAdvertise.Instance.hasAd())
 			{
 				//watchTV
-				BBFlashMovie watchTV = Flash.GetMovie("flashs/ui_war-swf.bytes", "watchTV");
+				BBFlashMovie watchTV = Flash.GetMovie(Flash.UI_BATTLE, "watchTV");
 				watchTV.view.position = pos;
 				addChild(watchTV.view);
 

@@ -20,7 +20,7 @@ namespace game.battle {
 					} else {
 						mname = "sabao";
 					}
-					BBFlashMovie movie = Flash.GetMovie("flashs/ui_seawar-swf.bytes", mname);
+					BBFlashMovie movie = Flash.GetMovie(Flash.SEAWAR, mname);
 					movie.gotoAndStop(0);
 					movie.view.position = MapUtils.GridToPixels(row, col) + MapUtils.TileSize * 0.5f;
 					addChild(movie.view);

@@ -33,7 +33,7 @@ namespace game.battle {
 
 			_elapsed = Mathf.Max(_delay - 2, 0);
 
-			_movie = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "herohead");
+			_movie = Flash.GetMovie(Flash.ATTCITY, "herohead");
 			_movie.gotoAndStop(0);
 			_movie.getChildByInstanceName("head").gotoAndStop(string.Format("h{0:00}", DataManager.Instance.hero.currentStage));
 			_movie.getChildByInstanceName("slt").view.visible = false;
@@ -122,7 +122,7 @@ namespace game.battle {
 				sl.view.opacity = 255;
 				sl.view.position = _movie.getChildByInstanceName(string.Format("sk{0:00}", pos+1)).view.position;
 				sl.view.runAction(CCSequence.Actions(new CCDelayTime(1), new CCFadeOut(0.1f), new CCHide()));
-				BBFlashMovie sfx = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "headil");
+				BBFlashMovie sfx = Flash.GetMovie(Flash.ATTCITY, "headil");
 				sfx.loop = false;
 				_movie.view.addChild(sfx.view, int.MaxValue);
 				sfx.play(a => {

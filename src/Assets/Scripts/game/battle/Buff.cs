@@ -31,7 +31,7 @@ namespace game.battle {
 		}
 
 		void onStart() {
-			_sfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", _buffId);
+			_sfx = Flash.GetMovie(Flash.SPELLS, _buffId);
 			_sfx.view.nameInHierarchy = "Buff:" + _buffId;
 			_sfx.loop = true;
 			_sfx.view.positionY = _target.movieOffsetY;

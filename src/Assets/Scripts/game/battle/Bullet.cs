@@ -42,7 +42,7 @@ namespace game.battle
 			_shotOnGround = shotOnGroud;
 			
 			if ( bulletMc == null ) {
-				_movie = Flash.GetMovie("flashs/sfx_battle-swf.bytes", bulletMovieName);
+				_movie = Flash.GetMovie(Flash.BATTLE, bulletMovieName);
 			}
 			else {
 				_movie = bulletMc;
@@ -187,7 +187,7 @@ namespace game.battle
 			}
 			
 			// 说明：clip的方向指向当前武器的方向
-			var shotSfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", _shotMovieName);
+			var shotSfx = Flash.GetMovie(Flash.BATTLE, _shotMovieName);
 			shotSfx.loop = false;
 			shotSfx.play(a=> {
 				shotSfx.view.removeFromParent();

@@ -28,7 +28,7 @@ namespace game.battle
 		{
 			_map = map;
 			_model = DataManager.Instance.hero;
-			_movie = Flash.GetMovie("flashs/monsters-swf.bytes", "zhujie");
+			_movie = Flash.GetMovie(Flash.MONSTERS, "zhujie");
 			_movie.view.scaleX = -1;
 			_movie.addFrameEventListener(this, onAttackEvent);
 			
@@ -66,7 +66,7 @@ namespace game.battle
 				new CCCallBlock(casetSpellSound)
 				));
 			
-			var sfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "zhujie_il");
+			var sfx = Flash.GetMovie(Flash.BATTLE, "zhujie_il");
 			sfx.loop = false;
 			sfx.view.position = _movie.view.position;
 			_movie.view.parent.addChild(sfx.view, _movie.view.zOrder+1);

@@ -21,7 +21,7 @@ namespace game.battle
                 diffX += 20f;
             }
 
-            var movie = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "cheng");
+            var movie = Flash.GetMovie(Flash.ATTCITY, "cheng");
             movie.gotoAndStop(0);
             var city = movie.view;
             var size = CCDirector.sharedDirector.winSize;

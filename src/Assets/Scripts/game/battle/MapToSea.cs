@@ -25,7 +25,7 @@ namespace game.battle
             CCNodeRGBA node = new CCNodeRGBA();
             node.cascadeColorEnabled = true;
 
-            var land = Flash.GetMovie("flashs/ui_seawar-swf.bytes", "bg");
+            var land = Flash.GetMovie(Flash.SEAWAR, "bg");
 
             if (theme == Theme.Forest || theme == Theme.Desert)
             {
@@ -46,7 +46,7 @@ namespace game.battle
 
             node.addChild(land.view);
 
-            var bg = Flash.GetMovie("flashs/ui_seawar-swf.bytes", "jiaban");
+            var bg = Flash.GetMovie(Flash.SEAWAR, "jiaban");
             bg.gotoAndStop(0);
             node.addChild(bg.view);
 
@@ -79,7 +79,7 @@ namespace game.battle
                 for (int i = 0; i < cols; i++)
                 {
                     float x = (i + 0.5f) * scale.x;
-                    var tile = Flash.GetMovie("flashs/ui_seawar-swf.bytes", "tong");
+                    var tile = Flash.GetMovie(Flash.SEAWAR, "tong");
                     tile.gotoAndStop(0);
                     tile.view.scaleY = 1.25f;
                     tile.view.position = new Vector2(x, scale.y * 0.6f);

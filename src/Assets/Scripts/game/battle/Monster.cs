@@ -121,7 +121,7 @@ namespace game.battle {
 			_view.cascadeOpacityEnabled = true;
 
 			_flash = model.asset["flash"].Value;
-			_movie = Flash.GetMovie("flashs/monsters-swf.bytes", _flash);
+			_movie = Flash.GetMovie(Flash.MONSTERS, _flash);
 			_view.addChild(_movie.view);
 			_movie.view.positionY = 20f;
 			
@@ -154,13 +154,13 @@ namespace game.battle {
 			hpBanner.opacity = 120;
 
 			if(_isRegen) {
-				_regenSfxFront = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "jumo_ilA");
+				_regenSfxFront = Flash.GetMovie(Flash.BATTLE, "jumo_ilA");
 				_regenSfxFront.loop = true;
 				_regenSfxFront.play();
 				_regenSfxFront.view.visible = false;
 				_view.addChild(_regenSfxFront.view);
 
-				_regenSfxBack = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "jumo_ilB");
+				_regenSfxBack = Flash.GetMovie(Flash.BATTLE, "jumo_ilB");
 				_regenSfxBack.loop = true;
 				_regenSfxBack.play();
 				_regenSfxBack.view.visible = false;
@@ -519,7 +519,7 @@ namespace game.battle {
 			_isAttacked = true;
 			
 			if(_attackedMovie == null) {
-				_attackedMovie = Flash.GetMovie("flashs/monsters-swf.bytes", _flash + "_behit");
+				_attackedMovie = Flash.GetMovie(Flash.MONSTERS, _flash + "_behit");
 				_attackedMovie.view.position = _movie.view.position;
 				_view.addChild(_attackedMovie.view, 1);
 				_movie.view.visible = false;
@@ -576,7 +576,7 @@ namespace game.battle {
 				if(random < moraleRate) {
 					damage *= 2;
 					
-					BBFlashMovie mc = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "critical");
+					BBFlashMovie mc = Flash.GetMovie(Flash.BATTLE, "critical");
 					mc.loop = false;
 					mc.play(removeMc);
 					mc.view.positionY += viewBounds.size.y / 2 - 10;
@@ -600,9 +600,9 @@ namespace game.battle {
 					
 					BBFlashMovie mc = null;
 					if(_isDragonScales) {
-						mc = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "long_ilA");
+						mc = Flash.GetMovie(Flash.BATTLE, "long_ilA");
 					} else {
-						mc = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "mofadun");
+						mc = Flash.GetMovie(Flash.SPELLS, "mofadun");
 					}
 					mc.loop = false;
 					mc.play(removeMc);
@@ -700,7 +700,7 @@ namespace game.battle {
 			});
 			
 			// attackingSfx
-			_attackingSfxMovie = Flash.GetMovie("flashs/sfx_battle-swf.bytes", _flash + "_ilA");
+			_attackingSfxMovie = Flash.GetMovie(Flash.BATTLE, _flash + "_ilA");
 			_attackingSfxMovie.loop = false;
 			_attackingSfxMovie.play((BBFlashMovie a) => {
 				_attackingSfxMovie.view.removeFromParent();
@@ -739,7 +739,7 @@ namespace game.battle {
 			});
 			
 			// attackingSfx
-			_attackingSfxMovie = Flash.GetMovie("flashs/sfx_battle-swf.bytes", fightSfx);
+			_attackingSfxMovie = Flash.GetMovie(Flash.BATTLE, fightSfx);
 			_attackingSfxMovie.loop = false;
 			_attackingSfxMovie.play((BBFlashMovie a) => {
 				_attackingSfxMovie.view.removeFromParent();
@@ -756,7 +756,7 @@ namespace game.battle {
 				if(obj == _attackingSfxMovie && _attackingSfxMovie.currentLabel == "hit") {
 					PPSound.Sound(_model.asset["sndMelee"].Value);
 
-					BBFlashMovie hitSfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", fightSfx + "XX");
+					BBFlashMovie hitSfx = Flash.GetMovie(Flash.BATTLE, fightSfx + "XX");
 					hitSfx.loop = false;
 					hitSfx.play((BBFlashMovie a) => {
 						hitSfx.view.removeFromParent();
@@ -786,7 +786,7 @@ namespace game.battle {
 								damage = Math.Max(minDamage, damage);
 								mon.takeDamage(this, damage, true, true);
 
-								BBFlashMovie deathMovie = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "emo_ilBXX");
+								BBFlashMovie deathMovie = Flash.GetMovie(Flash.BATTLE, "emo_ilBXX");
 								deathMovie.loop = false;
 								deathMovie.play((BBFlashMovie a) => {
 									deathMovie.view.removeFromParent();

@@ -79,7 +79,7 @@ namespace game.battle
 		
 		public BBFlashMovie createIco()
 		{
-			BBFlashMovie as_sample = Flash.GetMovie ("flashs/ui_sample-swf.bytes", _icoMc);
+			BBFlashMovie as_sample = Flash.GetMovie (Flash.UI_SAMPLE, _icoMc);
 			as_sample.gotoAndStop(0);
 			as_sample.view.userObject = this;
 			as_sample.view.userTag = _id;
@@ -108,7 +108,7 @@ namespace game.battle
 		{
 			if(_id == "teleport"){
 				soundA();
-				BBFlashMovie teleportA = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongA");
+				BBFlashMovie teleportA = Flash.GetMovie(Flash.SPELLS, "chuansongA");
 				teleportA.loop = false;
 				teleportA.view.position = mon.view.position;
 				map.sfxLayer.addChild(teleportA.view);
@@ -119,7 +119,7 @@ namespace game.battle
 					map.placementLayer.placeMonster(mon, emptyGrid);
 					mon.resetTarget();
 				
-					BBFlashMovie teleportB = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "chuansongB");
+					BBFlashMovie teleportB = Flash.GetMovie(Flash.SPELLS, "chuansongB");
 					teleportB.loop = false;
 					teleportB.view.position = mon.view.position;
 					map.sfxLayer.addChild(teleportB.view);
@@ -138,7 +138,7 @@ namespace game.battle
 		private void resurrectOnMonster(Map map, int heroPower, Monster mon)
 		{
 			soundA();
-			BBFlashMovie bullet = Flash.GetMovie("flashs/sfx_spell-swf.bytes", _resurrectOnTarget);
+			BBFlashMovie bullet = Flash.GetMovie(Flash.SPELLS, _resurrectOnTarget);
 			bullet.loop = false;
 			if(mon.isEvil){
 				bullet.view.scaleX = -1;
@@ -174,7 +174,7 @@ namespace game.battle
 		private void shootOnMonster(Map map, int heroPower, Monster mon)
 		{
 			soundA();
-			BBFlashMovie bullet = Flash.GetMovie("flashs/sfx_spell-swf.bytes", _shootOnTarget);
+			BBFlashMovie bullet = Flash.GetMovie(Flash.SPELLS, _shootOnTarget);
 			bullet.loop = false;
 			if(mon.isEvil){
 				bullet.view.scaleX = -1;
@@ -195,7 +195,7 @@ namespace game.battle
 							map.runAction(new CCShake(0.3f, new Vector2(40, 0)));
 						}
 						if(_id == "fireball" || _id == "boss-fireball"){
-							BBFlashMovie fireGround = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "huoqiukeng");
+							BBFlashMovie fireGround = Flash.GetMovie(Flash.SPELLS, "huoqiukeng");
 							fireGround.loop = false;
 							fireGround.play(onMcEnd);
 							fireGround.view.position = bullet.view.position;
@@ -223,7 +223,7 @@ namespace game.battle
 			}
 			
 			soundA();
-			BBFlashMovie bullet = Flash.GetMovie("flashs/sfx_spell-swf.bytes", _shootOnTarget);
+			BBFlashMovie bullet = Flash.GetMovie(Flash.SPELLS, _shootOnTarget);
 			bullet.loop = false;
 			if(mon.isEvil){
 				bullet.view.scaleX = -1;
@@ -290,10 +290,10 @@ namespace game.battle
 			if(mon.isDragonScales || mon.isImmune){
 				BBFlashMovie sfx = null;
 				if(mon.isDragonScales){
-					sfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "long_ilA");
+					sfx = Flash.GetMovie(Flash.BATTLE, "long_ilA");
 				}
 				else{
-					sfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "mofadun");
+					sfx = Flash.GetMovie(Flash.SPELLS, "mofadun");
 				}
 				
 				sfx.loop = false;
