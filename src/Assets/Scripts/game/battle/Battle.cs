@@ -80,9 +80,9 @@ namespace game.battle
 		{
 			base.onEnter();
 
-			NSNotificationCenter.defaultCenter.addObserver(this, onWin, "EVENT_WIN");
-			NSNotificationCenter.defaultCenter.addObserver(this, onFailed, "EVENT_FAIL");
-			NSNotificationCenter.defaultCenter.addObserver(this, onEscape, "EVENT_ESCAPE");
+			NSNotificationCenter.defaultCenter.addObserver(this, onWin, Map.EVENT_WIN);
+			NSNotificationCenter.defaultCenter.addObserver(this, onFailed, Map.EVENT_FAIL);
+			NSNotificationCenter.defaultCenter.addObserver(this, onEscape, BattleUI.EVENT_ESCAPE);
 			NSNotificationCenter.defaultCenter.addObserver(this, onAppExit, "EVENT_APP_EXIT");
 		}
 

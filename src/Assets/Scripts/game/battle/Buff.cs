@@ -67,7 +67,7 @@ namespace game.battle {
 
 			_sfx.view.scaleX *= _target.movieScaleX;
 			_sfx.view.schedule(update);
-			_target.view.addChild(_sfx.view, 1000);
+			_target.view.addChild(_sfx.view, Monster.Z_TEMP);
 		}
 
 		void update(float dt) {

@@ -202,7 +202,7 @@ namespace game.battle
 				shotSfx.view.position = pos;
 				shotSfx.view.rotation = rotation;
 				shotSfx.view.scaleX = _movie.view.scaleX;
-				_target.view.addChild(shotSfx.view, 1000);
+				_target.view.addChild(shotSfx.view, Monster.Z_TEMP);
 			}
 			
 			if ( _target.isDead == false ) {

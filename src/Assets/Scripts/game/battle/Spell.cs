@@ -304,7 +304,7 @@ namespace game.battle
 				sfx.view.scale = scaleY;
 				sfx.view.scaleX *= mon.movieScaleX;
 				sfx.view.positionY += mon.viewBounds.size.y / 2 - 10;
-				mon.view.addChild(sfx.view, 1000);
+				mon.view.addChild(sfx.view, Monster.Z_TEMP);
 			}
 			else{
 				foreach(Buff b in mon.buffs){
