@@ -227,7 +227,7 @@ namespace game.battle
 		 */
 		public Monster getMonster(Grid grid)
 		{
-			int id = (int)_monsterTiles[grid.row][grid.col];
+			int id = _monsterTiles[grid.row][grid.col];
 			if (id == 0) return null;
 			
 			return _idMonsters[id];
@@ -271,7 +271,7 @@ namespace game.battle
 					byte baseTile = tiles[r][c];
 					
 					// 怪兽格子
-					byte monTile = (byte)_monsterTiles[r][c];
+					byte monTile = _monsterTiles[r][c];
 					
 					// 基础格子不可放置
 					// 怪兽格子不可放置

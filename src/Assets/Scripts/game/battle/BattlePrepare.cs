@@ -156,7 +156,7 @@ namespace game.battle
 			{
 				// Turn off the fight button when dragging or moving a monster
 				_fightTouch.isTouchEnabled = false;
-				MapUtils.TurnOff((CCRGBAProtocol)_fight.view);
+				MapUtils.TurnOff(_fight.view);
 			}
 			else
 			{

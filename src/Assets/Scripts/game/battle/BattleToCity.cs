@@ -197,7 +197,7 @@ namespace game.battle
 
 			if (_boss != null)
 			{
-				MapUtils.TurnOff((CCRGBAProtocol)_boss.view);
+				MapUtils.TurnOff(_boss.view);
 			}
 		}
 

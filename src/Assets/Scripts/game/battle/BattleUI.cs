@@ -252,7 +252,7 @@ namespace game.battle {
 						BBFlashMovie icon = mask.view.userObject as BBFlashMovie;
 						Spell spell = icon.view.userObject as Spell;
 						if (spell.manaCost <= _map.hero.leftMana) {
-							mask.view.scaleY = 1 - _spellElapsed / (float)_spellDelay;
+							mask.view.scaleY = 1 - _spellElapsed / _spellDelay;
 						}
 
 

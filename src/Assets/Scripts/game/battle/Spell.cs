@@ -29,7 +29,7 @@ namespace game.battle
 			this._id = spellId;
 			JSONNode spell = DataManager.Instance.asset ["spells"] [spellId];
 			this._name = spell ["name"].Value;
-			this._manaCost = (int)spell ["mana"].AsInt;
+			this._manaCost = spell ["mana"].AsInt;
 			this._mustHasDead = spell ["mustHasDead"].AsBool;
 			this._mustAlive = spell ["mustAlive"].AsBool;
 			this._applyableToHeroMonster = spell ["applyableToHeroMonster"].AsBool;
@@ -38,7 +38,7 @@ namespace game.battle
 			this._shake = spell ["shake"].AsBool;
 			this._icoMc = spell ["ico"].Value;
 			this._buffOnTarget = spell ["buff"].Value;
-			this._power = (int)spell ["power"].AsInt;
+			this._power = spell ["power"].AsInt;
 			this._shootOnTarget = spell ["shootOnTarget"].Value;
 			this._resurrectOnTarget = spell ["resurrectOnTarget"].Value;
 			this._delay = (float)this._manaCost;
