@@ -48,7 +48,7 @@ namespace game.battle
 			}
 
 			// 添加开始战斗按钮
-			Vector2 viewSize = BBGamelib.CCDirector.sharedDirector.winSize;
+			Vector2 viewSize = CCDirector.sharedDirector.winSize;
 			_fight = Flash.GetMovie(Flash.UI_BATTLE, "jingong");
 			_fight.view.position = new Vector2(viewSize.x / 2f + 150f, viewSize.y / 2f + 50f);
 			_fight.play();

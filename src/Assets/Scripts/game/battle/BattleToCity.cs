@@ -72,7 +72,7 @@ namespace game.battle
 			if (model.bossId != null)
 			{
 				_leadership = 30;
-				Vector2 winSize = BBGamelib.CCDirector.sharedDirector.winSize;
+				Vector2 winSize = CCDirector.sharedDirector.winSize;
 				_boss = new Boss(_map, model.bossId, model.level);
 				CCNode bossView = _boss.view;
 				bossView.position = winSize - new Vector2(80, 80);

@@ -56,8 +56,8 @@ namespace game.battle
                 bg.view.scaleY = land.view.scaleY;
             }
 
-            land.view.position = new UnityEngine.Vector2(size.x / 2, size.y - land.bounds.yMax * land.view.scaleY);
-            bg.view.position = new UnityEngine.Vector2(size.x / 2, -bg.bounds.yMin * land.view.scaleY);
+            land.view.position = new Vector2(size.x / 2, size.y - land.bounds.yMax * land.view.scaleY);
+            bg.view.position = new Vector2(size.x / 2, -bg.bounds.yMin * land.view.scaleY);
 
             return node;
         }

@@ -411,8 +411,8 @@ namespace game.battle {
 			if(_bulletNum != 0) { // if I can shoot
 				if(FloatUtils.EB(_attackElapsed, getRealAttakDelay())) { // if I can launch the bullet
 					// shoot the nearest, lowest hp monsters
-					int minManhattanDistance = System.Int32.MaxValue;
-					int minManhattanDistanceHp = System.Int32.MaxValue;
+					int minManhattanDistance = Int32.MaxValue;
+					int minManhattanDistanceHp = Int32.MaxValue;
 					Monster minDistanceMonster = null;
 					foreach(Monster another in enemies) {
 						if(another.isDead) {
@@ -615,7 +615,7 @@ namespace game.battle {
 			}
 			
 			_totalHp -= damage;
-			_totalHp = System.Math.Max(0, _totalHp);
+			_totalHp = Math.Max(0, _totalHp);
 			updateHp();
 			
 			if(_totalHp == 0) {
@@ -879,7 +879,7 @@ namespace game.battle {
 				if(!_isFly) { 
 					// if I'm not fly, copy the empty grids from the _map.tiles2x2
 					// if I'm flying, the the mapTiles are all zero first
-					System.Array.Copy(_map.tiles2x2[i], mapTiles[i], mapTiles[i].Length);
+					Array.Copy(_map.tiles2x2[i], mapTiles[i], mapTiles[i].Length);
 				}
 				
 				for(int j = 0; j < mapTiles[i].Length; j++) {
@@ -936,7 +936,7 @@ namespace game.battle {
 
 		public int getNum() {
 			int num = Mathf.CeilToInt(1f * _totalHp / _hp);
-			num = System.Math.Max(num, 0);
+			num = Math.Max(num, 0);
 			return num;
 		}
 
