@@ -8,8 +8,7 @@ namespace game.battle
 		// the trees come from the theme's sprite sheet that the battle has loaded, as in the battle BlockLayer
 		public static CCNode BottomBanner(Theme theme)
 		{
-			BlocksBanner banner = new BlocksBanner();
-			return banner;
+			return new BlocksBanner();
 		}
 	}
 }

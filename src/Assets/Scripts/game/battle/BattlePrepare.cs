@@ -304,9 +304,7 @@ namespace game.battle
 			Vector2 pos = BattleUtils.Grid2x2ToPixels(grid.row, grid.col) +
 						  new Vector2(BattleUtils.TileSize2x2.x * monSize.col / 2f, 0);
 			
-			CCMoveTo moveTo = new CCMoveTo(0.12f, pos);
-				
-			return moveTo;
+			return new CCMoveTo(0.12f, pos);
 		}
 
 		private Grid getClosestGrid(Vector2 pos, List<Grid> grids)

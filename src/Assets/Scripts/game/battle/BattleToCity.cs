@@ -94,8 +94,7 @@ namespace game.battle
 		
 		protected override Map buildMap(Army heroArmy, Army enemyArmy, Theme theme, byte[][] tiles)
 		{
-			Map map = new MapToCity(heroArmy, enemyArmy, theme, _model.level, tiles);
-			return map;
+			return new MapToCity(heroArmy, enemyArmy, theme, _model.level, tiles);
 		}
 		
 		public override void start()

@@ -94,8 +94,7 @@ namespace game.battle
 		
 		protected override Map buildMap(Army heroArmy, Army enemyArmy, Theme theme, byte[][] tiles)
 		{
-			Map map = new MapToEnemy(heroArmy, enemyArmy, theme, tiles);
-			return map;
+			return new MapToEnemy(heroArmy, enemyArmy, theme, tiles);
 		}
 
 		public override void onWin(NSNotification no)

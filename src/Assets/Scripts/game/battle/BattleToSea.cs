@@ -45,8 +45,7 @@ namespace game.battle
 		
 		protected override Map buildMap(Army heroArmy, Army enemyArmy, Theme theme, byte[][] tiles)
 		{
-			Map map = new MapToSea(heroArmy, enemyArmy, theme, tiles);
-			return map;
+			return new MapToSea(heroArmy, enemyArmy, theme, tiles);
 		}
 
 		public override void replay()

@@ -12,8 +12,7 @@ namespace game.battle {
 		}
 
 		public static Vector2 Grid2x2ToPixels(int row, int col) {
-			Vector2 pos = new Vector2(col * _TileSize2x2.x, row * _TileSize2x2.y);
-			return pos;
+			return new Vector2(col * _TileSize2x2.x, row * _TileSize2x2.y);
 		}
 	}
 }

@@ -44,8 +44,7 @@ namespace game.battle
         }
         protected override byte[][] generateBlocks(int rows, int cols)
         {
-            var tiles = MapGenerator.GenerateBlocksForCityWar(rows, cols);
-            return tiles;
+            return MapGenerator.GenerateBlocksForCityWar(rows, cols);
         }
 
         protected override BlockLayer generateBlocksLayer(byte[][] tiles, Theme theme)

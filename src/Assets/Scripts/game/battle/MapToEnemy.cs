@@ -11,8 +11,7 @@ namespace game.battle
         }
         protected override byte[][] generateBlocks(int rows, int cols)
         {
-            var tiles = MapGenerator.GenerateBlocks(rows, cols);
-            return tiles;
+            return MapGenerator.GenerateBlocks(rows, cols);
         }
 
         protected override BlockLayer generateBlocksLayer(byte[][] tiles, Theme theme)
