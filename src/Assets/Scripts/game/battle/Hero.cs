@@ -35,8 +35,8 @@ namespace game.battle
 			_leftMana = SharedRules.GetMana(_model);
 			_spells = new List<Spell>(_model.tookSpellIds.Count);
 			foreach ( var id in _model.tookSpellIds ) {
-				var ss = new Spell(id);
-				_spells.Add(ss);
+				var spell = new Spell(id);
+				_spells.Add(spell);
 			}
 		}
 		
@@ -45,8 +45,8 @@ namespace game.battle
 			_mcStatus = MovieStatus.wait;
 			_movie.loop = true;
 			var beginFrame = _movie.getFrame("wait");
-			var wendFrame = _movie.getFrame("mov")-1;
-			_movie.gotoAndPlay(beginFrame, wendFrame);
+			var endFrame = _movie.getFrame("mov")-1;
+			_movie.gotoAndPlay(beginFrame, endFrame);
 			HeroLogic.ProcessHead(_movie, true);
 		}
 		
@@ -54,9 +54,9 @@ namespace game.battle
 		{
 			_mcStatus = MovieStatus.casting;
 			var beginFrame = _movie.getFrame("magic");
-			var wendFrame = _movie.getFrame("attack01")-1;
+			var endFrame = _movie.getFrame("attack01")-1;
 			_movie.loop = false;
-			_movie.gotoAndPlay(beginFrame, wendFrame, a=> {
+			_movie.gotoAndPlay(beginFrame, endFrame, a=> {
 				wait();
 			});
 			HeroLogic.ProcessHead(_movie, true);
@@ -119,8 +119,8 @@ namespace game.battle
 			_movie.loop = false;
 			_mcStatus = MovieStatus.atk01;
 			var beginFrame = _movie.getFrame("attack01");
-			var wendFrame = _movie.getFrame("attack02")-1;
-			_movie.gotoAndPlay(beginFrame, wendFrame, onAttackEnd);
+			var endFrame = _movie.getFrame("attack02")-1;
+			_movie.gotoAndPlay(beginFrame, endFrame, onAttackEnd);
 			HeroLogic.ProcessHead(_movie, false);
 		}
 		
@@ -131,8 +131,8 @@ namespace game.battle
 			cleanAttackFlags();
 			_mcStatus = MovieStatus.atk02;
 			var beginFrame = _movie.getFrame("attack02");
-			var wendFrame = _movie.getFrame("attack03")-1;
-			_movie.gotoAndPlay(beginFrame, wendFrame, onAttackEnd);
+			var endFrame = _movie.getFrame("attack03")-1;
+			_movie.gotoAndPlay(beginFrame, endFrame, onAttackEnd);
 			HeroLogic.ProcessHead(_movie, false);
 		}
 		
@@ -143,8 +143,8 @@ namespace game.battle
 			cleanAttackFlags();
 			_mcStatus = MovieStatus.atk03;
 			var beginFrame = _movie.getFrame("attack03");
-			var wendFrame = _movie.getFrame("at04")-1;
-			_movie.gotoAndPlay(beginFrame, wendFrame, onAttackEnd);
+			var endFrame = _movie.getFrame("at04")-1;
+			_movie.gotoAndPlay(beginFrame, endFrame, onAttackEnd);
 			HeroLogic.ProcessHead(_movie, false);
 		}
 		
