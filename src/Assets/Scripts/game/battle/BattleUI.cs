@@ -108,9 +108,9 @@ namespace game.battle {
 
 
 			BBFlashMovie taopao = bar.getChildByInstanceName("taopao");
-			BBUITouch btnChuang = BBUITouch.AddTouchToNode(taopao.view);
-			btnChuang.endTouch = new BBUITouchEvent(onEscapeTouched);
-			btnChuang.touchPriority = 600;
+			BBUITouch escapeTouch = BBUITouch.AddTouchToNode(taopao.view);
+			escapeTouch.endTouch = new BBUITouchEvent(onEscapeTouched);
+			escapeTouch.touchPriority = 600;
 
 			scheduleUpdateWithPriority(0);
 
