@@ -68,8 +68,8 @@ namespace game.battle
             node.cascadeColorEnabled = true;
 
             var size = CCDirector.sharedDirector.winSize;
-            var scale = MapUtils.TileSize;
-            var cols = Mathf.CeilToInt(size.x / scale.x);
+            var tileSize = MapUtils.TileSize;
+            var cols = Mathf.CeilToInt(size.x / tileSize.x);
 
             node.contentSize = MapUtils.GridToPixels(2, cols);
             node.anchorPoint = new Vector2(0.5f, 0.5f);
@@ -78,11 +78,11 @@ namespace game.battle
             {
                 for (int i = 0; i < cols; i++)
                 {
-                    float x = (i + 0.5f) * scale.x;
+                    float x = (i + 0.5f) * tileSize.x;
                     var tile = Flash.GetMovie(Flash.SEAWAR, "tong");
                     tile.gotoAndStop(0);
                     tile.view.scaleY = 1.25f;
-                    tile.view.position = new Vector2(x, scale.y * 0.6f);
+                    tile.view.position = new Vector2(x, tileSize.y * 0.6f);
                     node.addChild(tile.view);
                 }
             }
