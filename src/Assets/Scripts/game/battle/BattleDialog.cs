@@ -33,10 +33,10 @@ namespace game.battle
 			float dis = 120f;
 			foreach (Monster m in _map.placementLayer.heroMonsters)
 			{
-				int num2 = m.getNum();
-				if (num2 < m.model.num)
+				int leftNum = m.getNum();
+				if (leftNum < m.model.num)
 				{
-					int lost = m.model.num - num2;
+					int lost = m.model.num - leftNum;
 				
 					BBFlashMovie monsterMovie = Flash.GetMovie(Flash.MONSTERS, m.model.asset["flash"].Value);
 					monsterMovie.loop = true;
