@@ -9,7 +9,7 @@ namespace game.battle
 		private const float DURATION = 1f;
 
 		private BBFlashMovie _expProgress;
-		private CCLabelTTF _exp;
+		private CCLabelTTF _expLabel;
 		private CCLabelTTF _moneyLabel;
 		private float _elapsedOfGold;
 		private float _elapsedOfExp;
@@ -19,7 +19,7 @@ namespace game.battle
 		private int _preMoney;
 
 		private BBUITouch _replayTouch;
-		private BBUITouch _retreatTouch;
+		private BBUITouch _doneTouch;
 
 		public BattleWinDialog(Battle battle) : base(battle)
 		{
@@ -46,9 +46,9 @@ namespace game.battle
 			_expProgress = jy.getChildByInstanceName("jinyantiao");
 			_expProgress.view.scaleX = curExp / 100;
 			
-			_exp = new CCLabelTTF(string.Format("{0}%", Mathf.FloorToInt(curExp)), "fonts/DTLNobelT-Bold.otf", 24);
-			_exp.position = jy.view.position;
-			win.view.addChild(_exp, 100);
+			_expLabel = new CCLabelTTF(string.Format("{0}%", Mathf.FloorToInt(curExp)), "fonts/DTLNobelT-Bold.otf", 24);
+			_expLabel.position = jy.view.position;
+			win.view.addChild(_expLabel, 100);
 
 			_preMoney = 0;
 			_moneyLabel = new CCLabelTTF(string.Format("+{0}", 0), "fonts/DTLNobelT-Bold.otf", 24);
@@ -68,8 +68,8 @@ namespace game.battle
 			CCLabelTTF doneLabel = new CCLabelTTF("DONE", "fonts/DTLNobelT-Bold.otf", 18);
 			doneLabel.position = win.getChildByInstanceName("done").view.position;
 			win.view.addChild(doneLabel, 100);
-			_retreatTouch = BBUIOneShotEndTouch.AddTouchEndToNode(doneLabel, () => { gobackMapForWin(); }, 400);
-			_retreatTouch.touchBounds = win.getChildByInstanceName("done").bounds;
+			_doneTouch = BBUIOneShotEndTouch.AddTouchEndToNode(doneLabel, () => { gobackMapForWin(); }, 400);
+			_doneTouch.touchBounds = win.getChildByInstanceName("done").bounds;
 		
 			//没有损失显示“PERFECT”
 			if (!hasLost)
@@ -122,7 +122,7 @@ namespace game.battle
 					}
 
 					_preExp = curExp;
-					_exp.text = string.Format("{0}%", Mathf.FloorToInt(expFloat));
+					_expLabel.text = string.Format("{0}%", Mathf.FloorToInt(expFloat));
 
 					_expProgress.view.scaleX = expFloat / 100;
 				}
@@ -134,7 +134,7 @@ namespace game.battle
 		{
 			_battle.replay();
 			_replayTouch.isTouchEnabled = false;
-			_retreatTouch.isTouchEnabled = false;
+			_doneTouch.isTouchEnabled = false;
 		}
 
 		//返回主地图
@@ -143,7 +143,7 @@ namespace game.battle
 			_battle.checkArmyNum();
 			_battle.gobackMapForWin();
 			_replayTouch.isTouchEnabled = false;
-			_retreatTouch.isTouchEnabled = false;
+			_doneTouch.isTouchEnabled = false;
 		}
 
 		private void addAd(bool isDiamond, Vector2 pos)
