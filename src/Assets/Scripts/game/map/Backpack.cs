@@ -13,7 +13,7 @@ public class Backpack : CCNode {
 	public Backpack() {
 		CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
 
-		_dialog = Flash.GetMovie("flashs/ui_entity-swf.bytes", "beibao");
+		_dialog = Flash.GetMovie(Flash.UI_ENTITY, "beibao");
 		_dialog.gotoAndStop(0);
 		addChild(_dialog.view);
 
@@ -60,7 +60,7 @@ public class Backpack : CCNode {
 
 	public override void onExit() {
         CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
-        Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
+        Flash.RemoveFlashCache(Flash.UI_ENTITY);
 
 		base.onExit();
 	}
@@ -87,7 +87,7 @@ public class Backpack : CCNode {
         BBFlashMovie gallery = (BBFlashMovie)equipIcoObj;
         EquipModel equip = (EquipModel)gallery.view.userObject;
 
-		_detailDialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zbxx");
+		_detailDialog = Flash.GetMovie(Flash.UI_BLUE, "zbxx");
 		_detailDialog.gotoAndStop(0);
 		_detailDialog.view.position = new Vector2(gallery.bounds.xMin - _detailDialog.bounds.xMax,
 		        gallery.bounds.size.y - _detailDialog.bounds.yMin - 50);
@@ -125,7 +125,7 @@ public class Backpack : CCNode {
 
         BBFlashMovie gallery = (BBFlashMovie)scollerIcoObj;
 
-		_detailDialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zbxx");
+		_detailDialog = Flash.GetMovie(Flash.UI_BLUE, "zbxx");
 		_detailDialog.gotoAndStop(0);
 		_detailDialog.view.position = new Vector2(gallery.bounds.xMin - _detailDialog.bounds.xMax,
 		        gallery.bounds.size.y - _detailDialog.bounds.yMin - 50);

@@ -20,7 +20,7 @@ namespace game.map {
             return new CaveWaveLayer(
                 map
                 , new Vector2(60f, 70f)
-                , "flashs/sfx_cave-swf.bytes"
+                , Flash.WAVE_CAVE
                 , "ROCKA"
                 , 20
                 , 20

@@ -50,7 +50,7 @@ public class Clock: CCNodeRGBA {
 			leftTime = 0;
 		}
 
-		_movie = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "zhouqi");
+		_movie = Flash.GetMovie(Flash.UI_MAIN, "zhouqi");
 		_movie.gotoAndStop(0);
 		_clock = _movie.getChildByInstanceName("tm");
 
@@ -246,7 +246,7 @@ public class Clock: CCNodeRGBA {
 		int money = SharedRules.GetSalary(hero);
 		hero.money += money;
 		
-		BBFlashMovie movie = Flash.GetMovie("flashs/ui_blue-swf.bytes", "weeklan");
+		BBFlashMovie movie = Flash.GetMovie(Flash.UI_BLUE, "weeklan");
 		movie.gotoAndStop(0);
 		movie.view.position = CCDirector.sharedDirector.winSize * 0.5f;
 		
@@ -256,7 +256,7 @@ public class Clock: CCNodeRGBA {
 		BBFlashMovie weekNameLayer = movie.getChildByInstanceName("weekname");
 		weekNameLayer.gotoAndStop(monFlash);
 		
-		BBFlashMovie monIco = Flash.GetMovie("flashs/monsters-swf.bytes", monFlash);
+		BBFlashMovie monIco = Flash.GetMovie(Flash.MONSTERS, monFlash);
 		monIco.loop = true;
 		monIco.gotoAndPlay("wait_start", "wait_end");
 		monIco.view.position = new Vector2(0, 50);

@@ -90,7 +90,7 @@ namespace game.map
 				if(_lavaCount >= MaxLava) return null;
 				
 				_lavaCount++;
-				BBFlashMovie lava = Flash.GetMovie("flashs/sfx_desert-swf.bytes","SNOW");
+				BBFlashMovie lava = Flash.GetMovie(Flash.WAVE_DESERT,"SNOW");
 				lava.loop = false;
 				addChild(lava.view,1);
 				lava.play(onLavaEnd);

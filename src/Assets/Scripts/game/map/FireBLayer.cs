@@ -114,7 +114,7 @@ namespace game.map
 				if(_lavaCount >= MaxLava) return null;
 
 				_lavaCount++;
-				BBFlashMovie lava = Flash.GetMovie("flashs/sfx_fire-swf.bytes","ROCKA");
+				BBFlashMovie lava = Flash.GetMovie(Flash.WAVE_FIRE,"ROCKA");
 				lava.loop = false;
 				addChild(lava.view,1);
 				lava.play(onLavaEnd);

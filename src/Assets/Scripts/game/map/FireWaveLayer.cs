@@ -20,17 +20,17 @@ namespace game.map
 		
 		public static FireWaveLayer FireCave(MapLogic map)
 		{
-			return new FireWaveLayer(map,new Vector2(60f,70f),"flashs/sfx_cave-swf.bytes","ROCKA",20,20,450f,DEFAULT_WAVE_HEIGHT);
+			return new FireWaveLayer(map,new Vector2(60f,70f),Flash.WAVE_CAVE,"ROCKA",20,20,450f,DEFAULT_WAVE_HEIGHT);
 		}
 		
 		public static FireWaveLayer FireWave(MapLogic map)
 		{
-			return new FireWaveLayer(map,new Vector2(60f,70f),"flashs/sfx_fire-swf.bytes","ROCKA",20,20,DEFAULT_WAVE_WIDTH,DEFAULT_WAVE_HEIGHT);
+			return new FireWaveLayer(map,new Vector2(60f,70f),Flash.WAVE_FIRE,"ROCKA",20,20,DEFAULT_WAVE_WIDTH,DEFAULT_WAVE_HEIGHT);
 		}
 
 		public static FireWaveLayer FireAir(MapLogic map)
 		{
-			return new FireWaveLayer(map,new Vector2(60f,70f),"flashs/sfx_fire-swf.bytes","QI",50,20,DEFAULT_WAVE_WIDTH,350f);
+			return new FireWaveLayer(map,new Vector2(60f,70f),Flash.WAVE_FIRE,"QI",50,20,DEFAULT_WAVE_WIDTH,350f);
 		}
 
 		public override void showView (Rect rect)

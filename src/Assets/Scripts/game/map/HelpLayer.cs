@@ -33,7 +33,7 @@ public class HelpLayer: CCLayer {
 	}
 
 	protected virtual void step1() {
-		BBFlashMovie ico = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "sm01");
+		BBFlashMovie ico = Flash.GetMovie(Flash.UI_MAIN, "sm01");
 		ico.gotoAndStop(0);
 
 		ico.view.rotation = -90;
@@ -50,7 +50,7 @@ public class HelpLayer: CCLayer {
 	}
 
 	protected virtual void step2() {
-		BBFlashMovie ico = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "sm01");
+		BBFlashMovie ico = Flash.GetMovie(Flash.UI_MAIN, "sm01");
 		ico.gotoAndStop(0);
 
 		ico.view.rotation = 90;
@@ -67,7 +67,7 @@ public class HelpLayer: CCLayer {
 	}
 
 	protected virtual void step3() {
-		BBFlashMovie ico = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "sm01");
+		BBFlashMovie ico = Flash.GetMovie(Flash.UI_MAIN, "sm01");
 		ico.gotoAndStop(0);
 		
 		ico.view.position = new Vector2(wsize.x - 226, wsize.y - 50);
@@ -83,7 +83,7 @@ public class HelpLayer: CCLayer {
 	}
 
 	protected virtual void step4() {
-		BBFlashMovie ico = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "sm02");
+		BBFlashMovie ico = Flash.GetMovie(Flash.UI_MAIN, "sm02");
 		ico.gotoAndStop(0);
 		
 		ico.view.position = new Vector2(wsize.x - 142, wsize.y - 147);

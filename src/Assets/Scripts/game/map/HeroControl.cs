@@ -36,7 +36,7 @@ public class HeroControl: CCLayerRGBA {
 		_hero = hero;
 		_map = map;
 
-		_keybord1 = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "yaogan");
+		_keybord1 = Flash.GetMovie(Flash.UI_MAIN, "yaogan");
 		_keybord1.gotoAndStop(0);
 		_keybord2 = _keybord1.getChildByInstanceName("m");
 		_keybord3 = _keybord1.getChildByInstanceName("ro");

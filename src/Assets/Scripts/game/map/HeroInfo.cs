@@ -16,7 +16,7 @@ namespace game.map
 		
 		public HeroInfo(model.HeroModel hero)
 		{		
-			_dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "shuxinglan");
+			_dialog = Flash.GetMovie(Flash.UI_BLUE, "shuxinglan");
 			_dialog.gotoAndStop(0);
 			
 			addChild(_dialog.view);
@@ -25,7 +25,7 @@ namespace game.map
 
 			float y = HeroInfo.y;
 			
-			BBFlashMovie xiaotu = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu.gotoAndStop("zhihui");
 			xiaotu.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu.view, z1);
@@ -42,7 +42,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu2 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu2 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu2.gotoAndStop("licai");
 			xiaotu2.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu2.view, z1);
@@ -59,7 +59,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu3 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu3 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu3.gotoAndStop("gongji");
 			xiaotu3.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu3.view, z1);
@@ -76,7 +76,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu4 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu4 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu4.gotoAndStop("fangyu");
 			xiaotu4.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu4.view, z1);
@@ -93,7 +93,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu5 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu5 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu5.gotoAndStop("zhanshu");
 			xiaotu5.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu5.view, z1);
@@ -110,7 +110,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu6 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu6 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu6.gotoAndStop("waijiao");
 			xiaotu6.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu6.view, z1);
@@ -127,7 +127,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu7 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu7 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu7.gotoAndStop("mogong");
 			xiaotu7.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu7.view, z1);
@@ -144,7 +144,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie xiaotu8 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sxxiaotu");
+			BBFlashMovie xiaotu8 = Flash.GetMovie(Flash.UI_BLUE, "sxxiaotu");
 			xiaotu8.gotoAndStop("mofazhi");
 			xiaotu8.view.position = new Vector2(-100, y);
 			_dialog.view.addChild(xiaotu8.view, z1);
@@ -181,7 +181,7 @@ namespace game.map
 		{
 			if (_detail != null) return;
 			
-			_detail = Flash.GetMovie("flashs/ui_blue-swf.bytes", "shuxinkz");
+			_detail = Flash.GetMovie(Flash.UI_BLUE, "shuxinkz");
 			_detail.gotoAndStop(0);	
 			_detail.view.position = new Vector2(_dialog.bounds.xMax - _detail.bounds.xMin - 12, 0);
 			_dialog.view.addChild(_detail.view, z2);
@@ -190,7 +190,7 @@ namespace game.map
 			float x2 = x1 - 45;
 			float y = HeroInfo.y;
 			
-			BBFlashMovie jiantou0 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou0 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou0.gotoAndStop(0);	
 			jiantou0.view.position = new Vector2(x2, y);
 			jiantou0.view.scaleX = 0.5f;
@@ -203,7 +203,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou1 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou1 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou1.gotoAndStop(0);	
 			jiantou1.view.position = new Vector2(x2, y);
 			jiantou1.view.scaleX = 0.5f;
@@ -216,7 +216,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou2 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou2 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou2.gotoAndStop(0);	
 			jiantou2.view.position = new Vector2(x2, y);
 			jiantou2.view.scaleX = 0.5f;
@@ -229,7 +229,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou3 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou3 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou3.gotoAndStop(0);	
 			jiantou3.view.position = new Vector2(x2, y);
 			jiantou3.view.scaleX = 0.5f;
@@ -242,7 +242,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou4 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou4 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou4.gotoAndStop(0);	
 			jiantou4.view.position = new Vector2(x2, y);
 			jiantou4.view.scaleX = 0.5f;
@@ -255,7 +255,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou5 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou5 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou5.gotoAndStop(0);	
 			jiantou5.view.position = new Vector2(x2, y);
 			jiantou5.view.scaleX = 0.5f;
@@ -268,7 +268,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou6 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou6 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou6.gotoAndStop(0);	
 			jiantou6.view.position = new Vector2(x2, y);
 			jiantou6.view.scaleX = 0.5f;
@@ -281,7 +281,7 @@ namespace game.map
 			
 			y -= space;
 			
-			BBFlashMovie jiantou7 = Flash.GetMovie("flashs/ui_blue-swf.bytes", "jt");
+			BBFlashMovie jiantou7 = Flash.GetMovie(Flash.UI_BLUE, "jt");
 			jiantou7.gotoAndStop(0);	
 			jiantou7.view.position = new Vector2(x2, y);
 			jiantou7.view.scaleX = 0.5f;

@@ -582,7 +582,7 @@ namespace game.map {
 		}
 		
 		private void genLandMovie(){
-			_landMovie = Flash.GetMovie("flashs/monsters-swf.bytes",HERO_MC);
+			_landMovie = Flash.GetMovie(Flash.MONSTERS,HERO_MC);
 			_slot.addChild(_landMovie.view);
 			_landMovie.loop = true;
 			_landMovie.gotoAndStop(0);
@@ -642,7 +642,7 @@ namespace game.map {
 			}
 			
 			if(head.view.getChildByTag("head100") == null){
-				BBFlashMovie mc = Flash.GetMovie("flashs/monsters-swf.bytes", "herohead100");
+				BBFlashMovie mc = Flash.GetMovie(Flash.MONSTERS, "herohead100");
 				mc.gotoAndStop(0);
 
 				mc.view.userTag = "head100";

@@ -33,12 +33,12 @@ namespace game.map
 
 		public static LavaLayer Lava (byte[][] flags)
 		{
-			return new LavaLayer(flags,"flashs/sfx_fire-swf.bytes","ROCKA");
+			return new LavaLayer(flags,Flash.WAVE_FIRE,"ROCKA");
 		}
 
 		public static LavaLayer Desert (byte[][] flags)
 		{
-			return new LavaLayer(flags,"flashs/sfx_desert-swf.bytes","SNOW");
+			return new LavaLayer(flags,Flash.WAVE_DESERT,"SNOW");
 		}
 		
 		public override void showView (Rect window)

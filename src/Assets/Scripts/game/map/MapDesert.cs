@@ -17,7 +17,7 @@ namespace game.map
 			SeaBLayer seaBlayer = new SeaBLayer(seaLayer.flags);
 			LandLayer landLayer = new LandLayer(model.terrianFlags, getTheme());
 			LandBLayer landBlayer = new LandBLayer(landLayer.flags, getTheme());
-			WaveLayer waveLayer = new WaveLayer(this, new Vector2(10f, 70f), "flashs/sfx_water-swf.bytes", "WAA", 700f, 300f);
+			WaveLayer waveLayer = new WaveLayer(this, new Vector2(10f, 70f), Flash.WAVE_WATER, "WAA", 700f, 300f);
 
 			List<MapLayer> layers = new List<MapLayer>(16);
 			layers.Add(seaLayer);

@@ -214,7 +214,7 @@ namespace game.map
             var s1 = Skill.GetRandomSkill(hero.level);
             var s2 = Skill.GetRandomSkill(hero.level, s1);
 
-            var dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "levelup");
+            var dialog = Flash.GetMovie(Flash.UI_BLUE, "levelup");
             dialog.gotoAndStop(0);
             dialog.view.position = CCDirector.sharedDirector.winSize * 0.5f;
 

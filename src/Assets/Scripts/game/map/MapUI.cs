@@ -54,7 +54,7 @@ namespace game.map
 			_heroInfoLabelsLayer.cascadeColorEnabled = true;
 			this.addChild(_heroInfoLabelsLayer, Z_BITMAP_LABEL);
 			
-			BBFlashMovie system = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "toulan");
+			BBFlashMovie system = Flash.GetMovie(Flash.UI_MAIN, "toulan");
 			system.gotoAndStop(0);
 			system.view.position = new Vector2(system.bounds.size.x / 2, 0);
 			heroInfo.addChild(system.view);
@@ -89,7 +89,7 @@ namespace game.map
 			ut.touchBounds = system.bounds;
 			ut.touchPriority = 600;
 			
-			_uiLink = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "uilink");
+			_uiLink = Flash.GetMovie(Flash.UI_MAIN, "uilink");
 			_uiLink.gotoAndStop(0);
 			_uiLink.view.position = new Vector2(size.x / 2, 0);
 			this.addChild(_uiLink.view);

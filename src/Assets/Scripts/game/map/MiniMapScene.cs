@@ -235,7 +235,7 @@ namespace game.map
 
             // 4. Exit button
             Vector2 s = CCDirector.sharedDirector.winSize;
-            BBFlashMovie exit = Flash.GetMovie("flashs/ui_blue-swf.bytes", "exit");
+            BBFlashMovie exit = Flash.GetMovie(Flash.UI_BLUE, "exit");
             exit.play();
             exit.view.position = new Vector2(s.x - 80, 80);
             this.addChild(exit.view, 10);

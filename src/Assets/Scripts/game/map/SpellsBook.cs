@@ -13,7 +13,7 @@ namespace game.map {
         BBFlashMovie _dialog;
         public SpellsBook() {
             CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
-            _dialog = Flash.GetMovie("flashs/ui_magic_book-swf.bytes", "mofashu");
+            _dialog = Flash.GetMovie(Flash.UI_SPELLS_BOOK, "mofashu");
             _dialog.gotoAndStop(0);
             _dialog.view.position = (CCDirector.sharedDirector.winSize / 2) + new Vector2(0, 20);
             this.addChild(_dialog.view);
@@ -43,7 +43,7 @@ namespace game.map {
         }
 
         public override void onExit() {
-            Flash.RemoveFlashCache("flashs/ui_magic_book-swf.bytes");
+            Flash.RemoveFlashCache(Flash.UI_SPELLS_BOOK);
             CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
             base.onExit();
         }
@@ -58,7 +58,7 @@ namespace game.map {
 
             var spellId = (string)spellIdObj;
             var spellAsset = DataManager.Instance.asset["spells"][spellId];
-            var icoMovie = Flash.GetMovie("flashs/ui_sample-swf.bytes", spellAsset["ico"].Value);
+            var icoMovie = Flash.GetMovie(Flash.UI_SAMPLE, spellAsset["ico"].Value);
             icoMovie.gotoAndStop(0);
             icoMovie.view.position = _dialog.getChildByInstanceName("mofatu").view.position - new Vector2(0, 30);
             icoMovie.view.userTag = "ico";
