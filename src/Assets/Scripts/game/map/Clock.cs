@@ -305,11 +305,11 @@ public class Clock: CCNodeRGBA {
 		btnTouch.touchBounds = okokBtn.bounds;
 		btnTouch.touchPriority = 400;
 		
-		NSNotificationCenter.defaultCenter.postNotification("EVENT_MONEY_CHANGED", this);
+		NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_MONEY_CHANGED, this);
 		
 		NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(
 			movie.view, "dialog", true, "isHoldTouch");
-		NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, param);
+		NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, param);
 	}
 
 	void onOkBtnTouched() {
@@ -318,7 +318,7 @@ public class Clock: CCNodeRGBA {
 
 		_hero.model.lastSalaryTime = DateTime.UtcNow;
 		_hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
-		NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this);
+		NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this);
 	}
 
 	void recoverCamps(string monType) {

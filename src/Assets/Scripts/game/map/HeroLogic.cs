@@ -112,9 +112,9 @@ namespace game.map {
 			set { 
 				_visitingStatus = value;
 				if(_visitingStatus == kVisitingStatus.NoVisiting){
-					NSNotificationCenter.defaultCenter.postNotification("EVENT_RESUME_CLOCK", this);
+					NSNotificationCenter.defaultCenter.postNotification(Clock.EVENT_RESUME_CLOCK, this);
 				}else {
-					NSNotificationCenter.defaultCenter.postNotification("EVENT_PAUSE_CLOCK", this);
+					NSNotificationCenter.defaultCenter.postNotification(Clock.EVENT_PAUSE_CLOCK, this);
 				}
 			}
 		}

@@ -67,7 +67,7 @@ namespace game.map
         {
             base.onEnter();
 
-            NSNotificationCenter.defaultCenter.addObserver(this, onExpChanged, "EVENT_EXP_CHANGED");
+            NSNotificationCenter.defaultCenter.addObserver(this, onExpChanged, HeroLogic.EVENT_EXP_CHANGED);
             NSNotificationCenter.defaultCenter.addObserver(this, onAppExit, "EVENT_APP_EXIT");
             NSNotificationCenter.defaultCenter.addObserver(this, onSceneToExit, EVENT_SCENE_TO_EXIT);
             NSNotificationCenter.defaultCenter.addObserver(this, onTurnOffEvent, EVENT_TURN_OFF);
@@ -106,7 +106,7 @@ namespace game.map
             else
             {
                 // 显示升级界面
-                NSNotificationCenter.defaultCenter.postNotification("EVENT_EXP_CHANGED", this);
+                NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_EXP_CHANGED, this);
             }
 
             if (DataManager.Instance.isFirstRun)
@@ -184,7 +184,7 @@ namespace game.map
                 // 升级提示
                 showLevelUpDialog(hero);
 
-                NSNotificationCenter.defaultCenter.postNotification("EVENT_LV_CHANGED", this);
+                NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_LV_CHANGED, this);
             }
         }
 
@@ -247,7 +247,7 @@ namespace game.map
 
             var para = NSDictionary.DictionaryWithObjectsAndKeys(dialog.view, "dialog", true, "isHoldTouch");
 
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, para);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, para);
         }
 
         void onLevelupSkillBtnTouched(object sklObj)
@@ -264,7 +264,7 @@ namespace game.map
 
             Cocos2dUtils.ResumeTimersForHierarchy(_ui.clock);
 
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this);
         }
 
         void showNextStageDialog()

@@ -169,11 +169,11 @@ namespace game.map
 		{
 			base.onEnter();
 			
-			NSNotificationCenter.defaultCenter.addObserver(this, this.onArmyChanged, "EVENT_ARMY_CHANGED", null);
-			NSNotificationCenter.defaultCenter.addObserver(this, this.onMoneyChanged, "EVENT_MONEY_CHANGED", null);
-			NSNotificationCenter.defaultCenter.addObserver(this, this.onExpChanged, "EVENT_EXP_CHANGED", null);
-			NSNotificationCenter.defaultCenter.addObserver(this, this.onLvChanged, "EVENT_LV_CHANGED", null);
-			NSNotificationCenter.defaultCenter.addObserver(this, this.onArmyChanged, "EVENT_LEADERSHIP_CHANGED", null);			
+			NSNotificationCenter.defaultCenter.addObserver(this, this.onArmyChanged, HeroLogic.EVENT_ARMY_CHANGED, null);
+			NSNotificationCenter.defaultCenter.addObserver(this, this.onMoneyChanged, HeroLogic.EVENT_MONEY_CHANGED, null);
+			NSNotificationCenter.defaultCenter.addObserver(this, this.onExpChanged, HeroLogic.EVENT_EXP_CHANGED, null);
+			NSNotificationCenter.defaultCenter.addObserver(this, this.onLvChanged, HeroLogic.EVENT_LV_CHANGED, null);
+			NSNotificationCenter.defaultCenter.addObserver(this, this.onArmyChanged, HeroLogic.EVENT_LEADERSHIP_CHANGED, null);			
 			NSNotificationCenter.defaultCenter.addObserver(this, this.onDiamondsChanged, "StoreKit.EVENT_CURRENCY_CHANGED", null);
 		    this.cascadeColorEnabled = true;
 		}
