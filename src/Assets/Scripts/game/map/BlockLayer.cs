@@ -96,7 +96,7 @@ namespace game.map {
             return row;
         }
 
-        protected override UnityEngine.Vector2 getTilePosition(int row, int col) {
+        protected override Vector2 getTilePosition(int row, int col) {
             var pos = base.getTilePosition(row, col);
             if (_theme == Theme.Desert) {
                 pos.y = pos.y+10;

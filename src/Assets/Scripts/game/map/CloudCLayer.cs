@@ -37,7 +37,7 @@ namespace game.map {
         Vector2 _tileSize;
 
         bool _isFirstRun;
-        public override void showView(UnityEngine.Rect rect) {
+        public override void showView(Rect rect) {
             var left = rect.xMin - _offset.x;
             var bottm = rect.yMin - _offset.y;
             var right = rect.xMax - _offset.x;

@@ -14,7 +14,7 @@ namespace game.map {
         CCNode _view;
         protected Vector2 _tSize;
 
-        public override void showView(UnityEngine.Rect window) {
+        public override void showView(Rect window) {
             if (_view == null) {
                 _view = new CCNode();
                 addChild(_view);

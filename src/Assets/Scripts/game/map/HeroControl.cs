@@ -87,18 +87,18 @@ public class HeroControl: CCLayerRGBA {
 
 		float dis = Vector2.Distance(p, _startPoint);
 
-		if(BBGamelib.FloatUtils.Small(dis, 1)) {
+		if(FloatUtils.Small(dis, 1)) {
 			return;
 		}
 		
-		if(_touchState != kState.Sliding && BBGamelib.FloatUtils.Big(dis, 10)) {
+		if(_touchState != kState.Sliding && FloatUtils.Big(dis, 10)) {
 			_touchState = kState.Sliding;
 			_startPoint = p;
 			_slideRadius = 50;
 
 			Vector2 wsize = CCDirector.sharedDirector.winSize;
-			p.x = UnityEngine.Mathf.Max(p.x, -_keybord1.bounds.xMin);
-			p.x = UnityEngine.Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+			p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
+			p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
 			
 			_keybord1.view.opacity = 255;
 			_keybord1.view.position = p;
@@ -109,21 +109,21 @@ public class HeroControl: CCLayerRGBA {
 		if(_touchState == kState.Sliding) {
 			dis = Vector2.Distance(p, _startPoint);
 			
-			if(BBGamelib.FloatUtils.ES(dis, 10)) {
+			if(FloatUtils.ES(dis, 10)) {
 				return;
 			}
 			
 			Vector2 d = p - _startPoint;
 
 
-			if(BBGamelib.FloatUtils.Big(dis, _slideRadius)) {
+			if(FloatUtils.Big(dis, _slideRadius)) {
 				float factor = 0.5f;
 
 				Vector2 attach = (dis - _slideRadius) / dis * d * factor;
 				_startPoint += attach;
 				Vector2 wsize = CCDirector.sharedDirector.winSize;
-				_startPoint.x = UnityEngine.Mathf.Max(_startPoint.x, -_keybord1.bounds.xMin);
-				_startPoint.x = UnityEngine.Mathf.Min(_startPoint.x, wsize.x - _keybord1.bounds.xMax);
+				_startPoint.x = Mathf.Max(_startPoint.x, -_keybord1.bounds.xMin);
+				_startPoint.x = Mathf.Min(_startPoint.x, wsize.x - _keybord1.bounds.xMax);
 
 				_keybord1.view.position = _startPoint;
 				
@@ -142,7 +142,7 @@ public class HeroControl: CCLayerRGBA {
 			_keybord3.view.visible = true;
 			float a = Mathf.Acos(d.x / Vector2.Distance(d, Vector2.zero));
 			a = ccUtils.CC_RADIANS_TO_DEGREE(a);
-			if(BBGamelib.FloatUtils.Big(d.y, 0)) {
+			if(FloatUtils.Big(d.y, 0)) {
 				a = 360 - a;
 			}
 
@@ -162,8 +162,8 @@ public class HeroControl: CCLayerRGBA {
 			Vector2 p = convertTouchToNodeSpace(touch);
 
 			Vector2 wsize = CCDirector.sharedDirector.winSize;
-			p.x = UnityEngine.Mathf.Max(p.x, -_keybord1.bounds.xMin);
-			p.x = UnityEngine.Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+			p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
+			p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
 
 			_keybord1.view.position = p;
 			_keybord1.view.opacity = 128;
@@ -196,8 +196,8 @@ public class HeroControl: CCLayerRGBA {
 				Vector2 p = convertTouchToNodeSpace(touch);
 				
 				Vector2 wsize = CCDirector.sharedDirector.winSize;
-				p.x = UnityEngine.Mathf.Max(p.x, -_keybord1.bounds.xMin);
-				p.x = UnityEngine.Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+				p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
+				p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
 
 				_keybord1.view.position = p;
 				if(_keybord1.view.opacity != 0) {
