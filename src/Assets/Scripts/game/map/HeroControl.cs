@@ -20,9 +20,9 @@ public class HeroControl: CCLayerRGBA {
 	HeroLogic _hero;
 	MapLogic _map;
 
-	BBFlashMovie _keybord1;
-	BBFlashMovie _keybord2;
-	BBFlashMovie _keybord3;
+	BBFlashMovie _joystick;
+	BBFlashMovie _joystickKnob;
+	BBFlashMovie _joystickArrow;
 
 	UITouch _scrollTouch;
 	Vector2 _startPoint;
@@ -36,16 +36,16 @@ public class HeroControl: CCLayerRGBA {
 		_hero = hero;
 		_map = map;
 
-		_keybord1 = Flash.GetMovie(Flash.UI_MAIN, "yaogan");
-		_keybord1.gotoAndStop(0);
-		_keybord2 = _keybord1.getChildByInstanceName("m");
-		_keybord3 = _keybord1.getChildByInstanceName("ro");
-		addChild(_keybord1.view);
+		_joystick = Flash.GetMovie(Flash.UI_MAIN, "yaogan");
+		_joystick.gotoAndStop(0);
+		_joystickKnob = _joystick.getChildByInstanceName("m");
+		_joystickArrow = _joystick.getChildByInstanceName("ro");
+		addChild(_joystick.view);
 
-		_keybord1.view.opacity = 0;
-		_keybord3.view.visible = false;
+		_joystick.view.opacity = 0;
+		_joystickArrow.view.visible = false;
 
-		_keybord1.view.visible = Config.SHOW_VIRTUAL_BOARD;
+		_joystick.view.visible = Config.SHOW_VIRTUAL_BOARD;
 
 		touchPriority = 799;
 		isTouchEnabled = true;
@@ -97,13 +97,13 @@ public class HeroControl: CCLayerRGBA {
 			_slideRadius = 50;
 
 			Vector2 wsize = CCDirector.sharedDirector.winSize;
-			p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
-			p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+			p.x = Mathf.Max(p.x, -_joystick.bounds.xMin);
+			p.x = Mathf.Min(p.x, wsize.x - _joystick.bounds.xMax);
 			
-			_keybord1.view.opacity = 255;
-			_keybord1.view.position = p;
+			_joystick.view.opacity = 255;
+			_joystick.view.position = p;
 			
-			_keybord2.view.position = Vector2.zero;
+			_joystickKnob.view.position = Vector2.zero;
 		}
 
 		if(_touchState == kState.Sliding) {
@@ -122,31 +122,31 @@ public class HeroControl: CCLayerRGBA {
 				Vector2 attach = (dis - _slideRadius) / dis * d * factor;
 				_startPoint += attach;
 				Vector2 wsize = CCDirector.sharedDirector.winSize;
-				_startPoint.x = Mathf.Max(_startPoint.x, -_keybord1.bounds.xMin);
-				_startPoint.x = Mathf.Min(_startPoint.x, wsize.x - _keybord1.bounds.xMax);
+				_startPoint.x = Mathf.Max(_startPoint.x, -_joystick.bounds.xMin);
+				_startPoint.x = Mathf.Min(_startPoint.x, wsize.x - _joystick.bounds.xMax);
 
-				_keybord1.view.position = _startPoint;
+				_joystick.view.position = _startPoint;
 				
 				d -= attach;
-				_keybord2.view.position = _keybord1.view.contentSize * 0.5f + d;
+				_joystickKnob.view.position = _joystick.view.contentSize * 0.5f + d;
 
 				_slideRadius += (dis - _slideRadius) * factor;
 			}
 
-			float maxDis = Vector2.Distance(_keybord1.bounds.size, Vector2.zero) * .2f;
+			float maxDis = Vector2.Distance(_joystick.bounds.size, Vector2.zero) * .2f;
 			d *= Mathf.Min(maxDis / dis, 1);
-			_keybord2.view.position = d;
+			_joystickKnob.view.position = d;
 
 
 			_hero.move(d);
-			_keybord3.view.visible = true;
+			_joystickArrow.view.visible = true;
 			float a = Mathf.Acos(d.x / Vector2.Distance(d, Vector2.zero));
 			a = ccUtils.CC_RADIANS_TO_DEGREE(a);
 			if(FloatUtils.Big(d.y, 0)) {
 				a = 360 - a;
 			}
 
-			_keybord3.view.rotation = a + 90;
+			_joystickArrow.view.rotation = a + 90;
 
 		}
 	}
@@ -162,15 +162,15 @@ public class HeroControl: CCLayerRGBA {
 			Vector2 p = convertTouchToNodeSpace(touch);
 
 			Vector2 wsize = CCDirector.sharedDirector.winSize;
-			p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
-			p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+			p.x = Mathf.Max(p.x, -_joystick.bounds.xMin);
+			p.x = Mathf.Min(p.x, wsize.x - _joystick.bounds.xMax);
 
-			_keybord1.view.position = p;
-			_keybord1.view.opacity = 128;
+			_joystick.view.position = p;
+			_joystick.view.opacity = 128;
 			
-			_keybord2.view.position = Vector2.zero;
+			_joystickKnob.view.position = Vector2.zero;
 
-			_keybord3.view.visible = false;
+			_joystickArrow.view.visible = false;
 		}
 		else {
 			bool checkEnemies = false;
@@ -196,15 +196,15 @@ public class HeroControl: CCLayerRGBA {
 				Vector2 p = convertTouchToNodeSpace(touch);
 				
 				Vector2 wsize = CCDirector.sharedDirector.winSize;
-				p.x = Mathf.Max(p.x, -_keybord1.bounds.xMin);
-				p.x = Mathf.Min(p.x, wsize.x - _keybord1.bounds.xMax);
+				p.x = Mathf.Max(p.x, -_joystick.bounds.xMin);
+				p.x = Mathf.Min(p.x, wsize.x - _joystick.bounds.xMax);
 
-				_keybord1.view.position = p;
-				if(_keybord1.view.opacity != 0) {
-					_keybord1.view.opacity = 128;
-					_keybord2.view.position = Vector2.zero;
+				_joystick.view.position = p;
+				if(_joystick.view.opacity != 0) {
+					_joystick.view.opacity = 128;
+					_joystickKnob.view.position = Vector2.zero;
 					
-					_keybord3.view.visible = false;
+					_joystickArrow.view.visible = false;
 				}
 			}
 		}
@@ -228,11 +228,11 @@ public class HeroControl: CCLayerRGBA {
 			
 			_hero.wait();
 			
-			_keybord1.view.opacity = 128;
+			_joystick.view.opacity = 128;
 
-			_keybord2.view.position = Vector2.zero;
+			_joystickKnob.view.position = Vector2.zero;
 			
-			_keybord3.view.visible = false;
+			_joystickArrow.view.visible = false;
 		}
 	}
 }
