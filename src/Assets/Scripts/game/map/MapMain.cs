@@ -52,15 +52,15 @@ namespace game.map
         {
             ResourcesManager.LoadMapResources(mapModel.theme);
 
-            var scene = new MapMain();
-            scene._fadeInHeroOnEnter = fadeInHeroOnEnter;
-            scene._isShowNextStageDialog = showNextStageDialog;
-            scene.load(mapModel, resetBGM);
+            var layer = new MapMain();
+            layer._fadeInHeroOnEnter = fadeInHeroOnEnter;
+            layer._isShowNextStageDialog = showNextStageDialog;
+            layer.load(mapModel, resetBGM);
 
-            var backgroundLayer = new CCScene();
-            backgroundLayer.addChild(scene);
-            backgroundLayer.nameInHierarchy = "scene";
-            return backgroundLayer;
+            var scene = new CCScene();
+            scene.addChild(layer);
+            scene.nameInHierarchy = "scene";
+            return scene;
         }
 
         public override void onEnter()

@@ -85,9 +85,9 @@ namespace game.map
 			_diamondLabel.position = heroInfo.position + new Vector2(320, -16);
 			_heroInfoLabelsLayer.addChild(_diamondLabel, Z_BITMAP_LABEL);
 			
-			BBUITouch ut = BBUITouch.AddTouchEndToNode(system.view, new BBUITouchEvent.Callback(this.heroInfoButtonClicked));
-			ut.touchBounds = system.bounds;
-			ut.touchPriority = 600;
+			BBUITouch heroInfoTouch = BBUITouch.AddTouchEndToNode(system.view, new BBUITouchEvent.Callback(this.heroInfoButtonClicked));
+			heroInfoTouch.touchBounds = system.bounds;
+			heroInfoTouch.touchPriority = 600;
 			
 			_uiLink = Flash.GetMovie(Flash.UI_MAIN, "uilink");
 			_uiLink.gotoAndStop(0);
@@ -109,8 +109,8 @@ namespace game.map
 			}
 			
 			BBFlashMovie btnBeibao = _uiLink.getChildByInstanceName("beibao");
-			BBUITouch u_b_t = BBUITouch.AddTouchEndToNode(btnBeibao.view, new BBUITouchEvent.Callback(this.backpackButtonClicked));
-			u_b_t.touchPriority = 600;
+			BBUITouch backpackTouch = BBUITouch.AddTouchEndToNode(btnBeibao.view, new BBUITouchEvent.Callback(this.backpackButtonClicked));
+			backpackTouch.touchPriority = 600;
 			
 			BBFlashMovie btnShu = _uiLink.getChildByInstanceName("shu");
 			BBUITouch shuTouch = BBUITouch.AddTouchEndToNode(btnShu.view, this.spellsbookButtonClicked);
@@ -121,8 +121,8 @@ namespace game.map
 			lushiTouch.touchPriority = 600;
 			
 			BBFlashMovie btnShezhi = _uiLink.getChildByInstanceName("shezhi");
-			BBUITouch lu_bu_t = BBUITouch.AddTouchEndToNode(btnShezhi.view, new BBUITouchEvent.Callback(this.onSettingButtonClicked));
-			lu_bu_t.touchPriority = 600;
+			BBUITouch settingTouch = BBUITouch.AddTouchEndToNode(btnShezhi.view, new BBUITouchEvent.Callback(this.onSettingButtonClicked));
+			settingTouch.touchPriority = 600;
 			
 			_clock = new Clock(map, this, hero);
 			_clock.position = size - new Vector2(100, 100);

@@ -93,7 +93,7 @@ namespace game.map
 				_placements.Add(p);
 			}
 
-			System.Random seed = new System.Random(DataManager.Instance.seed);
+			System.Random random = new System.Random(DataManager.Instance.seed);
 			byte[] chestLvs = new byte[mapModel.chestLvs.Length];
 			Array.Copy(mapModel.chestLvs,chestLvs,chestLvs.Length);
 			List<byte> lvs = new List<byte>(mapModel.chestLvs.Length);
@@ -120,7 +120,7 @@ namespace game.map
 					}
 				}
 
-				int index = seed.Next(0,count);
+				int index = random.Next(0,count);
 				byte lv = lvs[index];
 				Chest chest = new Chest(c,lv,mapModel);
 				_placements.Add(chest);
@@ -202,12 +202,12 @@ namespace game.map
 		}
 		
 		public Boat getBoat(Vector2 pos){
-			float p = MapUtils.TileSize.x * 0.8f; 
-			foreach (Placement p2 in _placements) {
-				if(p2 is Boat){
-					Boat boat = (Boat)p2;
-					float disX = Vector2.Distance(boat.position,pos);
-					if(FloatUtils.ES(disX,p)){
+			float maxDistance = MapUtils.TileSize.x * 0.8f; 
+			foreach (Placement placement in _placements) {
+				if(placement is Boat){
+					Boat boat = (Boat)placement;
+					float distance = Vector2.Distance(boat.position,pos);
+					if(FloatUtils.ES(distance,maxDistance)){
 						return boat;
 					}
 				}

@@ -40,14 +40,14 @@ namespace game.map
 			
 			for (int row = 0; row < rows; row++) {
 				for (int col = 0; col < cols; col++) {
-					byte h = cFlags[row][col];
-					byte t = cFlags[row][col + 1];
-					byte l = cFlags[row + 1][col];
-					byte c = cFlags[row + 1][col + 1];
-					if(h == 0xe || h == 0x6){
-						if(t == 0xd || t == 0x9){
-							if(l == 0xb || l == 0x9){
-								if(c == 0x7 || c == 0x6){
+					byte ul = cFlags[row][col];
+					byte ur = cFlags[row][col + 1];
+					byte dl = cFlags[row + 1][col];
+					byte dr = cFlags[row + 1][col + 1];
+					if(ul == 0xe || ul == 0x6){
+						if(ur == 0xd || ur == 0x9){
+							if(dl == 0xb || dl == 0x9){
+								if(dr == 0x7 || dr == 0x6){
 									cFlags[row][col]++;
 									cFlags[row][col + 1] += 2;
 									cFlags[row + 1][col] += 4;

@@ -51,11 +51,11 @@ namespace game.map
 			}
 
 			_waveCahces = new List<BBFlashMovie> ();
-			var _size = new Vector2 (cols * waveWidth, rows * waveHeight);
+			var size = new Vector2 (cols * waveWidth, rows * waveHeight);
 
 			_offset = new Vector2 (0, 0);
 			nameInHierarchy = "Wave";
-			contentSize = _size;
+			contentSize = size;
 			_waveWidth = waveWidth;
 			_waveHeight = waveHeight;
 		}
