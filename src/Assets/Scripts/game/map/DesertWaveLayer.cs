@@ -109,8 +109,7 @@ namespace game.map
 		}
 
 		protected Grid pixelsToGrid(Vector2 pos){
-			Grid g = MapUtils.PixelsToGrid(pos);
-			return g;
+			return MapUtils.PixelsToGrid(pos);
 		}
 		
 		protected virtual Vector2 getTilePosition(int row,int col){

@@ -86,8 +86,7 @@ namespace game.map
 		}
 		
 		private Grid pixelsToGrid(Vector2 pos){
-			Grid g = MapUtils.PixelsToGrid(pos);
-			return g;
+			return MapUtils.PixelsToGrid(pos);
 		}
 
 		protected virtual int fixMinRow(Grid min){

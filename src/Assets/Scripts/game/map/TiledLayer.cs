@@ -92,14 +92,12 @@ namespace game.map
 
 		protected virtual int fixMinRow (Grid min)
 		{
-			int ret = min.row;
-			return ret;
+			return min.row;
 		}
 
 		protected Grid pixelsToGrid (Vector2 pos)
 		{
-			var grid = MapUtils.PixelsToGrid (pos);
-			return grid;
+			return MapUtils.PixelsToGrid (pos);
 		}
 
 		private CCNode takeTileSprite (byte flag)
