@@ -15,7 +15,7 @@ namespace game.map
 	{
 		/* fields */
 		private CampModel _model;
-		private SimpleJSON.JSONNode _monsterAsset;
+		private JSONNode _monsterAsset;
 		//fields for dialog
 		private BBFlashMovie _buy;
 		private BBFlashMovie _buy10;
@@ -52,11 +52,11 @@ namespace game.map
 			if (string.IsNullOrEmpty (_model.monsterId)) {
 				//the monster random to the pos
 				int seed = GetSeed (_position);
-				if (_model.mosnterIds != null && game.model.DataManager.Instance.hero.revolution == 0) {
+				if (_model.mosnterIds != null && DataManager.Instance.hero.revolution == 0) {
 					int numMonter = (seed + _model.level) % 150;
 					string id = _model.mosnterIds [numMonter % _model.mosnterIds.Length];
 					_PreCampMonsterIdGenerated = id;
-					_monsterAsset = game.model.Army.GetMonsterAsset (id);
+					_monsterAsset = Army.GetMonsterAsset (id);
 					_model.monsterId = id;
 				} else {
 					for (int i = 0; i < 10; i++) {
@@ -70,14 +70,14 @@ namespace game.map
 						// the last pick is taken even if it repeats the previous camp's monster
 						if (id != _PreCampMonsterIdGenerated || i == 9) {
 							_PreCampMonsterIdGenerated = id;
-							_monsterAsset = game.model.Army.GetMonsterAsset (id);
+							_monsterAsset = Army.GetMonsterAsset (id);
 							break;
 						}
 					}
 					_model.monsterId = _PreCampMonsterIdGenerated;
 				}
 			} else {
-				_monsterAsset = game.model.DataManager.Instance.monstersAsset [_model.monsterId];
+				_monsterAsset = DataManager.Instance.monstersAsset [_model.monsterId];
 				_PreCampMonsterIdGenerated = _model.monsterId;
 			}
 
@@ -93,17 +93,17 @@ namespace game.map
 
 		public static string GetRandomMonsterTypeOfLevel (int level, int random, MapModel.kType mapType)
 		{
-			level += game.model.DataManager.Instance.hero.revolution * 11;
+			level += DataManager.Instance.hero.revolution * 11;
 
 			JSONNode ret = null;
 			var mosnters = new System.Collections.Generic.List<JSONNode> ();
 			int total = 0;
 
-			var isRevolutionaery = game.model.DataManager.Instance.hero.revolution > 0;
+			var isRevolutionaery = DataManager.Instance.hero.revolution > 0;
 
 			//0-9级用当前的级别进行判断
 			//10-M用转职次数进行判断
-			foreach (var monster in game.model.DataManager.Instance.monstersAsset.Children) {
+			foreach (var monster in DataManager.Instance.monstersAsset.Children) {
 				int level2 = monster ["level"].AsInt;
 				var noRandom = monster ["noRandom"].AsBool;
 				if (noRandom == true && isRevolutionaery == false) {
@@ -370,7 +370,7 @@ namespace game.map
 		private void buy (int num)
 		{
 			PPSound.SoundBuy ();
-			var hero = game.model.DataManager.Instance.hero;
+			var hero = DataManager.Instance.hero;
 
 			int cost = hero.money;
 			int price = _monsterAsset ["price"].AsInt;
@@ -400,7 +400,7 @@ namespace game.map
 
 		private void checkBuyLabels ()
 		{
-			var hero = game.model.DataManager.Instance.hero;
+			var hero = DataManager.Instance.hero;
 
 			int cost = hero.money;
 			int price = _monsterAsset ["price"].AsInt;
@@ -451,7 +451,7 @@ namespace game.map
 				}
 			}
 
-			if (game.model.DataManager.Instance.hero.revolution != 0) {
+			if (DataManager.Instance.hero.revolution != 0) {
 				ret = 9999;
 			}
 

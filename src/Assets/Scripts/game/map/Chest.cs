@@ -9,7 +9,7 @@ namespace game.map
     {
         int
             _level;
-        game.model.MapModel
+        MapModel
             _map;
         ChestModel
             _model;
@@ -20,7 +20,7 @@ namespace game.map
             _isPreChestSalarly = false;
         HeroLogic
             _hero;
-        public Chest(game.model.ChestModel model, int level, game.model.MapModel map)
+        public Chest(ChestModel model, int level, MapModel map)
         {
             _map = map;
             _level = level + DataManager.Instance.hero.revolution * 10;

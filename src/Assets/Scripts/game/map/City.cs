@@ -6,10 +6,10 @@ namespace game.map
     public class City : MoviePlacement
     {
 		private const string IMAGE = "images/ui_entity";
-        game.model.CityModel _model;
-        game.model.Army _army;
-		game.model.MapModel _map;
-        public City(game.model.CityModel model, game.model.MapModel map)
+        CityModel _model;
+        Army _army;
+		MapModel _map;
+        public City(CityModel model, MapModel map)
         {
             _model = model;
 			_map = map;
@@ -122,7 +122,7 @@ namespace game.map
 		}
         private void setArmy()
         {
-            _army = new game.model.Army();
+            _army = new Army();
 		
 			int highestMonsterLevel = _model.maxMonLevel;
 			if(DataManager.Instance.hero.revolution>0)
@@ -145,7 +145,7 @@ namespace game.map
 				mission.view.visible = false;
 			}
         }
-        public override void onTouched(game.map.HeroLogic hero)
+        public override void onTouched(HeroLogic hero)
         {
             if (hero.visitingStatus == HeroLogic.kVisitingStatus.VisitingWeeken)
             {   //若当前状态为拜访别人，则不进入详细页面
@@ -226,7 +226,7 @@ namespace game.map
             CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
             Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
         }
-        public override void onHeroEnter(game.map.HeroLogic hero)
+        public override void onHeroEnter(HeroLogic hero)
         {
 			hero.visitingStatus = HeroLogic.kVisitingStatus.VisitingCity;
 			Vector2 position = _position + new Vector2(0,-35);

@@ -17,15 +17,15 @@ namespace game.map
         private const int UNSET = -1;
         private const string IMAGE = "images/ui_entity";
 
-        private game.model.MapModel _map = null;
-        private game.model.EnemyModel _model = null;
-        private game.model.Army _army = null;
+        private MapModel _map = null;
+        private EnemyModel _model = null;
+        private Army _army = null;
         private bool _isOnLand = false;
         private UnityEngine.Rect _alertBounds;
         private bool _hasEnhanced = false;
         private int _status = 0;
 
-        public game.model.EnemyModel model
+        public EnemyModel model
         {
             get { return _model; }
         }
@@ -35,7 +35,7 @@ namespace game.map
             get { return _alertBounds; }
         }
 
-        public game.model.Army army
+        public Army army
         {
             get
             {
@@ -54,9 +54,9 @@ namespace game.map
         /// <returns>The army.</returns>
         /// <param name="model">Model.</param>
 
-        public static game.model.Army GetArmy(game.model.EnemyModel model, game.model.MapModel.kType mapType)
+        public static Army GetArmy(EnemyModel model, MapModel.kType mapType)
         {
-            game.model.Army result = new game.model.Army();
+            Army result = new Army();
             result.init(model.level, 3, Placement.GetSeed(GetPosition(model.grid)), model.mosnterIds, mapType, int.MaxValue, false);
             return result;
         }
@@ -69,7 +69,7 @@ namespace game.map
 
         #region Constructor
 
-        public Enemy(game.model.EnemyModel model, game.model.MapModel map)
+        public Enemy(EnemyModel model, MapModel map)
         {
             _map = map;
             _model = model;
@@ -108,7 +108,7 @@ namespace game.map
                 return null;
             }
 
-            game.model.MonsterModel m = _army.monsters[0];
+            MonsterModel m = _army.monsters[0];
 
             if (_isOnLand)
             {
@@ -269,7 +269,7 @@ namespace game.map
 
             for (int k = 0; k < i; k++)
             {
-                game.model.MonsterModel monster = _army.monsters[k];
+                MonsterModel monster = _army.monsters[k];
 
                 BBFlashMovie flash1 = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "touxiang");
                 flash1.gotoAndStop(monster.asset["flash"].Value);
@@ -305,15 +305,15 @@ namespace game.map
             hero.wait();
             hero.visitingStatus = HeroLogic.kVisitingStatus.VisitingEnemy;
 
-            game.model.MonsterModel monster = _army.monsters[0];
+            MonsterModel monster = _army.monsters[0];
             int dip = SharedRules.GetDiplomacy(hero.model);
 
             bool isVillageClosed = false;
 
             for (int i = 0, l = _map.villages.Count; i < l; i++)
             {
-                game.model.VillageModel village = _map.villages[i];
-                int yDiff = System.Math.Abs(village.grid.row - _model.grid.row);
+                VillageModel village = _map.villages[i];
+                int yDiff = Math.Abs(village.grid.row - _model.grid.row);
                 int xDiff = village.grid.col - _model.grid.col;
 
                 if (xDiff >= -2 && xDiff <= 3 && yDiff <= 2)
@@ -476,8 +476,8 @@ namespace game.map
         {
             NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT", this, null);
 
-            game.model.DataManager.Instance.saveHero();
-            game.model.DataManager.Instance.saveMap(_map);
+            DataManager.Instance.saveHero();
+            DataManager.Instance.saveMap(_map);
 
             ResourcesManager.UnloadMapResourcesToBattle();
 
@@ -497,7 +497,7 @@ namespace game.map
 
         private void acceptHero(HeroLogic hero)
         {
-            game.model.MonsterModel monster = _army.monsters[0];
+            MonsterModel monster = _army.monsters[0];
 
             BBFlashMovie tip = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
             tip.gotoAndStop(0);
@@ -549,7 +549,7 @@ namespace game.map
 
             _movie.view.runAction(CCSequence.Actions(new CCFadeOut(0.3f), new CCCallBlock(destroyView)));
 
-            game.model.MonsterModel monster = _army.monsters[0];
+            MonsterModel monster = _army.monsters[0];
 
             hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
             hero.model.army.addMonster(monster.type, monster.num);
@@ -570,7 +570,7 @@ namespace game.map
 
         private void fearHero(HeroLogic hero)
         {
-            game.model.MonsterModel monster = _army.monsters[0];
+            MonsterModel monster = _army.monsters[0];
 
             BBFlashMovie tip = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
             tip.gotoAndStop(0);
@@ -620,12 +620,12 @@ namespace game.map
 
             _movie.view.runAction(CCSequence.Actions(new CCFadeOut(0.3f), new CCCallBlock(destroyView)));
 
-            game.model.MonsterModel monster = _army.monsters[0];
+            MonsterModel monster = _army.monsters[0];
 
             HeroLogic hero = (HeroLogic)obj;
             int exp = 0;
 
-            foreach (game.model.MonsterModel item in _army.monsters)
+            foreach (MonsterModel item in _army.monsters)
             {
                 exp += item.num * item.asset["hp"].AsInt;
             }
@@ -645,7 +645,7 @@ namespace game.map
             }
 
             bool regenerate = false;
-            game.model.MonsterModel m = _army.monsters[0];
+            MonsterModel m = _army.monsters[0];
 
             if (m.type == preType && _hasEnhanced)
             {

@@ -6,8 +6,8 @@ namespace game.map
 {
     public class Fort : MoviePlacement
     {
-        private game.model.MapModel _map = null;
-        private game.model.FortModel _model = null;
+        private MapModel _map = null;
+        private FortModel _model = null;
         private bool _isBlocked;
 
         public bool isBlocked
@@ -15,7 +15,7 @@ namespace game.map
             get { return _isBlocked; }
         }
 
-        public Fort(game.model.FortModel model, game.model.MapModel map): base()
+        public Fort(FortModel model, MapModel map): base()
         {
             _map = map;
             _model = model;
@@ -43,7 +43,7 @@ namespace game.map
 
             for (i = 0, l = _map.cities.Count; i < l; i++)
             {
-                game.model.CityModel c = _map.cities[i];
+                CityModel c = _map.cities[i];
 
                 if (c.saveId == _model.cityId)
                 {

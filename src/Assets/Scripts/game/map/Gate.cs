@@ -6,10 +6,10 @@ namespace game.map
 {
     public class Gate : MoviePlacement
     {
-        private game.model.MapModel _map = null;
-        private game.model.GateModel _model = null;
+        private MapModel _map = null;
+        private GateModel _model = null;
 
-        public Gate(game.model.GateModel model, game.model.MapModel map)
+        public Gate(GateModel model, MapModel map)
         {
             _map = map;
             _model = model;
@@ -68,12 +68,12 @@ namespace game.map
         {
             NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT", this, null);
 
-            game.model.HeroModel hero = game.model.DataManager.Instance.hero;
+            HeroModel hero = DataManager.Instance.hero;
             hero.currentMap = _model.toMap;
             hero.currentPosition = UnityEngine.Vector2.zero;
-            game.model.DataManager.Instance.saveHero(hero);
+            DataManager.Instance.saveHero(hero);
 
-            game.model.DataManager.Instance.saveMap(_map);
+            DataManager.Instance.saveMap(_map);
 
             ResourcesManager.UnloadMapResourcesToPortal(_map.theme);
 

@@ -11,11 +11,11 @@ namespace game.map
 		private const string IMAGE = "images/ui_entity";
 		
 		private HeroLogic _hero;
-		private game.model.MapModel _map;
+		private MapModel _map;
 		
 		private BBFlashMovie _dialog;
 
-		public PortalDialog(HeroLogic hero, game.model.MapModel map)
+		public PortalDialog(HeroLogic hero, MapModel map)
 		{
 			_hero = hero;
 			_map = map;
@@ -31,7 +31,7 @@ namespace game.map
 			touch.touchBounds = _dialog.bounds;
 			touch.touchPriority = 499;
 			
-			JSONNode stages = game.model.DataManager.Instance.asset["stages"];
+			JSONNode stages = DataManager.Instance.asset["stages"];
 			foreach (string stageStr in stages.Keys)
 			{
 				JSONNode stage = stages[stageStr];

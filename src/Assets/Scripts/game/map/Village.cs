@@ -9,10 +9,10 @@ namespace game.map
 {
 	public class Village : MoviePlacement
 	{
-		game.model.VillageModel	_model;
+		VillageModel	_model;
 		MapLogic _map;
 
-		public Village(game.model.VillageModel model, MapLogic map)
+		public Village(VillageModel model, MapLogic map)
 		{
 			
 			_model = model;
@@ -126,10 +126,10 @@ namespace game.map
 		
 		void gotoVillage()
 		{
-			game.model.HeroModel hero = game.model.DataManager.Instance.hero;
+			HeroModel hero = DataManager.Instance.hero;
 			hero.currentPosition = _position + new Vector2(0, 0f);
-			game.model.DataManager.Instance.saveHero(hero);
-			game.model.DataManager.Instance.saveMap(_map.model);
+			DataManager.Instance.saveHero(hero);
+			DataManager.Instance.saveMap(_map.model);
 			ResourcesManager.UnloadMapResourcesToCity(_map.model.theme);
 			CCScene scene = VillageScene.Scene(_map.model, _model, _position, true);
 			CCDirector.sharedDirector.replaceScene(scene);

@@ -142,7 +142,7 @@ namespace game.map {
             } else if (money < 1000) {
                 money = Mathf.FloorToInt(money / 100f) * 100;
             }
-            return System.Math.Max(100, money);
+            return Math.Max(100, money);
         }
 
         private void getRewardDialog(VillageModel.Quest quest) {
