@@ -135,7 +135,7 @@ namespace game.map
 				return null;
 
 			var asset = _monsterAsset ["flash"].Value;
-			var assetPath = "flashs/building-swf.bytes";
+			var assetPath = Flash.BUILDING;
 			_movie = Flash.GetMovie (assetPath, asset);
 			_movie.view.position = _position;
 			_movie.loop = true;
@@ -156,7 +156,7 @@ namespace game.map
 			hero.wait ();
 			hero.visitingStatus = HeroLogic.kVisitingStatus.VisitingChest;
 			// create the dialog.
-			var bg = Flash.GetMovie ("flashs/ui_blue-swf.bytes", "zhaobin");
+			var bg = Flash.GetMovie (Flash.UI_BLUE, "zhaobin");
 			bg.gotoAndStop (0);
 
 			//触碰
@@ -173,7 +173,7 @@ namespace game.map
 
 			string skinstring = _monsterAsset ["flash"].Value; 				
 				
-			var assetPath = "flashs/monsters-swf.bytes";
+			var assetPath = Flash.MONSTERS;
 
 			var mc = Flash.GetMovie (assetPath, skinstring);
 			mc.view.position = new Vector2 (0, 0);

@@ -56,20 +56,20 @@ namespace game.map
         {
             if (_isSalary)
             {
-                _movie = Flash.GetMovie("flashs/building-swf.bytes","fengche");
+                _movie = Flash.GetMovie(Flash.BUILDING,"fengche");
             }
             else if (_isOnLand)
             {
-                _movie = Flash.GetMovie("flashs/items-swf.bytes","baoxiang");
+                _movie = Flash.GetMovie(Flash.ITEMS,"baoxiang");
             }
             else if(_map.theme == Theme.Sky){
-                _movie = Flash.GetMovie("flashs/items-swf.bytes","baoxiang_yun");
+                _movie = Flash.GetMovie(Flash.ITEMS,"baoxiang_yun");
             }
             else if(_map.theme == Theme.Fire){
-                _movie = Flash.GetMovie("flashs/items-swf.bytes","baoxiang_yanjiang");
+                _movie = Flash.GetMovie(Flash.ITEMS,"baoxiang_yanjiang");
             }
                 else{
-                    _movie = Flash.GetMovie("flashs/items-swf.bytes","baoxiang_water");
+                    _movie = Flash.GetMovie(Flash.ITEMS,"baoxiang_water");
                 }
             _movie.view.position = _position;
             _movie.loop = true;
@@ -146,7 +146,7 @@ namespace game.map
             int gold = SharedRules.GetGoldCountForLevel(_level,rndSeed)-rndSeed%20;
             gold = Mathf.RoundToInt(gold*Mathf.Max(1,(11-_level/1.3f)));
             int leadership = Mathf.RoundToInt(gold/50f);
-            BBFlashMovie clip = Flash.GetMovie("flashs/ui_blue-swf.bytes","saveorparty");
+            BBFlashMovie clip = Flash.GetMovie(Flash.UI_BLUE,"saveorparty");
             clip.gotoAndStop(0);
             clip.view.position = CCDirector.sharedDirector.winSize/2 + new Vector2(0,20);
             BBUITouch touch = BBUITouch.AddTouchEndToNode(clip.view);
@@ -202,7 +202,7 @@ namespace game.map
             salary/=5;
             _hero.model.salary += salary;
             _model.isVisited = true;
-            BBFlashMovie clip = Flash.GetMovie("flashs/ui_blue-swf.bytes","fcdl");
+            BBFlashMovie clip = Flash.GetMovie(Flash.UI_BLUE,"fcdl");
             clip.gotoAndStop(0);
             clip.view.position = CCDirector.sharedDirector.winSize/2 + new Vector2(0,20);
             CCNode dialog = new DialogLayerNoEvent(onCloseDialog);
@@ -234,7 +234,7 @@ namespace game.map
         }
         void getVisitedSalary()
         {
-            BBFlashMovie clip = Flash.GetMovie("flashs/ui_blue-swf.bytes","fcdlb");
+            BBFlashMovie clip = Flash.GetMovie(Flash.UI_BLUE,"fcdlb");
             clip.gotoAndStop(0);
             clip.view.position = CCDirector.sharedDirector.winSize/2 + new Vector2(0,20);
             CCNode dialog = new DialogLayerNoEvent(onCloseDialog);

@@ -50,7 +50,7 @@ namespace game.map
 					setArmy();
 			}
 
-			_movie = Flash.GetMovie("flashs/building-swf.bytes","zhucheng");
+			_movie = Flash.GetMovie(Flash.BUILDING,"zhucheng");
 			_movie.view.position = _position;
 			_movie.loop = true;
 			_movie.play();
@@ -66,7 +66,7 @@ namespace game.map
 			{
 				if (_model.bossId != null)
 				{
-					BBFlashMovie bossHead = Flash.GetMovie("flashs/UI_MAIN-swf.bytes","citihead");
+					BBFlashMovie bossHead = Flash.GetMovie(Flash.UI_MAIN,"citihead");
 					bossHead.gotoAndStop(0);
 					bossHead.gotoAndStop(string.Format("h{0:00}",hero.currentStage));
 					_movie.view.addChild(bossHead.view,1000);
@@ -164,7 +164,7 @@ namespace game.map
             
             CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
             Vector2 winSize = CCDirector.sharedDirector.winSize;
-            BBFlashMovie movie = Flash.GetMovie("flashs/ui_entity-swf.bytes","dfxingxi");
+            BBFlashMovie movie = Flash.GetMovie(Flash.UI_ENTITY,"dfxingxi");
             movie.gotoAndStop(0);
             Rect bounds = movie.bounds;
             Vector2 tipPosition = new Vector2(_position.x,_position.y+viewBounds.yMax - bounds.yMin);
@@ -209,7 +209,7 @@ namespace game.map
             for (int i = 0; i < size; i++)
             {
                 MonsterModel monsterModel = _army.monsters[i];
-                BBFlashMovie mon = Flash.GetMovie("flashs/UI_MAIN-swf.bytes","touxiang");
+                BBFlashMovie mon = Flash.GetMovie(Flash.UI_MAIN,"touxiang");
                 mon.gotoAndStop(monsterModel.asset["flash"].Value);
                 mon.view.position = movie.getChildByInstanceName("em" + (i + 1).ToString("00")).view.position;
                 movie.view.addChild(mon.view,1000);
@@ -224,7 +224,7 @@ namespace game.map
         void onTipDialogClosed()
         {
             CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
-            Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
+            Flash.RemoveFlashCache(Flash.UI_ENTITY);
         }
         public override void onHeroEnter(HeroLogic hero)
         {
@@ -265,9 +265,9 @@ namespace game.map
 			DataManager.Instance.saveMap(_map);
 			ResourcesManager.UnloadMapResourcesToBattle();
 			CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile("images/map");
-			Flash.RemoveFlashCache("flashs/building-swf.bytes");
-			Flash.RemoveFlashCache("flashs/items-swf.bytes");
-			Flash.RemoveFlashCache("flashs/UI_MAIN-swf.bytes");
+			Flash.RemoveFlashCache(Flash.BUILDING);
+			Flash.RemoveFlashCache(Flash.ITEMS);
+			Flash.RemoveFlashCache(Flash.UI_MAIN);
 			Resources.UnloadUnusedAssets();
 			CCDirector.sharedDirector.presentScene(game.battle.BattleToCity.Scene(_army,_map,_model,GetSeed(_position),null));
         }

@@ -28,7 +28,7 @@ namespace game.map
 			if (_model.isVisited)
 				return null;
 
-			_movie = Flash.GetMovie("flashs/items-swf.bytes","dimogushu");
+			_movie = Flash.GetMovie(Flash.ITEMS,"dimogushu");
 			_movie.loop = true;
 			_movie.play();
 			_viewBounds = _movie.bounds;
@@ -55,7 +55,7 @@ namespace game.map
 			hero.visitingStatus = HeroLogic.kVisitingStatus.VisitingElfGate;
 
 			CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
-			BBFlashMovie clip = Flash.GetMovie("flashs/ui_blue-swf.bytes","fcdlb");
+			BBFlashMovie clip = Flash.GetMovie(Flash.UI_BLUE,"fcdlb");
 			clip.gotoAndStop(0);
 			clip.view.position = CCDirector.sharedDirector.winSize/2 + new Vector2(0,20);
 			BBUITouch btouch = BBUITouch.AddTouchEndToNode(clip.view);
@@ -96,7 +96,7 @@ namespace game.map
 				dialog = new DialogLayerNoEvent(()=>{
 					hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
 				});
-				BBFlashMovie axe = Flash.GetMovie("flashs/ui_entity-swf.bytes","baoge");
+				BBFlashMovie axe = Flash.GetMovie(Flash.UI_ENTITY,"baoge");
 				axe.gotoAndStop("dadizhifu");
 				axe.view.position = new Vector2(0,50);
 				clip.view.addChild(axe.view,100);
@@ -119,7 +119,7 @@ namespace game.map
 		{
 			PPSound.SoundBtn();
 			CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
-			Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
+			Flash.RemoveFlashCache(Flash.UI_ENTITY);
 			HeroLogic hero = (HeroLogic)heroObj;
 			hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
 			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);

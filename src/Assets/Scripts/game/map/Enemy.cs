@@ -113,7 +113,7 @@ namespace game.map
             if (_isOnLand)
             {
                 string flashName = m.asset["flash"].Value;
-                _movie = Flash.GetMovie("flashs/monsters-swf.bytes", flashName);
+                _movie = Flash.GetMovie(Flash.MONSTERS, flashName);
             }
             else
             {
@@ -210,7 +210,7 @@ namespace game.map
 
             // Create tip dialog.
 
-            BBFlashMovie flash = Flash.GetMovie("flashs/ui_entity-swf.bytes", "dfxingxib");
+            BBFlashMovie flash = Flash.GetMovie(Flash.UI_ENTITY, "dfxingxib");
             flash.gotoAndStop(0);
 
             // Get tip position.
@@ -271,7 +271,7 @@ namespace game.map
             {
                 MonsterModel monster = _army.monsters[k];
 
-                BBFlashMovie flash1 = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "touxiang");
+                BBFlashMovie flash1 = Flash.GetMovie(Flash.UI_MAIN, "touxiang");
                 flash1.gotoAndStop(monster.asset["flash"].Value);
 
                 flash1.view.position = flash.getChildByInstanceName(string.Format("em{0:00}", k + 1)).view.position;
@@ -292,7 +292,7 @@ namespace game.map
         private void onTipDialogClosed()
         {
             CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
-            Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
+            Flash.RemoveFlashCache(Flash.UI_ENTITY);
         }
 
         public override void onHeroEnter(HeroLogic hero)
@@ -392,7 +392,7 @@ namespace game.map
 
                     _movie.loop = false;
 
-                    BBFlashMovie effect = Flash.GetMovie("flashs/sfx_battle-swf.bytes", effectId);
+                    BBFlashMovie effect = Flash.GetMovie(Flash.BATTLE, effectId);
                     _movie.view.addChild(effect.view);
 
                     _movie.stop();
@@ -499,11 +499,11 @@ namespace game.map
         {
             MonsterModel monster = _army.monsters[0];
 
-            BBFlashMovie tip = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
+            BBFlashMovie tip = Flash.GetMovie(Flash.UI_BLUE, "zhaorowushi");
             tip.gotoAndStop(0);
             tip.view.position = CCDirector.sharedDirector.winSize * 0.5f + new UnityEngine.Vector2(0, 30);
 
-            BBFlashMovie icon = Flash.GetMovie("flashs/monsters-swf.bytes", monster.asset["flash"].Value);
+            BBFlashMovie icon = Flash.GetMovie(Flash.MONSTERS, monster.asset["flash"].Value);
             icon.loop = true;
             icon.gotoAndPlay("wait_start", "wait_end");
             icon.view.position = new UnityEngine.Vector2(0, 40);
@@ -572,11 +572,11 @@ namespace game.map
         {
             MonsterModel monster = _army.monsters[0];
 
-            BBFlashMovie tip = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
+            BBFlashMovie tip = Flash.GetMovie(Flash.UI_BLUE, "zhaorowushi");
             tip.gotoAndStop(0);
             tip.view.position = CCDirector.sharedDirector.winSize * 0.5f + new UnityEngine.Vector2(0, 30);
 
-            BBFlashMovie icon = Flash.GetMovie("flashs/monsters-swf.bytes", monster.asset["flash"].Value);
+            BBFlashMovie icon = Flash.GetMovie(Flash.MONSTERS, monster.asset["flash"].Value);
             icon.loop = true;
             icon.gotoAndPlay("wait_start", "wait_end");
             icon.view.position = new UnityEngine.Vector2(0, 40);

@@ -33,7 +33,7 @@ namespace game.map
 
         protected override CCNode createViewCache()
         {
-            _movie = Flash.GetMovie("flashs/building-swf.bytes", "yaosai");
+            _movie = Flash.GetMovie(Flash.BUILDING, "yaosai");
             _movie.view.position = _position;
 
             // When the fort has enemy, blocked it.

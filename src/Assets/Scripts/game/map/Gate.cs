@@ -27,11 +27,11 @@ namespace game.map
         {
             if (_model.toMap.StartsWith("0") && _model.toMap.EndsWith("0"))
             {
-                _movie = Flash.GetMovie("flashs/building-swf.bytes", "didong_up");
+                _movie = Flash.GetMovie(Flash.BUILDING, "didong_up");
             }
             else
             {
-                _movie = Flash.GetMovie("flashs/building-swf.bytes", "didong_down");
+                _movie = Flash.GetMovie(Flash.BUILDING, "didong_down");
             }
 
             _movie.view.position = _position;

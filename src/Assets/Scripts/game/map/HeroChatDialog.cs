@@ -26,7 +26,7 @@ public class HeroChatDialog: CCLayer {
 	public HeroChatDialog(HeroLogic hero, string msg) {
 		Vector2 wsize = CCDirector.sharedDirector.winSize;
 		
-		_dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "herodl");
+		_dialog = Flash.GetMovie(Flash.UI_BLUE, "herodl");
 		_dialog.gotoAndStop(0);
 		_dialog.view.scaleY = 200f / _dialog.bounds.size.y;
 		_dialog.view.scaleX = 960f / _dialog.bounds.size.x;
@@ -36,7 +36,7 @@ public class HeroChatDialog: CCLayer {
 		_headSlot = new CCNode();
 		_headSlot.position = _dialog.view.position + new Vector2(_dialog.bounds.xMin * _dialog.view.scaleX + 100, 0);
 		addChild(_headSlot);
-		BBFlashMovie headIco = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "yinxiongtou");
+		BBFlashMovie headIco = Flash.GetMovie(Flash.UI_MAIN, "yinxiongtou");
 		headIco.gotoAndStop(0);
 		_headSlot.addChild(headIco.view);
 		

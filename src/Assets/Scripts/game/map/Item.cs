@@ -54,7 +54,7 @@ namespace game.map
 				game.model.HeroModel hero = game.model.DataManager.Instance.hero;
 				hero.arrangedItemTypeIds.Add(_model.typeId);
 			}
-			_movie = Flash.GetMovie("flashs/items-swf.bytes", _model.typeId);
+			_movie = Flash.GetMovie(Flash.ITEMS, _model.typeId);
 			_movie.view.position = _position;
 			_movie.loop = true;
 			_movie.play();
@@ -90,14 +90,14 @@ namespace game.map
 			CCNode dialog = new HeroVisitingDialog(hero, false);
 			
 			// The dialog background.
-			BBFlashMovie dialogBg = Flash.GetMovie("flashs/ui_blue-swf.bytes", "fcdlb");
+			BBFlashMovie dialogBg = Flash.GetMovie(Flash.UI_BLUE, "fcdlb");
 	        dialogBg.gotoAndStop(0);
 	        dialogBg.view.position = CCDirector.sharedDirector.winSize * 0.5f;
 	        dialog.addChild(dialogBg.view);
 			
 			// Item image.
 			string typeId = _model.typeId;
-			BBFlashMovie item = Flash.GetMovie("flashs/items-swf.bytes", typeId);
+			BBFlashMovie item = Flash.GetMovie(Flash.ITEMS, typeId);
 	        item.view.position = new Vector2(0, 0);
 	        item.loop = true;
 	        item.play();

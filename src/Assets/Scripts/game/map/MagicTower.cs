@@ -38,7 +38,7 @@ namespace game.map
 		}
 		protected override CCNode createViewCache()
 		{
-			_movie = Flash.GetMovie("flashs/building-swf.bytes", "nvwuwu");
+			_movie = Flash.GetMovie(Flash.BUILDING, "nvwuwu");
 			_movie.view.position = _position;
 			 
 			_movie.loop = true;
@@ -64,7 +64,7 @@ namespace game.map
 			hero.visitingStatus = HeroLogic.kVisitingStatus.VisitingMagicTower;
 			_hero = hero;
 			
-			BBFlashMovie dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "fcdlb");
+			BBFlashMovie dialog = Flash.GetMovie(Flash.UI_BLUE, "fcdlb");
 			dialog.gotoAndStop(0);
 			dialog.view.position = CCDirector.sharedDirector.winSize * 0.5f + new Vector2(0, 30);
 			
@@ -141,7 +141,7 @@ namespace game.map
 			JSONNode item = game.model.DataManager.Instance.asset["spells"][spellId];
 			string name = (string)item["name"];
 			
-			BBFlashMovie item1 = Flash.GetMovie("flashs/ui_sample-swf.bytes", item["ico"].Value);
+			BBFlashMovie item1 = Flash.GetMovie(Flash.UI_SAMPLE, item["ico"].Value);
 			item1.gotoAndStop(0);
 			item1.view.position = new Vector2(0, 80);
 			dialog.view.addChild(item1.view,100);

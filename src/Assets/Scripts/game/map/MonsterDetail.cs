@@ -16,7 +16,7 @@ namespace game.map
 		{
 			_mon = mon;
 			
-			dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "sbxingxi");
+			dialog = Flash.GetMovie(Flash.UI_BLUE, "sbxingxi");
 			dialog.gotoAndStop(0);
 			addChild(dialog.view);
 			
@@ -24,7 +24,7 @@ namespace game.map
 			JSONNode asset = mon.asset;
 			
 			string flash = asset["flash"].Value;
-			BBFlashMovie icon = Flash.GetMovie("flashs/monsters-swf.bytes", flash);
+			BBFlashMovie icon = Flash.GetMovie(Flash.MONSTERS, flash);
 			icon.view.position = new Vector2(-100, 40);
 			icon.loop = true;
 			icon.gotoAndPlay("wait_start", "wait_end");
@@ -202,7 +202,7 @@ namespace game.map
 			
 			parent.removeFromParent();
 			
-			BBFlashMovie holder = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
+			BBFlashMovie holder = Flash.GetMovie(Flash.UI_BLUE, "zhaorowushi");
 			holder.gotoAndStop(0);
 			holder.view.position = CCDirector.sharedDirector.winSize*0.5f + new Vector2(0, 50);
 			
@@ -212,7 +212,7 @@ namespace game.map
 			holderTouch.touchPriority = 499;
 			
 			// icon
-			BBFlashMovie icon = Flash.GetMovie("flashs/monsters-swf.bytes", _mon.asset["flash"].Value);
+			BBFlashMovie icon = Flash.GetMovie(Flash.MONSTERS, _mon.asset["flash"].Value);
 			icon.loop = true;
 			icon.gotoAndPlay("wait_start", "wait_end");
 			icon.view.position = new Vector2(0, 40);

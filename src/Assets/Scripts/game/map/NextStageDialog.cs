@@ -30,7 +30,7 @@ namespace game.map
 			_map = map;
 			
 			Vector2 winSize = CCDirector.sharedDirector.winSize;
-			_dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "herodl");
+			_dialog = Flash.GetMovie(Flash.UI_BLUE, "herodl");
 			_dialog.gotoAndStop(0);
 			
 			BBUITouch touch = BBUITouch.AddTouchEndToNode(_dialog.view, nextStep);
@@ -48,7 +48,7 @@ namespace game.map
 			_headSlot.position = _dialog.view.position + new Vector2(_dialog.bounds.xMin*_dialog.view.scaleX+100, 0);
 			addChild(_headSlot);
 			
-			BBFlashMovie heroHead = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "yinxiongtou");
+			BBFlashMovie heroHead = Flash.GetMovie(Flash.UI_MAIN, "yinxiongtou");
 			heroHead.gotoAndStop(0);
 			_headSlot.addChild(heroHead.view);
 			
@@ -90,7 +90,7 @@ namespace game.map
 				if (_currentStep == 1)
 				{
 					_headSlot.removeAllChildrenAndCleanup(true);
-					BBFlashMovie heroHead = Flash.GetMovie("flashs/UI_MAIN-swf.bytes", "dlhead");
+					BBFlashMovie heroHead = Flash.GetMovie(Flash.UI_MAIN, "dlhead");
 					heroHead.gotoAndStop(string.Format("h{0:00}", DataManager.Instance.hero.currentStage));
 					_headSlot.addChild(heroHead.view);
 					

@@ -22,7 +22,7 @@ namespace game.map
 			
 			CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
 			
-			_dialog = Flash.GetMovie("flashs/ui_entity-swf.bytes", "worlds");
+			_dialog = Flash.GetMovie(Flash.UI_ENTITY, "worlds");
 			_dialog.gotoAndStop(0);
 			
 			addChild(_dialog.view);
@@ -62,7 +62,7 @@ namespace game.map
 		public override void onExit()
 		{
 			CCSpriteFrameCache.sharedSpriteFrameCache.removeSpriteFramesFromFile(IMAGE);
-			Flash.RemoveFlashCache("flashs/ui_entity-swf.bytes");
+			Flash.RemoveFlashCache(Flash.UI_ENTITY);
 			
 			base.onExit();
 		}

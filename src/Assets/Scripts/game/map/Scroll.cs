@@ -46,7 +46,7 @@ namespace game.map
 				return null;
 			}
 
-			_movie = Flash.GetMovie("flashs/items-swf.bytes", "juanzhou");
+			_movie = Flash.GetMovie(Flash.ITEMS, "juanzhou");
 			_movie.view.position = _position;
 			
 			_movie.loop = true;
@@ -74,12 +74,12 @@ namespace game.map
 			_movie.view.visible = false;
 			hero.model.resurrectScrollsNum ++;
 			
-			BBFlashMovie crack = Flash.GetMovie("flashs/ui_blue-swf.bytes", "fcdlb");
+			BBFlashMovie crack = Flash.GetMovie(Flash.UI_BLUE, "fcdlb");
 			crack.gotoAndStop(0);
 			crack.view.position = CCDirector.sharedDirector.winSize * 0.5f;
 			CCNode dialog = new DialogLayerNoEvent(onCloseDialog);
 			dialog.addChild(crack.view);
-			BBFlashMovie img = Flash.GetMovie("flashs/items-swf.bytes", "juanzhou");
+			BBFlashMovie img = Flash.GetMovie(Flash.ITEMS, "juanzhou");
 			img.view.position = new Vector2(0,0);
 			img.loop = true;
 			img.view.scale = 0.8f;

@@ -39,7 +39,7 @@ namespace game.map
 		
 		protected override CCNode createViewCache() 
 		{
-			_movie = Flash.GetMovie("flashs/building-swf.bytes", "didong_suiji");
+			_movie = Flash.GetMovie(Flash.BUILDING, "didong_suiji");
 			_movie.view.position = _position;
 			if(!_model.isVisited)
 			{

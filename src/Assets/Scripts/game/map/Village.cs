@@ -42,7 +42,7 @@ namespace game.map
 		protected override CCNode createViewCache()
 		{
 			
-			_movie = Flash.GetMovie("flashs/building-swf.bytes", "cun");
+			_movie = Flash.GetMovie(Flash.BUILDING, "cun");
 			_movie.view.position = _position;
 			 
 			_movie.loop = true;

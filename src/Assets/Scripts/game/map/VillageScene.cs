@@ -38,7 +38,7 @@ namespace game.map {
             _rewardsStartY = CCDirector.sharedDirector.winSize.y - 400;
             if (_model.questReards == null || !_model.questReards.Any()) {
                 for (int i=0;i<num;++i) {
-                    var requestFlash = Flash.GetMovie("flashs/ui_town_and_city-swf.bytes", "renwu");
+                    var requestFlash = Flash.GetMovie(Flash.TOWN_AND_CITY, "renwu");
                     requestFlash.gotoAndStop(0);
                     requestFlash.view.position = new Vector2(120, _rewardsStartY);
                     this.addChild(requestFlash.view);
@@ -68,7 +68,7 @@ namespace game.map {
             if (_model.questReards != null) {
                 var y = _rewardsStartY;
                 foreach (var quest in _model.questReards) {
-                    var rewardFlash = Flash.GetMovie("flashs/ui_town_and_city-swf.bytes", "renwu");
+                    var rewardFlash = Flash.GetMovie(Flash.TOWN_AND_CITY, "renwu");
                     rewardFlash.gotoAndStop(1);
                     rewardFlash.view.position = new Vector2(120, y);
                     this.addChild(rewardFlash.view);
@@ -93,7 +93,7 @@ namespace game.map {
             PPSound.SoundBtn();
             MapUtils.TurnOff(this);
 
-            var dialog = Flash.GetMovie("flashs/ui_town_and_city-swf.bytes", "renwukuang");
+            var dialog = Flash.GetMovie(Flash.TOWN_AND_CITY, "renwukuang");
             dialog.gotoAndStop(0);
 
             var node = new CCNode();
@@ -153,7 +153,7 @@ namespace game.map {
 
             int money = getRewardCount(quest.level);
 
-            var dialog = Flash.GetMovie("flashs/ui_town_and_city-swf.bytes", "renwukuang");
+            var dialog = Flash.GetMovie(Flash.TOWN_AND_CITY, "renwukuang");
             dialog.gotoAndStop(0);
 
             var bg = new DialogLayerNoEvent();
