@@ -101,12 +101,12 @@ namespace game.map
 		void hasVisistedDialog(BBFlashMovie dialog, HeroLogic hero)
 		{
 			// Title.
-			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", 18f);
+			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", TITLE_SIZE);
 			titleLabel.position = new Vector2(0, 120);
 			dialog.view.addChild(titleLabel, 100);
 			
 			CCLabelTTF label = new CCLabelTTF(string.Format(
-				"\t\tYou approach the strange hut and observe a witch inside studying an ancient tome.  As you approach, she turns and speaks.  \"You already know that which I would teach you. I can help you no further.\""), "fonts/DTLNobelT-Bold.otf", 18f);
+				"\t\tYou approach the strange hut and observe a witch inside studying an ancient tome.  As you approach, she turns and speaks.  \"You already know that which I would teach you. I can help you no further.\""), "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			label.dimensions = new Vector2(450, 80);
 			label.position = new Vector2(0, 40f);
 			dialog.view.addChild(label, 100);
@@ -120,12 +120,12 @@ namespace game.map
 		void noSpellsToLearnDialog(BBFlashMovie dialog, HeroLogic hero)
 		{
 			// Title.
-			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", 18f);
+			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", TITLE_SIZE);
 			titleLabel.position = new Vector2(0, 120);
 			dialog.view.addChild(titleLabel, 100);
 			
 			CCLabelTTF label = new CCLabelTTF(
-				"\t\tAn ancient witch appears out of thin air.  \"you have learned all that I could possibly teach you.\", she says.", "fonts/DTLNobelT-Bold.otf", 18f);
+				"\t\tAn ancient witch appears out of thin air.  \"you have learned all that I could possibly teach you.\", she says.", "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			label.dimensions = new Vector2(450, 80);
 			label.position = new Vector2(0,50);
 			dialog.view.addChild(label, 100);
@@ -146,13 +146,13 @@ namespace game.map
 			item1.view.position = new Vector2(0, 80);
 			dialog.view.addChild(item1.view,100);
 			
-			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", 18f);
+			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", TITLE_SIZE);
 			titleLabel.position = new Vector2(0,140);
 			dialog.view.addChild(titleLabel, 100);
 		
 			CCLabelTTF label = new CCLabelTTF(string.Format(
 				"\tAn ancient witch living in a strange hut welcomes you, teaching you {0} for her own inscrutable purposes.",
-				name.ToUpper()), "fonts/DTLNobelT-Bold.otf", 18f);
+				name.ToUpper()), "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			label.dimensions = new Vector2(450, 80);
 			label.position = new Vector2(0,0);
 			dialog.view.addChild(label, 100);
@@ -173,12 +173,12 @@ namespace game.map
 		void noEnoughSlotDialog(BBFlashMovie dialog, HeroLogic hero)
 		{
 			// Title.
-			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", 18f);
+			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", TITLE_SIZE);
 			titleLabel.position = new Vector2(0, 120);
 			dialog.view.addChild(titleLabel, 100);
 			
 			CCLabelTTF label = new CCLabelTTF(
-				"\t\tUnfortunately, your Spell Book has not enough slots to record the spell with.", "fonts/DTLNobelT-Bold.otf", 18f);
+				"\t\tUnfortunately, your Spell Book has not enough slots to record the spell with.", "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			label.dimensions = new Vector2(450, 80);
 			label.position = new Vector2(0, 50f);
 			dialog.view.addChild(label, 100);

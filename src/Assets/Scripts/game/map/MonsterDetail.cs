@@ -220,17 +220,17 @@ namespace game.map
 			holder.view.addChild(icon.view, 100);
 			
 			// tips
-			CCLabelTTF tips = new CCLabelTTF(string.Format("Are you sure you want to dismiss {0}s?", _mon.asset["name"].Value), "fonts/DTLNobelT-Bold.otf", 18);
+			CCLabelTTF tips = new CCLabelTTF(string.Format("Are you sure you want to dismiss {0}s?", _mon.asset["name"].Value), "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			tips.dimensions = new Vector2(380, 100);
 			tips.position = new Vector2(0, 10);
 			holder.view.addChild(tips, 100);
 			
 			// btns
-			CCLabelTTF yesLbl = new CCLabelTTF("YES", "fonts/DTLNobelT-Bold.otf", 18);
+			CCLabelTTF yesLbl = new CCLabelTTF("YES", "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			yesLbl.position = holder.getChildByInstanceName("wushi").view.position;
 			holder.view.addChild(yesLbl, 100);
 			
-			CCLabelTTF noLbl = new CCLabelTTF("NO", "fonts/DTLNobelT-Bold.otf", 18);
+			CCLabelTTF noLbl = new CCLabelTTF("NO", "fonts/DTLNobelT-Bold.otf", FONT_SIZE);
 			noLbl.position = holder.getChildByInstanceName("zhaomu").view.position;
 			holder.view.addChild(noLbl, 100);
 			

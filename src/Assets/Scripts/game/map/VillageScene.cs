@@ -112,12 +112,12 @@ namespace game.map {
             var descColor = new Color32(78,68,41,255);
 
             var reward = getRewardCount(enemy.level);
-            var rewardLabel = new CCLabelTTF(String.Format("REWARD:${0}",reward), "fonts/DTLNobelT-Bold.otf", 18);
+            var rewardLabel = new CCLabelTTF(String.Format("REWARD:${0}",reward), FONT, 18);
             rewardLabel.color = descColor;
             rewardLabel.position = new Vector2(0,-15);
             node.addChild(rewardLabel);
 
-            var label = new CCLabelTTF(desc, "fonts/DTLNobelT-Bold.otf", 18);
+            var label = new CCLabelTTF(desc, FONT, 18);
             label.dimensions = new Vector2(280,200);
             label.color = descColor;
             label.position = new Vector2(0,-65);
@@ -171,12 +171,12 @@ namespace game.map {
 
             var descColor = new Color32(78,68,41,255);
 
-            var rewardLabel = new CCLabelTTF(String.Format("REWARD:${0}",money), "fonts/DTLNobelT-Bold.otf", 18);
+            var rewardLabel = new CCLabelTTF(String.Format("REWARD:${0}",money), FONT, 18);
             rewardLabel.color = descColor;
             rewardLabel.position = new Vector2(0,-15);
             bg.addChild(rewardLabel);
 
-            var label = new CCLabelTTF(desc, "fonts/DTLNobelT-Bold.otf", 18);
+            var label = new CCLabelTTF(desc, FONT, 18);
             label.dimensions = new Vector2(280,200);
             label.color = descColor;
             label.position = new Vector2(0,-65);
