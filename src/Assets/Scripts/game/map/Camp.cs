@@ -372,15 +372,15 @@ namespace game.map
 			PPSound.SoundBuy ();
 			var hero = DataManager.Instance.hero;
 
-			int cost = hero.money;
+			int money = hero.money;
 			int price = _monsterAsset ["price"].AsInt;
 			int totalCost = price * num;
 
 			//buy it
-			if (cost >= totalCost) {
-				cost -= totalCost;
+			if (money >= totalCost) {
+				money -= totalCost;
 			}
-			hero.money = cost;
+			hero.money = money;
 
 			//add the monter to Army
 			hero.army.addMonster (_monsterAsset ["type"].Value, num);
@@ -402,12 +402,12 @@ namespace game.map
 		{
 			var hero = DataManager.Instance.hero;
 
-			int cost = hero.money;
+			int money = hero.money;
 			int price = _monsterAsset ["price"].AsInt;
 
-			_isBuyEnabled = cost >= price;
-			_isBuy10Enabled = cost >= price * 10;
-			_isBuy100Enabled = cost >= price * 100;
+			_isBuyEnabled = money >= price;
+			_isBuy10Enabled = money >= price * 10;
+			_isBuy100Enabled = money >= price * 100;
 
 			//check the camp ability
 			_isBuyEnabled &= (_model.count >= 1);
@@ -429,7 +429,7 @@ namespace game.map
 			_buy10.gotoAndStop (_isBuy10Enabled ? 0 : 1);
 			_buy100.gotoAndStop (_isBuy100Enabled ? 0 : 1);
 
-			if (cost >= price) {
+			if (money >= price) {
 				_priceLabel.color = Color.white;
 			} else {
 				_priceLabel.color = Color.red;

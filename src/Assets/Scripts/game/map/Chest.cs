@@ -106,10 +106,10 @@ namespace game.map
             else
             {
                 int stop = _movie.getFrame("recA");
-                int start = _movie.totalFrames-1;
+                int end = _movie.totalFrames-1;
                 if (_model.isVisited)
                 {
-                    _movie.gotoAndPlay(stop+1,start);
+                    _movie.gotoAndPlay(stop+1,end);
                 }
                 else
                 {
@@ -219,9 +219,9 @@ namespace game.map
             BBUITouch btouch = BBUITouch.AddTouchEndToNode(clip.view);
             btouch.touchBounds = clip.bounds;
             btouch.touchPriority = 499;
-            BBFlashMovie object1 = clip.getChildByInstanceName("cunqian");
-            BBUITouch touch1 = BBUITouch.AddTouchEndToNode(object1.view,takeSalary);
-            touch1.touchBounds = object1.bounds;
+            BBFlashMovie money = clip.getChildByInstanceName("cunqian");
+            BBUITouch touch1 = BBUITouch.AddTouchEndToNode(money.view,takeSalary);
+            touch1.touchBounds = money.bounds;
             touch1.touchPriority = 400;
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
             NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);

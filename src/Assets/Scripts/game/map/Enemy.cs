@@ -206,7 +206,7 @@ namespace game.map
 
             CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(IMAGE);
 
-            UnityEngine.Vector2 sceneTileSize = CCDirector.sharedDirector.winSize;
+            UnityEngine.Vector2 winSize = CCDirector.sharedDirector.winSize;
 
             // Create tip dialog.
 
@@ -222,15 +222,15 @@ namespace game.map
             UnityEngine.Rect b = tipBounds;
             b.position = b.position + tipPosition;
 
-            if (b.yMax.Big(sceneTileSize.y - 100))
+            if (b.yMax.Big(winSize.y - 100))
             {
-                tipPosition.y = sceneTileSize.y - 100 - tipBounds.yMax;
+                tipPosition.y = winSize.y - 100 - tipBounds.yMax;
 
                 if (tipPosition.y.Small(enemyPosition.y))
                 {
                     tipPosition.y = enemyPosition.y - tipBounds.yMax - 20;
                 }
-                else if (tipPosition.x.Small(sceneTileSize.x / 2.0f))
+                else if (tipPosition.x.Small(winSize.x / 2.0f))
                 {
                     tipPosition.x += _movie.bounds.xMax - tipBounds.xMin;
                 }
@@ -251,9 +251,9 @@ namespace game.map
             {
                 tipPosition.x = -tipBounds.xMin;
             }
-            else if (b.xMax.Big(sceneTileSize.x))
+            else if (b.xMax.Big(winSize.x))
             {
-                tipPosition.x = sceneTileSize.x - tipBounds.xMax;
+                tipPosition.x = winSize.x - tipBounds.xMax;
             }
 
             flash.view.position = tipPosition;
@@ -271,16 +271,16 @@ namespace game.map
             {
                 MonsterModel monster = _army.monsters[k];
 
-                BBFlashMovie flash1 = Flash.GetMovie(Flash.UI_MAIN, "touxiang");
-                flash1.gotoAndStop(monster.asset["flash"].Value);
+                BBFlashMovie head = Flash.GetMovie(Flash.UI_MAIN, "touxiang");
+                head.gotoAndStop(monster.asset["flash"].Value);
 
-                flash1.view.position = flash.getChildByInstanceName(string.Format("em{0:00}", k + 1)).view.position;
-                flash.view.addChild(flash1.view, 1000);
+                head.view.position = flash.getChildByInstanceName(string.Format("em{0:00}", k + 1)).view.position;
+                flash.view.addChild(head.view, 1000);
 
                 string num = SharedRules.GetMonsterNumDesc(monster.num);
                 CCLabelTTF lblNum = new CCLabelTTF(num, "fonts/DTLNobelT-Bold.otf", 18.0f);
                 flash.view.addChild(lblNum, Int32.MaxValue);
-                lblNum.position = flash1.view.position + new UnityEngine.Vector2(0, -60);
+                lblNum.position = head.view.position + new UnityEngine.Vector2(0, -60);
             }
 
             // Notify scene to show the tip dialog.

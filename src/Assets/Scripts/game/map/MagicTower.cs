@@ -138,13 +138,13 @@ namespace game.map
 		
 		void learnNewSpellDialog(string spellId, BBFlashMovie dialog, HeroLogic hero)
 		{
-			JSONNode item = game.model.DataManager.Instance.asset["spells"][spellId];
-			string name = (string)item["name"];
+			JSONNode spell = game.model.DataManager.Instance.asset["spells"][spellId];
+			string name = (string)spell["name"];
 			
-			BBFlashMovie item1 = Flash.GetMovie(Flash.UI_SAMPLE, item["ico"].Value);
-			item1.gotoAndStop(0);
-			item1.view.position = new Vector2(0, 80);
-			dialog.view.addChild(item1.view,100);
+			BBFlashMovie spellIcon = Flash.GetMovie(Flash.UI_SAMPLE, spell["ico"].Value);
+			spellIcon.gotoAndStop(0);
+			spellIcon.view.position = new Vector2(0, 80);
+			dialog.view.addChild(spellIcon.view,100);
 			
 			CCLabelTTF titleLabel = new CCLabelTTF("Witch's Hut".ToUpper(), "fonts/DTLNobelT-Bold.otf", TITLE_SIZE);
 			titleLabel.position = new Vector2(0,140);
@@ -194,8 +194,8 @@ namespace game.map
 			List<string> spellIds = new List<string>();
 			var spells = game.model.DataManager.Instance.asset["spells"];
 			foreach (var spellId in spells.Keys) {		
-				var item = spells[spellId];
-				bool noRandom = item["noRandom"].AsBool;
+				var spell = spells[spellId];
+				bool noRandom = spell["noRandom"].AsBool;
 				
 				if (noRandom == false) {
 					if (hero.tookSpellIds.Contains(spellId)) {

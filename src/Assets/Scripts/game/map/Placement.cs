@@ -79,8 +79,8 @@ namespace game.map
 
 		public static int GetSeed(Vector2 pos)
 		{
-			int tmp = DataManager.Instance.seed;
-			int seed = Mathf.RoundToInt(pos.x/87 + pos.y/91 + tmp/pos.x + tmp/pos.y + tmp);
+			int baseSeed = DataManager.Instance.seed;
+			int seed = Mathf.RoundToInt(pos.x/87 + pos.y/91 + baseSeed/pos.x + baseSeed/pos.y + baseSeed);
 			return seed;
 		}
 	}

@@ -74,28 +74,28 @@ namespace game.map
 			_movie.view.visible = false;
 			hero.model.resurrectScrollsNum ++;
 			
-			BBFlashMovie crack = Flash.GetMovie(Flash.UI_BLUE, "fcdlb");
-			crack.gotoAndStop(0);
-			crack.view.position = CCDirector.sharedDirector.winSize * 0.5f;
+			BBFlashMovie dialogBg = Flash.GetMovie(Flash.UI_BLUE, "fcdlb");
+			dialogBg.gotoAndStop(0);
+			dialogBg.view.position = CCDirector.sharedDirector.winSize * 0.5f;
 			CCNode dialog = new DialogLayerNoEvent(onCloseDialog);
-			dialog.addChild(crack.view);
+			dialog.addChild(dialogBg.view);
 			BBFlashMovie img = Flash.GetMovie(Flash.ITEMS, "juanzhou");
 			img.view.position = new Vector2(0,0);
 			img.loop = true;
 			img.view.scale = 0.8f;
 			img.play();
-			crack.view.addChild(img.view,100);
+			dialogBg.view.addChild(img.view,100);
 			
 			CCLabelTTF label = new CCLabelTTF("Resurrection scroll".ToUpper(), "fonts/DTLNobelT-Bold.otf", 18f);
 			label.position = new Vector2(0,130);
-			crack.view.addChild(label, 100);
+			dialogBg.view.addChild(label, 100);
 			
 			CCLabelTTF label2 = new CCLabelTTF("Allow you resurrect your whole army in battle.", "fonts/DTLNobelT-Bold.otf", 18f);
 			label2.dimensions = new Vector2(450, 80);
 			label2.position = new Vector2(0,-30);
-			crack.view.addChild(label2, 100);
+			dialogBg.view.addChild(label2, 100);
 			
-			BBFlashMovie ok = crack.getChildByInstanceName("ok");
+			BBFlashMovie ok = dialogBg.getChildByInstanceName("ok");
 			BBUITouch touch = BBUITouch.AddTouchEndToNode(ok.view, onOkTouched, hero);
 			touch.touchBounds = ok.bounds;
 			touch.touchPriority = 400;

@@ -72,25 +72,25 @@ namespace game.map
 				}
 			}
 			
-			BBFlashMovie mem = _movie.getChildByClassName("misson");
+			BBFlashMovie mission = _movie.getChildByClassName("misson");
 			// quest
 			if (_model.questReards != null && _model.questReards.Any())
 			{
-				int start = mem.getFrame("get");
-				int endf = mem.getFrame("em") -1;
-				mem.gotoAndPlay(start, endf);
+				int start = mission.getFrame("get");
+				int endf = mission.getFrame("em") -1;
+				mission.gotoAndPlay(start, endf);
 			}
 			else
 			{
 				
 				if(enemyIsNear)
 				{
-					int start = mem.getFrame("em");
-					int endf = mem.totalFrames-1;
-					mem.gotoAndPlay(start, endf);
+					int start = mission.getFrame("em");
+					int endf = mission.totalFrames-1;
+					mission.gotoAndPlay(start, endf);
 				}
 				else{
-					mem.view.visible = false;
+					mission.view.visible = false;
 				}
 			}
 			
