@@ -63,8 +63,7 @@ namespace game.map
 
         protected static UnityEngine.Vector2 GetPosition(Grid grid)
         {
-            UnityEngine.Vector2 result = MapUtils.GridToPixels(grid) + new UnityEngine.Vector2(MapUtils.TileSize.x / 2.0f, MapUtils.TileSize.y * 0.3f);
-            return result;
+            return MapUtils.GridToPixels(grid) + new UnityEngine.Vector2(MapUtils.TileSize.x / 2.0f, MapUtils.TileSize.y * 0.3f);
         }
 
         #region Constructor

@@ -160,8 +160,7 @@ namespace game.map
 				return null;
 			}
 			
-			string typeId =  typeIds[UnityEngine.Random.Range(0, count)];
-			return typeId;
+			return typeIds[UnityEngine.Random.Range(0, count)];
 			
 		}
 	}

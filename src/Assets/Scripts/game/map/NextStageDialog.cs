@@ -94,7 +94,7 @@ namespace game.map
 					heroHead.gotoAndStop(string.Format("h{0:00}", DataManager.Instance.hero.currentStage));
 					_headSlot.addChild(heroHead.view);
 					
-					JSONNode stages = (JSONNode)DataManager.Instance.asset["stages"];
+					JSONNode stages = DataManager.Instance.asset["stages"];
 					JSONNode stage = stages[nextStage.ToString()];
 					
 					_currentMsgIndex = 0;

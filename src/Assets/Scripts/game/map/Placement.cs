@@ -80,8 +80,7 @@ namespace game.map
 		public static int GetSeed(Vector2 pos)
 		{
 			int baseSeed = DataManager.Instance.seed;
-			int seed = Mathf.RoundToInt(pos.x/87 + pos.y/91 + baseSeed/pos.x + baseSeed/pos.y + baseSeed);
-			return seed;
+			return Mathf.RoundToInt(pos.x/87 + pos.y/91 + baseSeed/pos.x + baseSeed/pos.y + baseSeed);
 		}
 	}
 }
