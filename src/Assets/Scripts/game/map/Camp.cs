@@ -341,9 +341,9 @@ namespace game.map
 			}
 
 			//hide a full screen transparent mask in other dialogs
-			NSNotificationCenter.defaultCenter.postNotification ("EVENT_TURN_OFF", this);
+			NSNotificationCenter.defaultCenter.postNotification (MapMain.EVENT_TURN_OFF, this);
 			NSDictionary attachment = NSDictionary.DictionaryWithObjectsAndKeys (layer, "dialog");
-			NSNotificationCenter.defaultCenter.postNotification ("EVENT_SHOW_DIALOG", this, attachment);
+			NSNotificationCenter.defaultCenter.postNotification (DialogLayer.EVENT_SHOW_DIALOG, this, attachment);
 		}
 
 		private void buy1 ()
@@ -390,12 +390,12 @@ namespace game.map
 			_numLabel.text = string.Format ("{0}/{1}", _model.count, getMaxCount ());
 
 			//for update the army event.
-			NSNotificationCenter.defaultCenter.postNotification ("EVENT_MONEY_CHANGED", this);
-			NSNotificationCenter.defaultCenter.postNotification ("EVENT_ARMY_CHANGED", this);
+			NSNotificationCenter.defaultCenter.postNotification (HeroLogic.EVENT_MONEY_CHANGED, this);
+			NSNotificationCenter.defaultCenter.postNotification (HeroLogic.EVENT_ARMY_CHANGED, this);
 			checkBuyLabels ();
 
 			//for hide the mask.
-			NSNotificationCenter.defaultCenter.postNotification ("EVENT_TURN_OFF", this);
+			NSNotificationCenter.defaultCenter.postNotification (MapMain.EVENT_TURN_OFF, this);
 		}
 
 		private void checkBuyLabels ()

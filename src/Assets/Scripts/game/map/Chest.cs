@@ -172,7 +172,7 @@ namespace game.map
             touch2.touchBounds = leadershipMovie.bounds;
             touch2.touchPriority = 400;
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG,this,param);
         }
         void takeMoney(object moneyObj)
         {
@@ -182,8 +182,8 @@ namespace game.map
             _hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
             _model.isVisited = true;
             playMovie();
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_MONEY_CHANGED",this,null);
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);
+            NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_MONEY_CHANGED,this,null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG,this,null);
         }
         void takeLeadership(object leadershipObj)
         {
@@ -193,8 +193,8 @@ namespace game.map
             _hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
             _model.isVisited = true;
             playMovie();
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_LEADERSHIP_CHANGED",this,null);
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);
+            NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_LEADERSHIP_CHANGED,this,null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG,this,null);
         }
         void getSalary(int rndSeed)
         {
@@ -224,13 +224,13 @@ namespace game.map
             touch1.touchBounds = money.bounds;
             touch1.touchPriority = 400;
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG,this,param);
         }
         void takeSalary()
         {
             PPSound.SoundBuy();
             _hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG,this,null);
         }
         void getVisitedSalary()
         {
@@ -256,12 +256,12 @@ namespace game.map
             touch.touchBounds = ok.bounds;
             touch.touchPriority = 400;
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG,this,param);
         }
         void onCloseBtnTouched()
         {
             PPSound.SoundBtn();
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG,this,null);
         }
         void onCloseDialog()
         {

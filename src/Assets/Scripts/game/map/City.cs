@@ -219,7 +219,7 @@ namespace game.map
                 label.position = mon.view.position + new Vector2(0f,-60);
             }
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG,this,param);
         }
         void onTipDialogClosed()
         {

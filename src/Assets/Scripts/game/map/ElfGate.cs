@@ -113,7 +113,7 @@ namespace game.map
 			touch.touchPriority = 400;
 			dialog.addChild(clip.view);
 			NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(dialog,"dialog");
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG",this,param);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG,this,param);
 		}
 		void closeDialog(object heroObj)
 		{
@@ -122,7 +122,7 @@ namespace game.map
 			Flash.RemoveFlashCache(Flash.UI_ENTITY);
 			HeroLogic hero = (HeroLogic)heroObj;
 			hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG",this,null);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG,this,null);
 		}
 	}
 }

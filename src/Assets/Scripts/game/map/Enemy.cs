@@ -285,7 +285,7 @@ namespace game.map
             // Notify scene to show the tip dialog.
 
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(container, "dialog");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, param);
         }
 
         private void onTipDialogClosed()
@@ -374,7 +374,7 @@ namespace game.map
 
                 CCNode container = new CCNode();
                 NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(container, "dialog", true, "isHoldTouch");
-                NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, param);
+                NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, param);
 
                 if (_isOnLand)
                 {
@@ -473,7 +473,7 @@ namespace game.map
 
         private void onFight()
         {
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT", this, null);
+            NSNotificationCenter.defaultCenter.postNotification(MapMain.EVENT_SCENE_TO_EXIT, this, null);
 
             DataManager.Instance.saveHero();
             DataManager.Instance.saveMap(_map);
@@ -525,7 +525,7 @@ namespace game.map
             // Show it!!
 
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(tip.view, "dialog", true, "isHoldTouch");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, param);
 
             // Two selection.
 
@@ -553,8 +553,8 @@ namespace game.map
             hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
             hero.model.army.addMonster(monster.type, monster.num);
 
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_ARMY_CHANGED", this, null);
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
+            NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_ARMY_CHANGED, this, null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
         }
 
         private void onFightTouch()
@@ -562,7 +562,7 @@ namespace game.map
             PPSound.Sound("enemy_fight");
 
             onFightEvent();
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
         }
 
         // Enemy will fear the hero.
@@ -608,7 +608,7 @@ namespace game.map
             // Show it!!
 
             NSDictionary param = NSDictionary.DictionaryWithObjectsAndKeys(tip.view, "dialog", true, "isHoldTouch");
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, param);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, param);
         }
 
         private void onMercyTouch(object obj)
@@ -632,8 +632,8 @@ namespace game.map
             hero.model.exp += exp;
             hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
 
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_EXP_CHANGED", this, null);
+            NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
+            NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_EXP_CHANGED, this, null);
         }
 
         public void enhance(string preType, string curType)

@@ -66,7 +66,7 @@ namespace game.map
 
         private void gotoMap()
         {
-            NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT", this, null);
+            NSNotificationCenter.defaultCenter.postNotification(MapMain.EVENT_SCENE_TO_EXIT, this, null);
 
             HeroModel hero = DataManager.Instance.hero;
             hero.currentMap = _model.toMap;

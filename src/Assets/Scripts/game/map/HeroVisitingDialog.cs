@@ -17,7 +17,7 @@ namespace game.map
         {
             if(_hasTurnOnEvent)
             {
-                NSNotificationCenter.defaultCenter.postNotification("EVENT_TURN_ON", this);
+                NSNotificationCenter.defaultCenter.postNotification(MapMain.EVENT_TURN_ON, this);
             }
             _hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
             _hero.wait();

@@ -123,12 +123,12 @@ namespace game.map
 			
 			// Notify
 			NSDictionary notification = NSDictionary.DictionaryWithObjectsAndKeys(dialog, "dialog");
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, notification);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, notification);
 		}
 		
 		void closeDialog()
 		{PPSound.SoundBtn();
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
 		}
 		
 		string getRandomType()

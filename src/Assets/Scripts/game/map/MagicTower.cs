@@ -95,7 +95,7 @@ namespace game.map
 			}
 			
 			NSDictionary notification = NSDictionary.DictionaryWithObjectsAndKeys(dialogParent, "dialog");
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, notification);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, notification);
 		}
 		
 		void hasVisistedDialog(BBFlashMovie dialog, HeroLogic hero)
@@ -167,7 +167,7 @@ namespace game.map
 		{PPSound.SoundBtn();
 			HeroLogic hero = heroObj as HeroLogic;
 			hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
 		}
 		
 		void noEnoughSlotDialog(BBFlashMovie dialog, HeroLogic hero)

@@ -241,7 +241,7 @@ namespace game.map
 			noTouch.touchPriority = 400;
 			
 			NSDictionary data = NSDictionary.DictionaryWithObjectsAndKeys(holder.view, "dialog", false, "isHoldTouch");
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, data);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, data);
 		}
 
 		private void onDismissOkTouch()
@@ -251,14 +251,14 @@ namespace game.map
 			HeroModel hero = DataManager.Instance.hero;
 			hero.army.removeMonster(_mon);
 			
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_ARMY_CHANGED", this);
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this);
+			NSNotificationCenter.defaultCenter.postNotification(HeroLogic.EVENT_ARMY_CHANGED, this);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this);
 		}
 
 		private void onCancelTouch()
 		{
 			PPSound.SoundBtn();
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this);
 		}
 
 		private void setMonScale(MonsterModel mon, BBFlashMovie ico, float height)

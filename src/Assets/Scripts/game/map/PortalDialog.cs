@@ -96,7 +96,7 @@ namespace game.map
 
 		private void portal()
 		{
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT", this);
+			NSNotificationCenter.defaultCenter.postNotification(MapMain.EVENT_SCENE_TO_EXIT, this);
 			
 			DataManager.Instance.saveHero(_hero.model);
 			DataManager.Instance.saveMap(_map);

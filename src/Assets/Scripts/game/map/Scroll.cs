@@ -102,7 +102,7 @@ namespace game.map
 			
 			// Notify
 			NSDictionary notification = NSDictionary.DictionaryWithObjectsAndKeys(dialog, "dialog");
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SHOW_DIALOG", this, notification);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_SHOW_DIALOG, this, notification);
 		}
 		
 		void onOkTouched(object heroObj)
@@ -110,7 +110,7 @@ namespace game.map
 			PPSound.SoundBtn();
 			HeroLogic hero = heroObj as HeroLogic;
 			hero.visitingStatus = HeroLogic.kVisitingStatus.NoVisiting;
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_CLOSE_DIALOG", this, null);
+			NSNotificationCenter.defaultCenter.postNotification(DialogLayer.EVENT_CLOSE_DIALOG, this, null);
 		}
 
 		public override CCNode takeView(bool createIfNeed) {

@@ -165,7 +165,7 @@ namespace game.map
 		
 		void gotoMap()
 		{
-			NSNotificationCenter.defaultCenter.postNotification("EVENT_SCENE_TO_EXIT",this,null);
+			NSNotificationCenter.defaultCenter.postNotification(MapMain.EVENT_SCENE_TO_EXIT,this,null);
 			game.model.HeroModel hero = game.model.DataManager.Instance.hero;
 			
 			hero.currentMap = _model.toMap;
