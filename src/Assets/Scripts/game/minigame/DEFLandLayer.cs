@@ -35,18 +35,18 @@ namespace game.minigame
                 brows--;
             }
             
-            byte[][] bl4arr = new byte[brows][];
-            for (int i = bl4arr.Length - 1; i >= 0; --i) {
-                bl4arr[i] = new byte[colNum + 1];
+            byte[][] landTiles = new byte[brows][];
+            for (int i = landTiles.Length - 1; i >= 0; --i) {
+                landTiles[i] = new byte[colNum + 1];
             }
             
             for (int r = 0; r < (brows - 1); ++r) {
                 for (int c = 0; c < colNum; ++c) {
                     if (r % 2 != 0) {
-                        bl4arr[r][c] += 1;
-                        bl4arr[r][c + 1] += 2;
-                        bl4arr[r + 1][c] += 4;
-                        bl4arr[r + 1][c + 1] += 8;
+                        landTiles[r][c] += 1;
+                        landTiles[r][c + 1] += 2;
+                        landTiles[r + 1][c] += 4;
+                        landTiles[r + 1][c + 1] += 8;
                     }
                 }
             }
@@ -56,13 +56,13 @@ namespace game.minigame
                 offy = 110;
             }
             
-            for (int r = 0; r < bl4arr.Length; ++r) {
-                for (int c = 0; c < bl4arr[r].Length; ++c) {
-                    byte b = bl4arr[r][c];
+            for (int r = 0; r < landTiles.Length; ++r) {
+                for (int c = 0; c < landTiles[r].Length; ++c) {
+                    byte b = landTiles[r][c];
                     if (b == 0) {
                         continue;
                     }
-                    CCSprite sp = new CCSprite( string.Format ("landB_{0:00}.png", bl4arr[r][c]) );
+                    CCSprite sp = new CCSprite( string.Format ("landB_{0:00}.png", landTiles[r][c]) );
                     sp.position = MapUtils.GridToPixels(r, c) + pixHalfSize + new Vector2(-50, offy);
                     addChild(sp);
                 }
