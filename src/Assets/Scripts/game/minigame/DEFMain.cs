@@ -78,7 +78,7 @@ namespace game.minigame
             MapUtils.TurnOff(_map, new Color32(50, 50, 50, 255));
             MapUtils.TurnOff(_ui, new Color32(50, 50, 50, 255));
             
-            DEFHelpLayer tmpLayer = new DEFHelpLayer();
+            DEFHelpLayer helpLayer = new DEFHelpLayer();
             
             DialogLayerNoEvent dl = new DialogLayerNoEvent( () => {
                 
@@ -93,7 +93,7 @@ namespace game.minigame
             });
             dl.isHolding = false;
             dl.isHoldingAfterRemoved = true;
-            dl.addChild(tmpLayer);
+            dl.addChild(helpLayer);
             
             addChild(dl);
         }
