@@ -84,10 +84,10 @@ namespace game.minigame
 
       BBUIOneShotEndTouch.AddTouchEndToNode(ico.view, this.onSpellIcoTouched, ico, 600);
 
-      CCJumpTo tto = new CCJumpTo(0.3f, pos, 40, 1);
+      CCJumpTo jumpTo = new CCJumpTo(0.3f, pos, 40, 1);
       ico.view.runAction(
         CCSequence.Actions(
-          tto,
+          jumpTo,
           new CCDelayTime(spell.waitDruation),
           new CCFadeOut(1),
           new CCRemove()
