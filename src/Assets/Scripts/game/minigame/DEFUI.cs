@@ -39,7 +39,7 @@ namespace game.minigame
 			_timeLabel.anchorPoint = new Vector2 (0, 0.5f);
 			addChild(_timeLabel, 1000);
 			
-			NSNotificationCenter.defaultCenter.addObserver(this, onLifeChanged, "EVENT_LIFE_CHANGED");
+			NSNotificationCenter.defaultCenter.addObserver(this, onLifeChanged, DEFData.EVENT_LIFE_CHANGED);
 		}
 		
 		public override void onExit ()
