@@ -18,7 +18,7 @@ namespace game.minigame
 		{
 			Vector2 size = CCDirector.sharedDirector.winSize;
             
-			BBFlashMovie mc = Flash.GetMovie("flashs/monsters-swf.bytes", "zhujie");
+			BBFlashMovie mc = Flash.GetMovie(Flash.MONSTERS, "zhujie");
 			int a = mc.getFrame("mov");
 			int b = mc.getFrame("magic") - 1;
 			mc.loop = true;
@@ -37,7 +37,7 @@ namespace game.minigame
 		{
 			Vector2 size = CCDirector.sharedDirector.winSize;
 			
-			BBFlashMovie mc = Flash.GetMovie("flashs/monsters-swf.bytes", "zhujie");
+			BBFlashMovie mc = Flash.GetMovie(Flash.MONSTERS, "zhujie");
 			int a = mc.getFrame("attack01");
 			int b = mc.getFrame("at04") - 1;
 			mc.loop = true;
@@ -56,7 +56,7 @@ namespace game.minigame
 		{
 			Vector2 size = CCDirector.sharedDirector.winSize;
 			
-			BBFlashMovie mc = Flash.GetMovie("flashs/monsters-swf.bytes", "zhujie");
+			BBFlashMovie mc = Flash.GetMovie(Flash.MONSTERS, "zhujie");
 			mc.view.position = new Vector2(size.x / 2f + 300, size.y / 2f);
 			addChild(mc.view);
 			
@@ -85,7 +85,7 @@ namespace game.minigame
 		
 		void help3HeroAtkPrepared(BBFlashMovie mc)
 		{
-			BBFlashMovie sfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "zhujie_il");
+			BBFlashMovie sfx = Flash.GetMovie(Flash.BATTLE, "zhujie_il");
 			sfx.loop = false;
 			sfx.view.position = new Vector2(80, 0);
 			sfx.view.userObject = mc;

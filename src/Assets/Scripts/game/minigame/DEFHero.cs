@@ -40,7 +40,7 @@ namespace game.minigame
         {
             _map = map;
             
-            _movie = Flash.GetMovie("flashs/monsters-swf.bytes", "zhujie");
+            _movie = Flash.GetMovie(Flash.MONSTERS, "zhujie");
             _movie.view.scaleX = -1;
             
             _currentLine = 2;
@@ -274,7 +274,7 @@ namespace game.minigame
             action.tag = 999;
             view.runAction(action);
             
-            _savingSfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "zhujie_il");
+            _savingSfx = Flash.GetMovie(Flash.BATTLE, "zhujie_il");
             _savingSfx.loop = false;
             _savingSfx.view.position = new Vector2(80, 0);
             

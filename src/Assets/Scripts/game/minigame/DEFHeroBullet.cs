@@ -25,7 +25,7 @@ namespace game.minigame
             _line = line;
             _map = map;
             
-            _mc = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "zhujie_ilXX");
+            _mc = Flash.GetMovie(Flash.BATTLE, "zhujie_ilXX");
             _mc.loop = true;
             _mc.play();
             _mc.view.scaleX = -1;
@@ -62,7 +62,7 @@ namespace game.minigame
                     m.takeDamage(1);
                     _attackedMonsters.Add(m);
 
-                    BBFlashMovie hitSfx = Flash.GetMovie ("flashs/sfx_battle-swf.bytes", "xixuegui_ilXX");
+                    BBFlashMovie hitSfx = Flash.GetMovie (Flash.BATTLE, "xixuegui_ilXX");
                     hitSfx.loop = false;
                     hitSfx.play(afterHitSfx);
                     hitSfx.view.rotation = UnityEngine.Random.Range(0, 360);

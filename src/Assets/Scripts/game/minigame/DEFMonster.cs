@@ -44,7 +44,7 @@ namespace game.minigame
       JSONNode data = DataManager.Instance.monstersAsset[type];
       _flash = data["flash"].Value;
 
-      _mc = Flash.GetMovie("flashs/monsters-swf.bytes", data["flash"].Value);
+      _mc = Flash.GetMovie(Flash.MONSTERS, data["flash"].Value);
       _mc.loop = true;
       _mc.gotoAndPlay("mov_start", "mov_end");
       this.addChild(_mc.view);
@@ -159,7 +159,7 @@ namespace game.minigame
         float dist = Mathf.Abs(mcX - hero.getHeroMcPositionX());
         if (FloatUtils.ES(dist, hero.attackDistance))
         {
-          BBFlashMovie sfx = Flash.GetMovie("flashs/sfx_battle-swf.bytes", "xixuegui_ilXX");
+          BBFlashMovie sfx = Flash.GetMovie(Flash.BATTLE, "xixuegui_ilXX");
           sfx.loop = false;
           sfx.play(this.afterHitSfx);
           sfx.view.rotation = UnityEngine.Random.Range(0, 360);
@@ -279,7 +279,7 @@ namespace game.minigame
       this._isAttacked = true;
       if (this._attackedMovie == null)
       {
-        this._attackedMovie = Flash.GetMovie("flashs/monsters-swf.bytes", this._flash + "_behit");
+        this._attackedMovie = Flash.GetMovie(Flash.MONSTERS, this._flash + "_behit");
         this._attackedMovie.view.position = this._mc.view.position;
         this._attackedMovie.view.scale = _mc.view.scale;
         this.addChild(this._attackedMovie.view, 1);
@@ -317,7 +317,7 @@ namespace game.minigame
         {
           if (_freezeBuff == null)
           {
-            this._freezeBuff = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "binbaoB");
+            this._freezeBuff = Flash.GetMovie(Flash.SPELLS, "binbaoB");
             this._freezeBuff.loop = false;
             _freezeBuff.gotoAndPlay(0, 11, repeateFreezeBuffMc);
             this.addChild(this._freezeBuff.view, 10);
@@ -361,7 +361,7 @@ namespace game.minigame
         {
           if (this._slowBuff == null)
           {
-            this._slowBuff = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "speedDownB");
+            this._slowBuff = Flash.GetMovie(Flash.SPELLS, "speedDownB");
             this._slowBuff.loop = true;
             this._slowBuff.play();
             this.addChild(this._slowBuff.view, 10);
@@ -372,7 +372,7 @@ namespace game.minigame
             this._slowBuff.play();
           }
 
-          BBFlashMovie spellMc = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "speedDownA");
+          BBFlashMovie spellMc = Flash.GetMovie(Flash.SPELLS, "speedDownA");
           spellMc.loop = false;
           spellMc.play(this.onMcEnded);
           this.addChild(spellMc.view, 10);
@@ -416,7 +416,7 @@ namespace game.minigame
         {
           if (this._hasteBuff == null)
           {
-            this._hasteBuff = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "speedUpB");
+            this._hasteBuff = Flash.GetMovie(Flash.SPELLS, "speedUpB");
             this._hasteBuff.loop = true;
             this._hasteBuff.play();
             this.addChild(this._hasteBuff.view, 10);
@@ -427,7 +427,7 @@ namespace game.minigame
             this._hasteBuff.play();
           }
 
-          BBFlashMovie spellMc = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "speedUpA");
+          BBFlashMovie spellMc = Flash.GetMovie(Flash.SPELLS, "speedUpA");
           spellMc.loop = false;
           spellMc.play(this.onMcEnded);
           this.addChild(spellMc.view, 10);
@@ -483,7 +483,7 @@ namespace game.minigame
 
     private void showShield()
     {
-      BBFlashMovie spellMc = Flash.GetMovie("flashs/sfx_spell-swf.bytes", "mofadun");
+      BBFlashMovie spellMc = Flash.GetMovie(Flash.SPELLS, "mofadun");
       spellMc.loop = false;
       spellMc.play(this.onMcEnded);
       spellMc.view.positionY += this._mc.bounds.size.y / 2 * _mc.view.scale - 10;

@@ -11,7 +11,7 @@ namespace game.minigame
     {
       _main = main;
 
-      _dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "setting");
+      _dialog = Flash.GetMovie(Flash.UI_BLUE, "setting");
       _dialog.gotoAndStop(0);
       _dialog.view.position = CCDirector.sharedDirector.winSize / 2 + new Vector2(0, 20);
       addChild(_dialog.view);

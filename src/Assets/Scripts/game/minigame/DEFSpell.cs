@@ -106,7 +106,7 @@ namespace game.minigame
 
           float x = grid.col * 100 + 50 + UnityEngine.Random.Range(-10, 10);
           float y = this._map.getLineY(grid.row) + UnityEngine.Random.Range(-10, 10);
-          BBFlashMovie spellMc = Flash.GetMovie("flashs/sfx_spell-swf.bytes", getFlash());
+          BBFlashMovie spellMc = Flash.GetMovie(Flash.SPELLS, getFlash());
           spellMc.loop = false;
           spellMc.view.position = new Vector2(x, y);
           spellMc.view.scaleX = -1;
@@ -164,7 +164,7 @@ namespace game.minigame
       {
         return;
       }
-      BBFlashMovie sfx = Flash.GetMovie("flashs/sfx_spell-swf.bytes", url);
+      BBFlashMovie sfx = Flash.GetMovie(Flash.SPELLS, url);
       sfx.loop = false;
       sfx.play(this.afterMcPlay);
       sfx.view.position = mc.view.position;

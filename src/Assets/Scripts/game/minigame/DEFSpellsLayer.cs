@@ -71,7 +71,7 @@ namespace game.minigame
       _isSpellReady = false;
       DEFSpell spell = func();
       spell.init(_map, mon.line);
-      BBFlashMovie ico = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "minskill");
+      BBFlashMovie ico = Flash.GetMovie(Flash.ATTCITY, "minskill");
       ico.gotoAndStop(spell.id);
       Vector2 winSize = CCDirector.sharedDirector.winSize;
       Vector2 pos = mon.position;
@@ -121,7 +121,7 @@ namespace game.minigame
       BBFlashMovie ico = icoObj as BBFlashMovie;
       ico.view.stopAllActions();
 
-      BBFlashMovie confirm = Flash.GetMovie("flashs/ui_attcity-swf.bytes", "headil");
+      BBFlashMovie confirm = Flash.GetMovie(Flash.ATTCITY, "headil");
       confirm.loop = false;
       confirm.view.position = ico.view.convertToWorldSpace(Vector2.zero);
       confirm.play(delegate(BBFlashMovie mc)

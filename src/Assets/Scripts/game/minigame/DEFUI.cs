@@ -16,7 +16,7 @@ namespace game.minigame
 			cascadeColorEnabled = true;
 			
 			Vector2 winSize = CCDirector.sharedDirector.winSize;
-			BBFlashMovie flashPause = Flash.GetMovie("flashs/ui_war-swf.bytes", "shuoming");
+			BBFlashMovie flashPause = Flash.GetMovie(Flash.UI_BATTLE, "shuoming");
 			flashPause.view.position = winSize - new Vector2(40, 40);
 			flashPause.play ();
 			addChild(flashPause.view);
@@ -29,7 +29,7 @@ namespace game.minigame
 			addChild(_lifeLayer);
 			onLifeChanged();
 			
-			BBFlashMovie flashTime = Flash.GetMovie("flashs/ui_war-swf.bytes", "shijian");
+			BBFlashMovie flashTime = Flash.GetMovie(Flash.UI_BATTLE, "shijian");
 			flashTime.gotoAndStop(0);
 			flashTime.view.position = winSize - new Vector2(180, 40);
 			addChild(flashTime.view);
@@ -70,7 +70,7 @@ namespace game.minigame
 			var winSize = CCDirector.sharedDirector.winSize;
 			for (int i = 0; i < DEFData.Instance.life; ++i)
 			{
-				BBFlashMovie flash = Flash.GetMovie("flashs/ui_war-swf.bytes", "xin");
+				BBFlashMovie flash = Flash.GetMovie(Flash.UI_BATTLE, "xin");
 				flash.gotoAndStop(0);
 				flash.view.position = new Vector2(60 + i * 70, winSize.y - 35);
 				flash.view.scale = 0.7f;

@@ -38,7 +38,7 @@ namespace game.minigame
 			int randomMoney = Mathf.RoundToInt((currentEnemyLevel * currentEnemyLevel * GOLD_DURATION + 1) * (UnityEngine.Random.Range(1, 51) + 100) / 2);
 			_gold = Mathf.FloorToInt(_battleDuration / 300 * GOLD_DURATION * randomMoney);
 
-			BBFlashMovie mc = Flash.GetMovie("flashs/ui_war-swf.bytes", "jiesuan");
+			BBFlashMovie mc = Flash.GetMovie(Flash.UI_BATTLE, "jiesuan");
 			mc.gotoAndStop(0);
 
 			DialogLayerNoEvent dialog = new DialogLayerNoEvent(null);
