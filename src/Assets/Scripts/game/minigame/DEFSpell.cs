@@ -209,8 +209,7 @@ namespace game.minigame
 
     protected virtual Vector2 getSpellSize()
     {
-      Vector2 v = new Vector2(200, 150);
-      return v;
+      return new Vector2(200, 150);
     }
 
     protected virtual int getDamage()
@@ -258,8 +257,7 @@ namespace game.minigame
 
     protected override Vector2 getSpellSize()
     {
-      Vector2 v = new Vector2(200, 200);
-      return v;
+      return new Vector2(200, 200);
     }
 
     protected override int getWave()
@@ -328,8 +326,7 @@ namespace game.minigame
 
     protected override Vector2 getSpellSize()
     {
-      Vector2 v = new Vector2(100, 100);
-      return v;
+      return new Vector2(100, 100);
     }
 
     protected override int getWave()
