@@ -165,14 +165,14 @@ namespace game.model
 			
 			var collected = new List<JSONNode>();
 			var num = 0;
-			bool isTeq7 = DataManager.Instance.hero.revolution > 0;
+			bool hasRevolution = DataManager.Instance.hero.revolution > 0;
 			foreach (var node in DataManager.Instance.monstersAsset.Children)
 			{
 				int monLevel = node["level"].AsInt;
 				MapModel.kType monMapType = (MapModel.kType)(node["mapType"].AsInt);
 				if ((monLevel == level || (!levelLocked && (monLevel == level - 1 || monLevel == level - 2))) && 
 					(monMapType == MapModel.kType.any || monMapType == mapType || mapType == MapModel.kType.any)
-					|| isTeq7)
+					|| hasRevolution)
 				{
 					collected.Add(node);
 					++num;
