@@ -33,10 +33,10 @@ namespace game.model
 
         public JSONNode toSave()
         {
-            var logOut              = new JSONClass();
-            logOut["position"]      = ccUtils.PointToString(_position);
-            logOut["flipX"]         = new JSONData(_flipX);
-            return logOut;
+            var save                = new JSONClass();
+            save["position"]        = ccUtils.PointToString(_position);
+            save["flipX"]           = new JSONData(_flipX);
+            return save;
         }
     }
 }

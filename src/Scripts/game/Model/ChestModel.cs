@@ -19,8 +19,8 @@ namespace game.model
             _isVisited = false;
             if (mapSave != null)
             {
-                var logDic = mapSave["chests"];
-                var chest = logDic[_saveId];
+                var chests = mapSave["chests"];
+                var chest = chests[_saveId];
                 if (chest != null)
                 {
                     _isVisited = chest["visited"].AsBool;

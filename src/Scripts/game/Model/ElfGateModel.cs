@@ -19,8 +19,8 @@ namespace game.model
             _isVisited = false;
             if (mapSave != null)
             {
-                var logDic = mapSave["elfGates"];
-                var gate = logDic[_saveId];
+                var elfGates = mapSave["elfGates"];
+                var gate = elfGates[_saveId];
                 if (gate != null)
                 {
                     _isVisited = gate["visited"].AsBool;

@@ -39,10 +39,10 @@ namespace game.model
             _isVisited = false;
             if (mapSave != null)
             {
-                var logDic = mapSave["items"];
-                if (logDic != null)
+                var items = mapSave["items"];
+                if (items != null)
                 {
-                    var item = logDic[_saveId];
+                    var item = items[_saveId];
                     if (item != null)
                     {
                         _typeId = item["typeId"];
@@ -57,10 +57,10 @@ namespace game.model
             if (_typeId == null)
                 return null;
 
-            var logOut      = new JSONClass();
-            logOut["typeId"]    = _typeId;
-            logOut["visited"]   = new JSONData(_isVisited);
-            return logOut;
+            var save        = new JSONClass();
+            save["typeId"]      = _typeId;
+            save["visited"]     = new JSONData(_isVisited);
+            return save;
         }
     }
 }

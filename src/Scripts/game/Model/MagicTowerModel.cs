@@ -20,8 +20,8 @@ namespace game.model
 
             if (mapSave != null)
             {
-                var logDic = mapSave["magicTowers"];
-                var tower = logDic[_saveId];
+                var magicTowers = mapSave["magicTowers"];
+                var tower = magicTowers[_saveId];
                 if (tower != null)
                 {
                     _isVisited = tower["visited"].AsBool;

@@ -20,10 +20,10 @@ namespace game.model
 
             if (mapSave != null)
             {
-                var logDic = mapSave["scrolls"];
-                if (logDic != null)
+                var scrolls = mapSave["scrolls"];
+                if (scrolls != null)
                 {
-                    var scroll = logDic[_saveId];
+                    var scroll = scrolls[_saveId];
                     if (scroll != null)
                     {
                         _isVisited = scroll["visited"].AsBool;

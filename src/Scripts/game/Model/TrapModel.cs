@@ -43,8 +43,8 @@ namespace game.model
             _isVisited = false;
             if (mapSave != null)
             {
-                var logDic = mapSave["traps"];
-                var trap = logDic[_saveId];
+                var traps = mapSave["traps"];
+                var trap = traps[_saveId];
                 if (trap != null)
                 {
                     _isVisited = trap["visited"].AsBool;

@@ -62,15 +62,15 @@ namespace game.model
 
             var save = new JSONClass();
 
-            var logOutQuests        = new JSONArray();
+            var questsSave          = new JSONArray();
             foreach (var q in _questReards)
             {
-                var logOutQ             = new JSONClass();
-                logOutQ["level"]        = new JSONData(q.level);
-                logOutQ["monsterId"]    = q.monType;
-                logOutQuests.Add(logOutQ);
+                var questSave           = new JSONClass();
+                questSave["level"]      = new JSONData(q.level);
+                questSave["monsterId"]  = q.monType;
+                questsSave.Add(questSave);
             }
-            save["rewardMonsterIds"] = logOutQuests;
+            save["rewardMonsterIds"] = questsSave;
 
             return save;
         }
