@@ -188,9 +188,9 @@ namespace game.model
             {
                 foreach (string tag in lv.Split(','))
                 {
-                    string[] ttt = tag.Split('=');
-                    byte roll = byte.Parse(ttt[0]);
-                    byte v = byte.Parse(ttt[1]);
+                    string[] parts = tag.Split('=');
+                    byte roll = byte.Parse(parts[0]);
+                    byte v = byte.Parse(parts[1]);
                     this._chestLvs[roll - 1] = v;
                 }
             }
