@@ -189,7 +189,7 @@ namespace game.model
 			if (levelLocked)
 			{
 				//再搜一遍
-				val = (JSONNode)(GetRandomMonsterTypeOfLevel(level, random, mapType));
+				val = GetRandomMonsterTypeOfLevel(level, random, mapType);
 				return val;
 			}
 			
