@@ -8,12 +8,12 @@ namespace game.model
 		private string _waveFlashFile;
 		private string _boatFlashFile;
 
-		public static Theme	Forest		    = new Theme("forest", "flashs/sfx_water-swf.bytes"	);
-		public static Theme	Desert		    = new Theme("desert", "flashs/sfx_water-swf.bytes"	);
-		public static Theme	Ice			    = new Theme("ice",    "flashs/sfx_water-swf.bytes"	);
-		public static Theme	Fire		    = new Theme("fire",   "flashs/sfx_fire-swf.bytes"	);
+		public static Theme	Forest		    = new Theme("forest", Flash.WAVE_WATER	);
+		public static Theme	Desert		    = new Theme("desert", Flash.WAVE_WATER	);
+		public static Theme	Ice			    = new Theme("ice",    Flash.WAVE_WATER	);
+		public static Theme	Fire		    = new Theme("fire",   Flash.WAVE_FIRE	);
 		public static Theme	Sky			    = new Theme("sky",    "flashs/sfx_sky-swf.bytes");
-		public static Theme	Cave		    = new Theme("cave",   "flashs/sfx_cave-swf.bytes");
+		public static Theme	Cave		    = new Theme("cave",   Flash.WAVE_CAVE);
 
 		private Theme(string name, string waveFlashFile, string boatFlashFile = null)
 		{
