@@ -39,7 +39,7 @@ namespace game.model
 			JSONNode monstersAsset = DataManager.Instance.asset["monsters"];
 			if (monsterIds != null)
 			{
-				monsterNum = System.Math.Min(monsterIds.Length, monsterNum);//这里需要确保怪物数量 小于等于 最大数量
+				monsterNum = Math.Min(monsterIds.Length, monsterNum);//这里需要确保怪物数量 小于等于 最大数量
 				
 				var added = new HashSet<string>();
 				
@@ -73,7 +73,7 @@ namespace game.model
 					string type = null;
 					
 					var rand = random.Next(0, 150);
-					int realLevel = System.Math.Min(level, maxMonLevel);
+					int realLevel = Math.Min(level, maxMonLevel);
 					if (realLevel > 9)
 					{
 						type = GetRandomMonsterType(rand);
@@ -214,7 +214,7 @@ namespace game.model
 			
 			//战斗回合数按4算
 			int num = Mathf.FloorToInt(totalHP / Mathf.FloorToInt((hp + Mathf.RoundToInt((attackMax + attackMin) / 2) * 4) / 2f));
-			num = System.Math.Max(1, num);
+			num = Math.Max(1, num);
 			
 			return num;
 		}

@@ -131,7 +131,7 @@ namespace game.model
             arrangedSpellTypeIds = new List<string>();
             tookSpellIds = new List<string>();
 			resurrectScrollsNum = 0;
-			lastSalaryTime= System.DateTime.UtcNow;
+			lastSalaryTime= DateTime.UtcNow;
 			currentEnhancedType = null;
 			visitedSNS = false;
 			visitedRate = false;
@@ -222,12 +222,12 @@ namespace game.model
             {
                 tookSpellIds.Add(spellString.Value);
             }
-			lastSalaryTime= System.DateTime.UtcNow;
+			lastSalaryTime= DateTime.UtcNow;
 			string lastSalary = save[LAST_SALARY_TIME].Value;
 			if(!string.IsNullOrEmpty(lastSalary)){
 				// written in the sortable UTC layout; a save written before has the device's own layout
-				if(!System.DateTime.TryParseExact(lastSalary, "s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out lastSalaryTime))
-					lastSalaryTime = System.DateTime.Parse(lastSalary, null, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
+				if(!DateTime.TryParseExact(lastSalary, "s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out lastSalaryTime))
+					lastSalaryTime = DateTime.Parse(lastSalary, null, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal);
 			}
 			currentEnhancedType = save[CURRENT_ENCHANCE_TYPE].Value;
 			visitedSNS = save[VISITED_SNS].AsBool;
