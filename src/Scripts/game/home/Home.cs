@@ -138,21 +138,21 @@ public class Home : CCLayerRGBA {
 			descLabel.position = new Vector2(0, 60);
 			dialog.view.addChild(descLabel, 100);
 
-			CCLabelTTF ttf111 = new CCLabelTTF("YES", "fonts/DTLNobelT-Bold.otf", 20);
-			ttf111.position = dialog.getChildByInstanceName("wushi").view.position;
-			dialog.view.addChild(ttf111, 100);
+			CCLabelTTF yesLabel = new CCLabelTTF("YES", "fonts/DTLNobelT-Bold.otf", 20);
+			yesLabel.position = dialog.getChildByInstanceName("wushi").view.position;
+			dialog.view.addChild(yesLabel, 100);
 
-			CCLabelTTF ttf2 = new CCLabelTTF("NO", "fonts/DTLNobelT-Bold.otf", 20);
-			ttf2.position = dialog.getChildByInstanceName("zhaomu").view.position;
-			dialog.view.addChild(ttf2, 100);
+			CCLabelTTF noLabel = new CCLabelTTF("NO", "fonts/DTLNobelT-Bold.otf", 20);
+			noLabel.position = dialog.getChildByInstanceName("zhaomu").view.position;
+			dialog.view.addChild(noLabel, 100);
 
-			var touch111 = BBUITouch.AddTouchEndToNode(ttf111, onNewgameStart, layer);
-			touch111.touchPriority = 400;
-			touch111.touchBounds = dialog.getChildByInstanceName("wushi").bounds;
+			var yesTouch = BBUITouch.AddTouchEndToNode(yesLabel, onNewgameStart, layer);
+			yesTouch.touchPriority = 400;
+			yesTouch.touchBounds = dialog.getChildByInstanceName("wushi").bounds;
 
-			var touch222 = BBUITouch.AddTouchEndToNode(ttf2, onNewGameCancel, layer);
-			touch222.touchPriority = 400;
-			touch222.touchBounds = dialog.getChildByInstanceName("zhaomu").bounds;
+			var noTouch = BBUITouch.AddTouchEndToNode(noLabel, onNewGameCancel, layer);
+			noTouch.touchPriority = 400;
+			noTouch.touchBounds = dialog.getChildByInstanceName("zhaomu").bounds;
 
 			addChild(layer, 100);
 		}
