@@ -122,7 +122,7 @@ public class Home : CCLayerRGBA {
 			MapUtils.TurnOff(this);
 
 
-			BBFlashMovie dialog = Flash.GetMovie("flashs/ui_blue-swf.bytes", "zhaorowushi");
+			BBFlashMovie dialog = Flash.GetMovie(Flash.UI_BLUE, "zhaorowushi");
 			dialog.gotoAndStop(0);
 			dialog.view.position = CCDirector.sharedDirector.winSize * 0.5f + new Vector2(0, 50);
 			BBUITouch touch = BBUITouch.AddTouchEndToNode(dialog.view);

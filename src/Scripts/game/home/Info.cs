@@ -37,7 +37,7 @@ public class Info : CCLayerRGBA {
 	void onFadeFinished() {
 		CCSpriteFrameCache.sharedSpriteFrameCache.addSpriteFramesWithFile(Home.IMAGE);
 
-		Flash.PreLoadFlash("flashs/ui_blue-swf.bytes");
+		Flash.PreLoadFlash(Flash.UI_BLUE);
 
 		PPSound.SOUND_FLAG = DataManager.Instance.setting.soundFlag;
 
