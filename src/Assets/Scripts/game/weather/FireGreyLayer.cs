@@ -33,7 +33,7 @@ class FireSprite : CCNode
 		
 	public FireSprite()
 	{
-		BBFlashMovie mc = Flash.GetMovie("flashs/sfx_fire-swf.bytes", "SNOW");
+		BBFlashMovie mc = Flash.GetMovie(Flash.WAVE_FIRE, "SNOW");
 		mc.play(remove);
 		addChild(mc.view);
 		
