@@ -21,7 +21,7 @@ public class Info : CCLayerRGBA {
 		
 		var delay = new CCDelayTime(2.5f);
 		var act = CCSequence.Actions(CCSpawn.Actions(new CCFadeIn(0.7f), delay),
-		                             new CCCallBlock(onFadeFinished)) as CCActionInterval;
+		                             new CCCallBlock(onFadeFinished));
 
 		sp.runAction(act);
 	}
