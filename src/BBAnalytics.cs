@@ -16,7 +16,7 @@ public class BBAnalytics : MonoBehaviour
     
     public virtual void Awake()
     {
-        if (UnityEngine.Application.isPlaying)
+        if (Application.isPlaying)
         {
             if (_sharedAnalytics != null && _sharedAnalytics != this)
             {
