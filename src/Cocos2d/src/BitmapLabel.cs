@@ -94,7 +94,6 @@ public class BitmapLabel : CCNodeRGBA
 			}
 			
 			var spt = takeChar(charName);
-			spt.position = new Vector2(1f, 1f);
 			spt.position = new Vector2(width, 0);
 			spt.opacity = this.opacity;
 			height = Mathf.Max(spt.contentSize.y, height);
@@ -117,7 +116,6 @@ public class BitmapLabel : CCNodeRGBA
 			var spt = chars[0];
 			spt.visible = true;
 			spt.userTag = charName;
-			spt.visible = true;
 			spt.anchorPoint = Vector2.zero;
 			chars.RemoveAt(0);
 			return spt;
@@ -126,7 +124,6 @@ public class BitmapLabel : CCNodeRGBA
 		var newSpt = new CCSprite(charName);
 		newSpt.visible = true;
 		newSpt.userTag = charName;
-		newSpt.visible = true;
 		newSpt.anchorPoint = Vector2.zero;
 		addChild(newSpt);
 		return newSpt;
