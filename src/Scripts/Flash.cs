@@ -33,8 +33,7 @@ public class Flash
     
 	public static BBFlashMovie GetMovie(string fileName, string className)
 	{
-		BBFlashMovie movie = BBFlashFactory.LoadFlash(fileName, true).createMovie(className);
-		return movie;
+		return BBFlashFactory.LoadFlash(fileName, true).createMovie(className);
 	}
     
     public static void RemoveFlashCache(string fileName)

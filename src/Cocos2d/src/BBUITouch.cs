@@ -260,8 +260,7 @@ public class BBUITouch : CCNodeRGBA, CCTouchOneByOneDelegate
 	private bool containsTouchLocation(UITouch touch, Rect r)
 	{
 		Vector2 touchPos = convertTouchToNodeSpace(touch);
-		bool result = r.Contains(touchPos);
-		return result;
+		return r.Contains(touchPos);
 	}
 
 	private void registerWithTouchDispatcher()

@@ -11,15 +11,13 @@ public class FireGreyLayer : SnowLayer
 
 	protected override CCNode buildSnowSprite()
 	{
-		FireSprite snow = new FireSprite();
-		return snow;
+		return new FireSprite();
 	}
 
 	public override void removeChildAndCleanup(CCNode child, bool cleanup)
 	{
 		if (child is FireSprite) {
-			FireSprite snow = child as FireSprite;
-			_sprites.Remove(snow);
+			_sprites.Remove(child);
 		}
 		
 		base.removeChildAndCleanup(child, cleanup);

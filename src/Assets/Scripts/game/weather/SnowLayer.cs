@@ -40,8 +40,7 @@ public class SnowLayer : WeatherLayer
 
 	protected virtual CCNode buildSnowSprite()
 	{
-		SnowSprite snow = new SnowSprite();
-		return snow;
+		return new SnowSprite();
 	}
 }
 
