@@ -13,7 +13,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J28-J34: battles, started by walking the hero of a saved game into an enemy of map 010 (land, sea) or into a boss city.
+	// Battles, started by walking the hero of a saved game into an enemy of map 010 (land, sea) or into a boss city.
 	// The battle is computed by the game from the two armies; the host's random numbers are seeded, so a fight always ends the same.
 	public class BattleTests
 	{
@@ -149,7 +149,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J28_DeployTheArmyThenFight()
+		public void DeployTheArmyThenFight()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy));
@@ -180,7 +180,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J28_PlacementColumnsComeFromTactic()
+		public void PlacementColumnsComeFromTactic()
 		{
 			foreach (var tactic in new[] { 1, 2 }) {
 				using (var host = new Host()) {
@@ -194,7 +194,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J29_UnitsFightByThemselvesAndTapsMakeTheHeroAttack()
+		public void UnitsFightByThemselvesAndTapsMakeTheHeroAttack()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy));
@@ -219,7 +219,7 @@ namespace Game.Tests
 		static readonly string[] Trolls = BossCity.Concat(new[] { "army=[{\"type\":\"6\",\"num\":10}]" }).ToArray();
 
 		[Fact]
-		public void J30_CastSpellsOfEachKind()
+		public void CastSpellsOfEachKind()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(Trolls.Concat(new[] { "spells=[\"fireball\",\"shield\",\"resurrect\",\"teleport\"]", "mana=12" }).ToArray()));
@@ -274,7 +274,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J30_SpellsAreRefusedOnAWrongTargetDuringTheCoolDownOrWithoutMana()
+		public void SpellsAreRefusedOnAWrongTargetDuringTheCoolDownOrWithoutMana()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(Trolls.Concat(new[] { "spells=[\"resurrect\",\"lightning\",\"fireball\"]", "mana=7" }).ToArray()));
@@ -308,7 +308,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J31_EscapeKeepsTheLossesAndCancelResumes()
+		public void EscapeKeepsTheLossesAndCancelResumes()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy.Concat(new[] { "army=[{\"type\":\"5\",\"num\":8}]" }).ToArray()));
@@ -346,7 +346,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J32_WinGivesExpAndGoldAndTheAdMore()
+		public void WinGivesExpAndGoldAndTheAdMore()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy));
@@ -367,7 +367,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J32_ReplayFightsAgainAndTheAdIsOfferedOnce()
+		public void ReplayFightsAgainAndTheAdIsOfferedOnce()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy));
@@ -386,7 +386,7 @@ namespace Game.Tests
 		static readonly string[] BossArmy = { "army=[{\"type\":\"6\",\"num\":10},{\"type\":\"7\",\"num\":20}]" };
 
 		[Fact]
-		public void J33_TheBossCityFallsAndTheNextStageOpens()
+		public void TheBossCityFallsAndTheNextStageOpens()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(BossCity.Concat(BossArmy).ToArray()));
@@ -415,7 +415,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J33_TheLastBossEndsTheStoryAndStartsNewGamePlus()
+		public void TheLastBossEndsTheStoryAndStartsNewGamePlus()
 		{
 			using (var host = new Host()) {
 				// the boss city of 050 (boss 5, level 7) is east of the start (350,630)
@@ -424,7 +424,7 @@ namespace Game.Tests
 				var output = host.Run(Script(Continue, WalkEast, "tap jingong", "wait 90", "tap DONE", "wait 5", "dump",
 					"tap 568 320", "wait 0.5", "tap 568 320", "wait 0.5", "tap 568 320", "wait 0.5", "tap 568 320", "wait 3", "dump"));
 				var dumps = output.Split(new[] { "CCScene " }, StringSplitOptions.None);
-				// J38: the final level reaches the analytics tracker
+				// the final level reaches the analytics tracker
 				Assert.Contains("[analytics] event Level Finish 5 0", output);
 				Assert.Contains("Story story", dumps[1]);
 				// the home screen: CONTINUE in red for the next round
@@ -440,7 +440,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J34_LoseThenResurrectGoToTheShopAndRetreat()
+		public void LoseThenResurrectGoToTheShopAndRetreat()
 		{
 			using (var host = new Host()) {
 				host.Write("hero.txt", Hero(LandEnemy.Concat(new[] { "army=[{\"type\":\"5\",\"num\":1}]", "resurrectScrollNum=1" }).ToArray()));

@@ -5,7 +5,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J1-J5 and J37: the start, the home screen, the story and the saves.
+	// The start, the home screen, the story and the saves.
 	public class HomeTests
 	{
 		public static readonly string[] NewGame = { "wait 3", "tap btn-newgame.png", "wait 2" };

@@ -6,7 +6,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J6-J18: the world map and its screens.
+	// The world map and its screens.
 	public class MapTests
 	{
 		// a saved hero, changed, and continued: the map opens at the hero's position

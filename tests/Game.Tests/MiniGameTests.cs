@@ -8,7 +8,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J35 the defender mini-game (from the friendly city of 010), J36 the shop (from a lost battle), J38 analytics (the final level's event: BattleTests.J33_TheLastBossEndsTheStoryAndStartsNewGamePlus).
+	// The defender mini-game (from the friendly city of 010), the shop (from a lost battle), analytics (the final level's event: BattleTests.TheLastBossEndsTheStoryAndStartsNewGamePlus).
 	public class MiniGameTests
 	{
 		static string Run(Host host, string hero, IEnumerable<string> script)

@@ -7,7 +7,7 @@ using static Game.Tests.Saves;
 
 namespace Game.Tests
 {
-	// J19-J27: the places on the map of stage 1 (010), visited by walking the hero into them.
+	// The places on the map of stage 1 (010), visited by walking the hero into them.
 	// Places, from 010-tmx.txt: the hero starts at (1450,930) on the street y=930; each place is one move along it and one up or down.
 	public class PlacesTests
 	{
@@ -50,7 +50,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J19_WanderingEnemyJoinsFleesOrFightsOnLandOrSea()
+		public void WanderingEnemyJoinsFleesOrFightsOnLandOrSea()
 		{
 			using (var host = new Host()) {
 				// the level 1 enemy at (650,1230): 8 peasants. With diplomacy 100 it rolls a talk; leadership 1000 takes them all
@@ -83,7 +83,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J20_EnemyCityOpensTheSiegeWithItsBossAndOnceFreedItsFortOpens()
+		public void EnemyCityOpensTheSiegeWithItsBossAndOnceFreedItsFortOpens()
 		{
 			using (var host = new Host()) {
 				// the boss city at (2850,970), boss 1: the siege battle opens with the boss and its three spells
@@ -110,7 +110,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J21_FriendlyCitySellsABoatForItsPriceAndOpensTheDefenderGame()
+		public void FriendlyCitySellsABoatForItsPriceAndOpensTheDefenderGame()
 		{
 			using (var host = new Host()) {
 				// the friendly city at (650,670), boat 300
@@ -137,7 +137,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J22_VillageAsksToKillTheEnemyNearAndPaysAfterTheKill()
+		public void VillageAsksToKillTheEnemyNearAndPaysAfterTheKill()
 		{
 			using (var host = new Host()) {
 				// the village at (2000,635); the level 1 enemy at (1750,630) is in its window
@@ -163,7 +163,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J23_CampSellsOneTenOrAHundredAndRefusesWhatMoneyStockOrLeadershipCannotCover()
+		public void CampSellsOneTenOrAHundredAndRefusesWhatMoneyStockOrLeadershipCannotCover()
 		{
 			using (var host = new Host()) {
 				// the level 1 camp at (1100,1270) sells peasants (hp 6, 10 gold, 368 of them); leadership 50 holds 8 peasants
@@ -200,7 +200,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J24_ChestGivesGoldOrLeadershipAndAWindmillRaisesTheSalaryOnce()
+		public void ChestGivesGoldOrLeadershipAndAWindmillRaisesTheSalaryOnce()
 		{
 			using (var host = new Host()) {
 				// the chest at (1450,1275), straight up from the start
@@ -226,7 +226,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J25_ScrollWitchHutAndItemAreTaken()
+		public void ScrollWitchHutAndItemAreTaken()
 		{
 			using (var host = new Host()) {
 				// the scroll at (1450,650), the witch hut at (1750,1250), an item at (2333,635)
@@ -258,7 +258,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J26_ElfGateOpensOnlyToTheAxeFoundOnTheMap()
+		public void ElfGateOpensOnlyToTheAxeFoundOnTheMap()
 		{
 			using (var host = new Host()) {
 				// from a new game: the elf gate at (250,1440) refuses; the two random items (2333,635) and (2533,1135) give a helmet and the axe; then it opens
@@ -277,7 +277,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void J27_GateAndTrapdoorLeadToTheUndergroundMapAtTheirPos()
+		public void GateAndTrapdoorLeadToTheUndergroundMapAtTheirPos()
 		{
 			using (var host = new Host()) {
 				// the gate at (150,950) goes down to 011 at 4,7 (450,630); there its gate goes up to 010 at 3,10 (350,930)
